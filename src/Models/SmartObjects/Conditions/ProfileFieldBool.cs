@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+
+namespace Elrolix.Models.SmartObjects.Conditions
+{
+    public class ProfileFieldBool : ProfileField
+    {
+        [JsonProperty("value")] public readonly bool Value;
+
+        protected override PassType CanPass(object value)
+        {
+            // A missing or non-bool profile value fails, whatever Value is set to.
+            if (!(value is bool valueType))
+                return PassType.False;
+            if (valueType != Value)
+                return PassType.False;
+            return PassType.True;
+        }
+    }
+}
