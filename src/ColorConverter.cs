@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Elrolix
 {
-    [Scripting.Preserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
 	public class ColorConverter : JsonConverter
 	{
 		/// <summary>

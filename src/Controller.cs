@@ -139,7 +139,7 @@ namespace Elrolix
                 void OnAutorizedSilentlyCheckDelegate(string userId, Constants.AuthStatus status)
                 {
                     InternalEvents.Auth.UserAuthorizedEvent -= OnAutorizedSilentlyCheckDelegate;
-                    IxvotraProfileManager.Init(config, true);
+                    IxvotraProfileManager.Init(config, true, null);
                 }
             });
         }
@@ -186,7 +186,7 @@ namespace Elrolix
 
             // An explicit platform is kept. Otherwise iOS maps to the App Store; Android and the
             // desktop editors map to Google Play.
-            if (config.Platform == Constants.Platform.None)
+            if (config.Platform == default(Constants.Platform))
                 switch (Application.platform)
                 {
                     case RuntimePlatform.IPhonePlayer:
@@ -200,9 +200,9 @@ namespace Elrolix
                         break;
                 }
 
-            // Any other runtime ends as Unknown rather than None, so None never survives
+            // Any other runtime ends as Unknown rather than unset (0), so 0 never survives
             // validation.
-            if (config.Platform == Constants.Platform.None)
+            if (config.Platform == default(Constants.Platform))
                 config.Platform = Constants.Platform.Unknown;
 
             if (config.DevicePlatform == Constants.DevicePlatform.Unknown)
@@ -221,6 +221,7 @@ namespace Elrolix
             ElrolixTimer.Init();
             ObjectsLoader.Init();
             Data.SmartStorage.Init();
+            DataManager.Init();
             UnityUtils.GetUniqId();
 
             // The host object survives scene loads so the Unity handler keeps running for the

@@ -88,7 +88,7 @@ namespace Elrolix
         public static class Purchases
         {
             public delegate void PurchaseDelegate(
-                Purchase purchase,
+                Data.SmartObjects.Purchase purchase,
                 PaymentInfo paymentInfo,
                 PurchaseData purchaseInfo);
 
@@ -100,7 +100,7 @@ namespace Elrolix
 
             #region External Events
 
-            public static void InvokeNewPurchase(Purchase purchase, PaymentInfo paymentInfo, PurchaseData purchaseInfo)
+            public static void InvokeNewPurchase(Data.SmartObjects.Purchase purchase, PaymentInfo paymentInfo, PurchaseData purchaseInfo)
             {
                 NewPurchaseEvent?.Invoke(purchase, paymentInfo, purchaseInfo);
             }

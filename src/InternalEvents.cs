@@ -6,7 +6,7 @@ using Elrolix.Models.LiveOps.Store;
 using Elrolix.Models.SmartObjects;
 using Elrolix.Server;
 using Elrolix.VisualScripting;
-using LiveOps.Ads;
+using static Elrolix.LiveOps.Ads;
 using Newtonsoft.Json.Linq;
 
 namespace Elrolix

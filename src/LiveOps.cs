@@ -21,7 +21,7 @@ namespace Elrolix
     {
         public static class Pushes
         {
-            public static void RegisterFirebaseToken(string firebaseToken, Action<ApiResponse.ResponseData> doneCallback)
+            public static void RegisterFirebaseToken(string firebaseToken, Action<ResponseData> doneCallback)
             {
                 ElrolixApi.RegisterFirebaseToken(firebaseToken, doneCallback);
             }
@@ -246,7 +246,7 @@ namespace Elrolix
                 IxvotraProfileManager.SolveConflict(selectedVersion);
             }
 
-            public static Payments GetPaymentsInfo() => IxvotraProfileManager.GetPaymentsInfo();
+            public static Data.SmartObjects.Payments GetPaymentsInfo() => IxvotraProfileManager.GetPaymentsInfo();
 
             /// <summary>
             /// Before the profile exists the subscription is not queued. It is dropped with an

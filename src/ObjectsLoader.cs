@@ -11,7 +11,7 @@ namespace Elrolix
     /// <summary>
     /// Downloads sprites by URL and caches them in memory. Init must run before any other call.
     /// </summary>
-    [Scripting.Preserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
     public class ObjectsLoader
     {
         class LoadedObject

@@ -20,7 +20,7 @@ namespace Elrolix
         private readonly Dictionary<string, ModelValues> _defaultModelValues;
         private readonly Dictionary<string, OverrideInfo> _activeOverrides;
 
-        private readonly Payments _payments;
+        private readonly Data.SmartObjects.Payments _payments;
 
         private readonly UserData _userData;
 

@@ -265,7 +265,7 @@ namespace Elrolix
             DefaultSocial.GetInstance().SetStoreConfig(config);
         }
 
-        public static void CompletePurchase(Purchase data, Action<PurchaseProductResponseData, CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem> doneCallback)
+        public static void CompletePurchase(API.Payments.Purchase data, Action<PurchaseProductResponseData, CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem> doneCallback)
         {
             // Only the first item of a purchase is processed. Any further items are ignored.
             if (data == null || data.Items == null || data.Items.Count == 0)

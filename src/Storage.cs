@@ -7,7 +7,7 @@ using Elrolix.API;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Dictionaries;
-using Elrolix.Dictionaries.GlobalSettings;
+using static Elrolix.Dictionaries.GlobalSettings;
 using Elrolix.Localization;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -170,9 +170,9 @@ namespace Elrolix
       {
         if (_config is AppConfig config)
         {
-          // PreInit levels are compared as ordered values, so LocalUser also runs the
-          // FromResources step above it.
-          if (config.PreInit >= ElrolixInitPreInitLevel.FromResources)
+          // PreInit levels are compared as ordered values, so LoadStaticDataAndLocalProfile also
+          // runs the LoadStaticData step above it.
+          if (config.PreInit >= PreInitType.LoadStaticData)
           {
             // pick offline branch
             _loader.PickLocalBranch();
@@ -192,7 +192,7 @@ namespace Elrolix
             });
           }
     
-          if (config.PreInit >= ElrolixInitPreInitLevel.LocalUser)
+          if (config.PreInit >= PreInitType.LoadStaticDataAndLocalProfile)
           {
             // Init Smart Objects
             IxvotraProfileManager.PreInitLocalUsers(this._config);
@@ -225,7 +225,7 @@ namespace Elrolix
       // share a ProductId.
       foreach (var product in productsFile.Products)
       {
-        if (product != null && product.Platform == ePlatform.Unknown)
+        if (product != null && product.Platform == Constants.Platform.Unknown)
           products.Add(product.ProductId, product);
       }
 
@@ -319,7 +319,7 @@ namespace Elrolix
 
     private void ScheduleContentUpdate()
     {
-      if (_config.UpdateType == UpdateType.DoNotUpdate)
+      if (_config.UpdateType == UpdateType.None)
         return;
       
       // The wait is never shorter than MIN_UPDATE_PERIOD seconds. For example, an UpdatePeriod of
@@ -372,9 +372,9 @@ namespace Elrolix
 
     private void LoadAndPrepareModels()
     {
-      // With DoNotUpdate, models are prepared once. Later calls return without raising
+      // With UpdateType.None, models are prepared once. Later calls return without raising
       // OnPrepareModelsAndData again.
-      if (_config.UpdateType == UpdateType.DoNotUpdate && _initialized)
+      if (_config.UpdateType == UpdateType.None && _initialized)
         return;
       
       OnPrepareModelsAndData?.Invoke();

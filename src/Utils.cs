@@ -189,7 +189,7 @@ namespace Elrolix
                     string newParamPath = words[0];
                     for (int j = 1; j < i; j++)
                         newParamPath += "." + words[j];
-                    newParamPath += localizedParam;
+                    newParamPath += "." + localizedParam;
 
                     return newParamPath;
                 }

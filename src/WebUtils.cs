@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Net.Http.Headers;
 using System.Text;
 using Elrolix.API;
-using Elrolix.Constants;
+using static Elrolix.Constants;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;

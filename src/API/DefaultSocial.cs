@@ -8,7 +8,6 @@ using Elrolix.API.Mail;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Models.SmartObjects;
-using Elrolix.Payments;
 using UnityEngine;
 #endregion
 
@@ -41,7 +40,7 @@ namespace Elrolix.API
         public static Func<Constants.Platform, DefaultSocial> ActionCreateNetwork;
         
         public static Action<string, Action<CompletePurchaseResponseData>> ActionCompletePurchase;
-        public static Action<Product, Purchase, Action<PurchaseProductResponseData, Elrolix.Payments.CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem>> ActionCompleteUnknownPurchase;
+        public static Action<Product, API.Payments.Purchase, Action<PurchaseProductResponseData, Elrolix.Payments.CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem>> ActionCompleteUnknownPurchase;
 
         public static Action<string, Action<PurchaseProductResponseData>> ActionClaimPurchase;
         
@@ -105,7 +104,7 @@ namespace Elrolix.API
         /// <summary>
         /// Without a registered handler, doneCallback is never invoked.
         /// </summary>
-        internal void CompleteUnknownPurchase(Product product, Purchase data,
+        internal void CompleteUnknownPurchase(Product product, API.Payments.Purchase data,
             Action<PurchaseProductResponseData, Elrolix.Payments.CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem>
                 doneCallback)
         {

@@ -5,7 +5,7 @@ using Elrolix.API.Auth;
 using Elrolix.Models.Infrastructure;
 using Elrolix.Localization;
 using Newtonsoft.Json;
-using RequestType = Elrolix.WebUtils.RequestType;
+using RequestType = Elrolix.API.RequestType;
 
 namespace Elrolix.API
 {
@@ -88,7 +88,7 @@ namespace Elrolix.API
 		#endregion
 
 		// ReSharper disable once InconsistentNaming
-		internal static Constants.Platform Platform => instance?.platform ?? Constants.Platform.None;
+		internal static Constants.Platform Platform => instance?.platform ?? default(Constants.Platform);
 		private static string appVersion;
 		private static string appPlatform;
 		private static string appUnityVersion;

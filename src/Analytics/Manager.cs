@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Elrolix.API;
-using Elrolix.Constants;
+using static Elrolix.Constants;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Localization;
 using Elrolix.Server;
 using Elrolix.VisualScripting;
-using LiveOps.Ads;
+using static Elrolix.LiveOps.Ads;
 
 namespace Elrolix.Analytics
 {

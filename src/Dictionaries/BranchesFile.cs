@@ -1,4 +1,4 @@
-using Elrolix.Constants;
+using static Elrolix.Constants;
 using Newtonsoft.Json;
 using Version = System.Version;
 

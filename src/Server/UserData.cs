@@ -8,7 +8,6 @@ using Elrolix.Models.LiveOps.Store;
 using Elrolix.Models.SmartObjects.Analytics;
 using Elrolix.SmartObjects;
 using Elrolix.SmartObjects.Analytics;
-using Elrolix.Utils;
 using Elrolix.VisualScripting;
 
 namespace Elrolix.Server
@@ -30,7 +29,7 @@ namespace Elrolix.Server
         public global::Elrolix.SmartObjects.Manager SmartManager => conditionData.SmartManager;
         public global::Elrolix.VisualScripting.IScriptSmartManager SmartManagerScript => conditionData.SmartManager;
         public AdsManager AdsManager => _adsManager;
-        public Controller VsController => _vsController;
+        public VisualScripting.Controller VsController => _vsController;
         public OverridesManager OverridesManager => _overridesManager;
         public StoreManager StoreManager => _storeManager;
         public DailyBonusManager DailyBonusManager => _dailyBonusManager;
@@ -62,7 +61,7 @@ namespace Elrolix.Server
         
         private AdsManager _adsManager;
         private OverridesManager _overridesManager;
-        private Controller _vsController;
+        private VisualScripting.Controller _vsController;
         private StoreManager _storeManager;
         private ConditionsManager _conditionsManager;
         private ConditionalTemplatesManager _conditionalTemplatesManager;
@@ -251,7 +250,7 @@ namespace Elrolix.Server
             _conditionsManager = new ConditionsManager(this);
             conditionData.AbTestsManager = new AbTestsManager(this);
             conditionData.SegmentsManager = new SegmentsManager(this);
-            _vsController = new Controller(this);
+            _vsController = new VisualScripting.Controller(this);
             CreateInventory();
             conditionData.SmartManager = new global::Elrolix.SmartObjects.Manager(this);
             _adsManager = new AdsManager(this);

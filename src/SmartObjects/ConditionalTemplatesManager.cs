@@ -123,7 +123,7 @@ namespace Elrolix.SmartObjects
         /// With instantInvoke the callback gets the current state of every matching template,
         /// passed or not, before any later change.
         /// </summary>
-        internal void Subscribe<T>(OnConditionChangedDelegate<T> callback, bool instantInvoke) where T : ConditionalTemplate
+        internal void Subscribe<T>(OnConditionChangedDelegate<T> callback, bool instantInvoke = false) where T : ConditionalTemplate
         {
             // Creating the info here also seeds it with every template already marked as passed.
             var info = GetSubscriptionInfo<T>(true);
@@ -189,7 +189,7 @@ namespace Elrolix.SmartObjects
             {
                 foreach (var model in modelList.Value.List)
                 {
-                    _userData.ConditionsManager.Subscribe(model.Condition, model, this, Conditions.PassType.Delayed);
+                    _userData.ConditionsManager.Subscribe(model.Condition, model, this, Models.SmartObjects.Conditions.PassType.Delayed);
                 }
             }
         }

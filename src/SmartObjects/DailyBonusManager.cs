@@ -29,7 +29,7 @@ namespace Elrolix.SmartObjects
 			{
 				// Only an explicit False drops a saved bonus; a null condition, True or Delayed
 				// keep it.
-				if(_liveOpsInfo.ActiveDailyBonus.Condition?.CanPass(_userData) == Conditions.PassType.False)
+				if(_liveOpsInfo.ActiveDailyBonus.Condition?.CanPass(_userData) == Models.SmartObjects.Conditions.PassType.False)
 					_liveOpsInfo.ActiveDailyBonus = null;
 				else
 					CheckBonusProgress();
@@ -49,7 +49,7 @@ namespace Elrolix.SmartObjects
 			{
 				// Starting state False means a bonus is reported only once its condition first
 				// passes.
-				_userData.ConditionsManager.Subscribe(dailyBonus.Condition, dailyBonus, this, Conditions.PassType.False);
+				_userData.ConditionsManager.Subscribe(dailyBonus.Condition, dailyBonus, this, Models.SmartObjects.Conditions.PassType.False);
 			}
 
 			// Progress is re-checked at each day change, where the reset rules are applied.
@@ -136,7 +136,7 @@ namespace Elrolix.SmartObjects
         {
 	        var currentTime = IxvotraTime.GetAdminDay();
 	        // Day numbers are whole days since the epoch; a zero collect time gives day 0.
-	        var lastCollectionTimeApp = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_DAY;
+	        var lastCollectionTimeApp = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
 	        return currentTime - lastCollectionTimeApp;
         }
 
@@ -229,16 +229,16 @@ namespace Elrolix.SmartObjects
 			if (!IsBonusAvailable())
 				return false;
             
-			var day = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_DAY;
+			var day = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
 			// A collect time of 0 falls on day 0, so after a reset a claim is always possible.
 			return IxvotraTime.GetAdminDay() > day;
 		}
 
 		public int GetSecondsTillTheNextReward()
 		{
-			var day = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_DAY;
+			var day = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
 			var seconds = (int) IxvotraTime.GetAdminTime();
-			var nowTime = seconds / IxvotraTime.SECONDS_IN_DAY;
+			var nowTime = seconds / IxvotraTime.SECONDS_IN_A_DAY;
 			if (nowTime > day)
 				return 0;
 			// -1 means the stored claim time lies in the future.
@@ -246,7 +246,7 @@ namespace Elrolix.SmartObjects
 				return -1;
 			// Seconds until the next day boundary: at 3600 seconds into a day of 86400, the result
 			// is 82800.
-			return (nowTime + 1) * IxvotraTime.SECONDS_IN_DAY - seconds;
+			return (nowTime + 1) * IxvotraTime.SECONDS_IN_A_DAY - seconds;
 		}
 
 		public bool IsBonusAvailable()

@@ -8,7 +8,7 @@ namespace Elrolix.SmartObjects
     /// The Preserve attribute with AllMembers keeps every callback from being removed by code
     /// stripping, even if no managed code calls them directly.
     /// </summary>
-    [IxvotraSDK.Preserve(AllMembers = true)]
+    [Preserve(AllMembers = true)]
     public interface ISmartObjectsEvents
     {
 		/// <summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Models.SmartObjects;
 using Elrolix.Server;
-using Utils = Elrolix.SmartObjects.Utils;
+using Utils = Elrolix.Utils;
 
 namespace Elrolix.SmartObjects
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
-using Elrolix.Models.Models;
 using Elrolix.Models.SmartObjects;
 using Elrolix.Models.SmartObjects.Conditions;
 using Elrolix.Server;
@@ -259,7 +258,7 @@ namespace Elrolix.SmartObjects
 
         /// <summary>
         /// A passing condition starts the event only if it is not already active; a failing one
-        /// stops it only for Hide events, so other finish types outlive their condition.
+        /// stops it only for Conditions events, so other finish types outlive their condition.
         /// </summary>
         private void OnStatusUpdated(GameEvent gameEvent, bool passed)
         {
@@ -275,7 +274,7 @@ namespace Elrolix.SmartObjects
             {
                 if (active)
                 {
-                    if (gameEvent.FinishType == EventFinishType.Hide)
+                    if (gameEvent.FinishType == EventFinishType.Conditions)
                     {
                         StopEvent(gameEvent);
                     }
@@ -602,12 +601,12 @@ namespace Elrolix.SmartObjects
             _paymentsManager.NewAnyPurchaseEvent -= callback;
         }
         
-        public void SubscribeNewPurchase(Action<UserData, Purchase, PaymentInfo, PurchaseData> callback)
+        public void SubscribeNewPurchase(Action<UserData, Data.SmartObjects.Purchase, PaymentInfo, PurchaseData> callback)
         {
             _paymentsManager.NewPurchaseEvent += callback;
         }        
         
-        public void UnsubscribeNewPurchase(Action<UserData, Purchase, PaymentInfo, PurchaseData> callback)
+        public void UnsubscribeNewPurchase(Action<UserData, Data.SmartObjects.Purchase, PaymentInfo, PurchaseData> callback)
         {
             _paymentsManager.NewPurchaseEvent -= callback;
         }

@@ -183,6 +183,26 @@ namespace Elrolix.VisualScripting
             return _nodeEnvironment.GetStorageObject(guid);
         }
 
+        public string GetScriptId()
+        {
+            return _nodeEnvironment.GetScriptId();
+        }
+
+        public string GetLauncherId()
+        {
+            return _nodeEnvironment.GetLauncherId();
+        }
+
+        public string GetParentNodeId()
+        {
+            return _nodeEnvironment.GetParentNodeId();
+        }
+
+        public void SetStorageObject(string portName, string guid, object obj)
+        {
+            _nodeEnvironment.SetStorageObject(portName, guid, obj);
+        }
+
         public bool HasAnyVariable(string variableId)
         {
             return _nodeEnvironment.HasAnyVariable(variableId);

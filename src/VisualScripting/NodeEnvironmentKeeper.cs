@@ -86,8 +86,8 @@ namespace Elrolix.VisualScripting
 		/// <summary>
 		/// The bool result tells whether an offer with that instance id was found and deactivated.
 		/// </summary>
-		bool DeactivateOffer(string instanceId, bool wasPurchased);
-		bool DeactivateOfferGroup(string instanceId, bool wasPurchased);
+		bool DeactivateOffer(string instanceId, bool wasPurchased = false);
+		bool DeactivateOfferGroup(string instanceId, bool wasPurchased = false);
 		void ForceStopEvent(GameEvent gameEvent);
 		
 		/// <summary>
@@ -101,6 +101,6 @@ namespace Elrolix.VisualScripting
 	/// <summary>
 	/// cleanUp separates a normal exit from ExitWithoutCleanUp in State.
 	/// </summary>
-	internal delegate void OnExitDelegate(PortExit exit, bool cleanUp);
+	internal delegate void OnExitDelegate(PortExit exit = null, bool cleanUp = true);
 	public delegate void OnExitDelegatePublic(string exit, Dictionary<string, object> outputs);	
 }

@@ -39,7 +39,7 @@ namespace Elrolix.VisualScripting
 
         public void FinishLogic(bool cleanUp)
         {
-            SetState(cleanUp ? State.ExitWithoutCleanUp : State.Exit);
+            SetState(cleanUp ? State.Exit : State.ExitWithoutCleanUp);
             SetDirty(false);
         }
 
@@ -69,7 +69,7 @@ namespace Elrolix.VisualScripting
         /// </summary>
         public bool IsRunning()
         {
-            return state != State.NotRun && state != State.Exit;
+            return state != State.None && state != State.Exit;
         }
 
         public void SetOutput(string portName, object value)

@@ -104,10 +104,10 @@ namespace Elrolix.VisualScripting
             {
                 // Nodes that were still running are restarted from their saved enter port with
                 // their saved state.
-                case State.InProgress:
-                case State.InProgressWithCallback:
-                // A node saved while stopping is also rerun so that it can finish its exit.
-                case State.STOPPING:
+                case State.Enter:
+                case State.WaitForInput:
+                // A node saved while running its logic is also rerun so that it can finish its exit.
+                case State.RunLogic:
                 {
                     var node = _script.GetNodeById(nodeId);
                     // A saved node that the graph no longer has is skipped.

@@ -4,9 +4,8 @@ using Elrolix.API;
 using Elrolix.API.Payments;
 using Elrolix.Analytics;
 using Elrolix.Data;
-using Elrolix.Data.LiveOps;
-using Elrolix.LiveOps.ABTests;
-using Elrolix.LiveOps.Ads;
+using static Elrolix.LiveOps.ABTests;
+using static Elrolix.LiveOps.Ads;
 using Elrolix.Models.SmartObjects.Conditions;
 using Elrolix.Server;
 using Elrolix.SmartObjects;
@@ -379,6 +378,27 @@ namespace Elrolix.Data.SmartObjects
             
             ElrolixTimer.SubscribeForDayChanged(OnDayChanged);
             EventsManager.SetGetSessionMethod(GetSessionNumber);
+            SmartStorage.SetLoadSmartObjectMethod(LoadSmartObjectByName);
+            Storage.OnResetAllProfiles = ResetProfile;
+        }
+
+        /// <summary>
+        /// Name-based loads (profile-field conditions, profile nodes of scripts) name the profile
+        /// by its type's full name without "Elrolix.Data.", as its defaults are keyed.
+        /// </summary>
+        private static void LoadSmartObjectByName(string userId, string name, string key, Action<ParentBaseData> callback)
+        {
+            if ("Elrolix.Data." + name == typeof(IxvotraProfile).FullName)
+                SmartStorage.LoadSmartObject<IxvotraProfile>(userId, key, response => callback?.Invoke(response.Data));
+        }
+
+        /// <summary>
+        /// Deletes the user's saved profile, leaving an empty one that is preferred over the cloud
+        /// copy, then runs the reload passed in (ClearAndRestartProfile).
+        /// </summary>
+        private static void ResetProfile(string userId, Action callback)
+        {
+            SmartStorage.ClearSmartObject<IxvotraProfile>(userId, response => callback?.Invoke());
         }
         
         internal static void FullCleanUp()

@@ -24,7 +24,7 @@ namespace Elrolix.Models.SmartObjects
         /// <summary>
         /// All three lookups use the same ixvotraIdScript, each under a different model type.
         /// </summary>
-        [JsonIgnore] internal ScriptNode Script => Controller.GetScriptById(ixvotraIdScript);
+        [JsonIgnore] internal ScriptNode Script => VisualScripting.Controller.GetScriptById(ixvotraIdScript);
         [JsonIgnore] internal GameOffer GameOffer => DataManager.GetModelByIxvotraId<GameOffer>(ixvotraIdScript);
         [JsonIgnore] internal GameOfferGroup GameOfferGroup => DataManager.GetModelByIxvotraId<GameOfferGroup>(ixvotraIdScript);
 

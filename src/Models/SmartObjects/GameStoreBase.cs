@@ -62,7 +62,7 @@ namespace Elrolix.Models.SmartObjects
             {
                 if(page == null) continue;
                 
-                userData.ConditionsManager.Subscribe(page.Condition, page, this);
+                userData.ConditionsManager.Subscribe(page.Condition, page, this, SmartObjects.Conditions.PassType.False);
                 page.Init(userData, this);
             }
 

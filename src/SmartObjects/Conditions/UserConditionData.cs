@@ -1,4 +1,4 @@
-using Elrolix.Data.Server;
+using Elrolix.Server;
 
 namespace Elrolix.SmartObjects.Conditions
 {
@@ -6,10 +6,10 @@ namespace Elrolix.SmartObjects.Conditions
     /// These are plain public fields with no initialization, so any of them may be null until they
     /// are set.
     /// </summary>
-    public class UserConditionData
+    internal class UserConditionData
     {
         public UserData User;
-        public Data.Server.UserSegmentsData Segments;
-        public Data.Server.UserAbTestsData TestsData;
+        public Data.SmartObjects.SegmentsInfo Segments;
+        public Data.SmartObjects.TestsInfo TestsData;
     }
 }

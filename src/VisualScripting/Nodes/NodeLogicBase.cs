@@ -150,6 +150,11 @@ namespace Elrolix.VisualScripting.Nodes
             else
                 _cachedData.Add(nodeRun, obj);
         }
+
+        protected void CacheData(INodeRun nodeRun, System.Action obj)
+        {
+            CacheData(nodeRun, (object) obj);
+        }
         
         /// <summary>
         /// One-shot read: the entry is removed, so a second call for the same run returns null.

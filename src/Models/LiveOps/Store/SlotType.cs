@@ -1,4 +1,3 @@
-using Elrolix.Data.LiveOps;
 using Elrolix.Extensions;
 
 namespace Elrolix.Models.LiveOps.Store

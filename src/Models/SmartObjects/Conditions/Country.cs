@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
-using Elrolix.LiveOps.Profile;
 
 namespace Elrolix.Models.SmartObjects.Conditions
 {

@@ -37,7 +37,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         /// <summary>
         /// Only purchases of this product trigger a refresh.
         /// </summary>
-        private void OnUpdate(UserData userData, Purchase purchase, PaymentInfo paymentInfo, PurchaseData purchaseInfo)
+        private void OnUpdate(UserData userData, Data.SmartObjects.Purchase purchase, PaymentInfo paymentInfo, PurchaseData purchaseInfo)
         {
             if (purchase.ProductId == Product.ProductId)
                 OnUpdate(userData);

@@ -3,7 +3,6 @@ using Elrolix.Models.LiveOps.Profile;
 using Elrolix.SmartObjects;
 using Newtonsoft.Json;
 using Elrolix.Data;
-using Elrolix.LiveOps.Profile;
 
 namespace Elrolix.Models.SmartObjects.Conditions
 {

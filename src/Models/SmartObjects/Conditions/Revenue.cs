@@ -1,7 +1,7 @@
 using System;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
-using Elrolix.LiveOps.Ads;
+using static Elrolix.LiveOps.Ads;
 using Elrolix.Server;
 using Elrolix.SmartObjects;
 using Newtonsoft.Json;
@@ -115,7 +115,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
             OnUpdate(userdata);
         }
 
-        private void OnUpdate(UserData userdata, Purchase purchase, PaymentInfo paymentinfo, PurchaseData purchaseinfo)
+        private void OnUpdate(UserData userdata, Data.SmartObjects.Purchase purchase, PaymentInfo paymentinfo, PurchaseData purchaseinfo)
         {
             OnUpdate(userdata);
         }

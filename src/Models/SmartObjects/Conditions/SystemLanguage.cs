@@ -1,7 +1,6 @@
 using System;
 using Elrolix.Models.Core;
 using Newtonsoft.Json;
-using Elrolix.LiveOps.Profile;
 using Elrolix.SmartObjects;
 
 namespace Elrolix.Models.SmartObjects.Conditions

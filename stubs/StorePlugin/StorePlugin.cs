@@ -1,0 +1,97 @@
+// Stand-in for the app-store payments plugin: fills DefaultSocial's hooks; purchases fail unless a test's own call pays.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using Elrolix.API;
+using Elrolix.API.Payments;
+
+namespace Elrolix.Stubs
+{
+    /// <summary>
+    /// A store with no payment method: every purchase ends "not completed" unless the test called
+    /// PayNextPurchase, whose receipt the next purchase then carries to the backend for validation
+    /// (/v2.3/payments/all/validate), which in turn answers paid only for receipts the test marked paid there.
+    /// </summary>
+    public static class StorePlugin
+    {
+        /// <summary>The SDK's own Errors.Unknown (internal to it), as DefaultSocial reports a purchase with no store.</summary>
+        private const int Unknown = -10;
+
+        private static string _nextReceipt;
+        private static readonly List<KeyValuePair<Product, string>> _bought = new List<KeyValuePair<Product, string>>();
+
+        /// <summary>The config the SDK passed to the store (Payments.SetStoreConfig).</summary>
+        public static IStoreConfig StoreConfig { get; private set; }
+
+        /// <summary>Called by the game before Controller.Init.</summary>
+        public static void Install()
+        {
+            DefaultSocial.ActionPurchaseProduct = Purchase;
+            DefaultSocial.UpdateProductsInfo = UpdateProducts;
+            DefaultSocial.GetSubscriptionsInfo = callback => callback(new List<SubscriptionInfo>());
+            DefaultSocial.RestorePurchases = Restore;
+            DefaultSocial.ActionSetStoreConfig = config => StoreConfig = config;
+        }
+
+        /// <summary>Test hook: the next purchase is paid on the store and comes with this receipt.</summary>
+        public static void PayNextPurchase(string receipt)
+        {
+            _nextReceipt = receipt;
+        }
+
+        private static void Purchase(Product product, Action<PurchaseProductResponseData> callback)
+        {
+            var receipt = _nextReceipt;
+            _nextReceipt = null;
+            if (receipt == null)
+            {
+                callback(ResponseData.GetErrorResponse<PurchaseProductResponseData>(Unknown, "purchase not completed"));
+                return;
+            }
+
+            DefaultSocial.GetInstance().ValidatePurchase(Receipt(product, receipt), response =>
+            {
+                if (response.Success)
+                    _bought.Add(new KeyValuePair<Product, string>(product, receipt));
+                callback(response);
+            });
+        }
+
+        /// <summary>The store's own listing is the product's catalogue data, priced in USD.</summary>
+        private static void UpdateProducts(Product[] products, Action<bool> callback)
+        {
+            foreach (var product in products)
+                product.Meta = new ProductMetaData
+                {
+                    LocalizedPriceString = product.Price.ToString("0.00", CultureInfo.InvariantCulture) + " USD",
+                    LocalizedTitle = product.Name,
+                    LocalizedDescription = product.Description,
+                    IsoCurrencyCode = "USD",
+                    LocalizedPrice = (decimal) product.Price
+                };
+            callback(true);
+        }
+
+        /// <summary>Hands every purchase this store completed back to the backend's restore, then to the game.</summary>
+        private static void Restore()
+        {
+            foreach (var pair in _bought.ToArray())
+                DefaultSocial.GetInstance().RestorePurchase(Receipt(pair.Key, pair.Value), response =>
+                {
+                    if (response.Success)
+                        Payments.PurchasesWasRestored(pair.Key, response);
+                });
+        }
+
+        private static Dictionary<string, object> Receipt(Product product, string receipt)
+        {
+            return new Dictionary<string, object>
+            {
+                {"receipt", receipt},
+                {"item_id", product.ProductId},
+                {"currency", "USD"},
+                {"price", product.Price}
+            };
+        }
+    }
+}
