@@ -46,6 +46,13 @@ internal static class Program
             return 1;
         }
 
+        // A game keeps running frames: events start their offers on the frames after ready.
+        for (var i = 0; i < 20; i++)
+        {
+            EngineLoop.RunFrame();
+            Thread.Sleep(15);
+        }
+
         Console.WriteLine(result.Success
             ? "ready, deploy version " + result.DeployVersion
             : $"ready with error {result.Error?.Code}: {result.Error?.Message}");
