@@ -13,29 +13,14 @@ namespace Elrolix.Data
     {
         private Dictionary<string, TV> _dict;
 
-        public int Count => _dict.Count;
-
-        public bool TryGetValue(TK key, out TV value) => _dict.TryGetValue(key.IxvotraId, out value);
-
         public void WriteToJson(JsonWriter writer, JsonSerializer serializer)
         {
             serializer.Serialize(writer, _dict);
         }
 
-        public SmartDictK()
-        {
-            _dict = new Dictionary<string, TV>();
-        }
-
         public SmartDictK(Dictionary<string, TV> dict)
         {
-            if (dict == null)
-            {
-                _dict = new Dictionary<string, TV>();
-                return;
-            }
-
-            _dict = dict;
+            _dict = dict ?? new Dictionary<string, TV>();
             foreach (var kv in _dict)
                 SubscribeForElement(kv.Value);
         }
