@@ -13,7 +13,8 @@ namespace Elrolix
         {
             _appConfig = config;
             // Only the Error level is subscribed, and the handler checks the level again before
-            // sending.
+            // sending. Removed first, so an Init after CleanUp does not report each error twice.
+            IxvotraLogger.UnsubscribeFromLogs(IxvotraLogger.Level.Error, CriticalLogsCaught);
             IxvotraLogger.SubscribeForLogs(IxvotraLogger.Level.Error, CriticalLogsCaught);
         }
 

@@ -194,10 +194,15 @@ namespace Elrolix.Analytics
 		private static bool _lastSavedEmptyList;
 		private static string _sessionGuid;
 
+		/// <summary>
+		/// Runs on every Controller.Init, right after ElrolixTimer.Init has made its timers afresh,
+		/// so the 10-second send timer is subscribed here each time.
+		/// </summary>
 		public static void Init(BaseAppConfig appConfig)
 		{
 			_appConfig = appConfig;
 			_sessionGuid = Guid.NewGuid().ToString();
+			ElrolixTimer.SubscribeForTimer(EVENTS_UPDATE_TIME, Update);
 		}
 
 		public static void SetGetSessionMethod(Func<int> method)
@@ -206,13 +211,10 @@ namespace Elrolix.Analytics
 		}
 
 		/// <summary>
-		/// Runs on first use of the type: starts a 10-second timer and restores the cached queue
-		/// before any event is added.
+		/// Runs on first use of the type: restores the cached queue before any event is added.
 		/// </summary>
 		static EventsManager()
 		{
-			ElrolixTimer.SubscribeForTimer(EVENTS_UPDATE_TIME, Update);
-
 			var importantInfo = LoadCache();
 			_importantInfos = new List<ImportantInfo>
 			{

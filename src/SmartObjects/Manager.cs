@@ -239,7 +239,9 @@ namespace Elrolix.SmartObjects
         private void SubscribeForEvents()
         {
             RemoveEventsThatEndedDuringOffline();
-            _userData.ConditionalTemplatesManager.Subscribe<GameEvent>(OnStatusUpdated);
+            // On a Reset the profile is already loaded: the events whose conditions pass now start
+            // again. At load the conditions are still to be evaluated and report themselves.
+            _userData.ConditionalTemplatesManager.Subscribe<GameEvent>(OnStatusUpdated, _userData.IsLoaded);
             ElrolixTimer.SubscribeForTimer(CHECK_OFFERS_PERIOD, CleanUpEndedOffersAndDurationEvents);
             
             CleanUpEndedOffersAndDurationEvents();            
@@ -538,10 +540,11 @@ namespace Elrolix.SmartObjects
         public void ForceStopEvent(GameEvent gameEvent)
         {
             StopEvent(gameEvent);
-            // After stopping, the condition is forced to false so the event does not restart at
-            // once while its condition still passes.
+            // After stopping, the remembered result is set to True so the event does not restart
+            // at once while its condition still passes; it starts again only after the condition
+            // has failed and then passes anew.
             _userData.ConditionsManager.ForceUpdateStatus(gameEvent.Condition, gameEvent, 
-                    Models.SmartObjects.Conditions.PassType.False);
+                    Models.SmartObjects.Conditions.PassType.True);
         }
 
         private void StopEvent(GameEvent gameEvent)

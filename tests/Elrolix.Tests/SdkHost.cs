@@ -63,6 +63,17 @@ namespace Elrolix.Tests
             return result;
         }
 
+        /// <summary>Starts the SDK again against the same server, in the given data folder (a fresh one when null).</summary>
+        public void Restart(string dataDir = null)
+        {
+            Controller.CleanUp();
+            EngineLoop.Reset();
+            Application.persistentDataPath = dataDir ?? Directory.CreateTempSubdirectory("elrolix-test-").FullName;
+            Ready = null;
+            Controller.Init(Config);
+            RunUntil(() => Ready != null, 60);
+        }
+
         public void Dispose()
         {
             Controller.CleanUp();

@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace Elrolix.Tests
@@ -24,6 +28,77 @@ namespace Elrolix.Tests
 
             Assert.False(host.Ready.Success);
             Assert.Contains(Controller.GetErrors(), e => e.Type == Controller.PreparationType.Storage);
+        }
+
+        [Fact]
+        public void AfterCleanUpInitRunsAgainReportingItsStepsAndDropsTheEarlierError()
+        {
+            var steps = new List<ElrolixInitStatus>();
+            using (var failed = new SdkHost(cfg => cfg.OnInitProgress = p => steps.Add(p.Status), serverUp: false))
+            {
+                Assert.False(failed.Ready.Success);
+                Assert.Equal(Errors.Unknown, failed.Ready.Error.Code);
+                Assert.Equal(new[] {ElrolixInitStatus.DictionariesReady, ElrolixInitStatus.Finished}, steps);
+            }
+            Assert.False(Controller.IsInitialized);
+
+            steps.Clear();
+            using var host = new SdkHost(cfg => cfg.OnInitProgress = p => steps.Add(p.Status));
+
+            Assert.True(Controller.IsInitialized);
+            Assert.True(host.Ready.Success, host.Ready.Error?.Message);
+            Assert.Equal(new[] {ElrolixInitStatus.DictionariesReady, ElrolixInitStatus.Finished}, steps);
+            Assert.Empty(Controller.GetErrors());
+        }
+
+        [Fact]
+        public void AConfigWithoutGameIdOrPublicKeyIsRefusedThroughTheReadyCallback()
+        {
+            using (var host = new SdkHost(cfg => cfg.ApiGameId = ""))
+            {
+                Assert.False(host.Ready.Success);
+                Assert.Equal(Errors.Unknown, host.Ready.Error.Code);
+                Assert.Equal("Please provide Game Id in Config", host.Ready.Error.Message);
+            }
+
+            using (var host = new SdkHost(cfg => cfg.PublicKey = null))
+            {
+                Assert.False(host.Ready.Success);
+                Assert.Equal("Please provide Game Public Key in Config", host.Ready.Error.Message);
+            }
+        }
+
+        [Fact]
+        public void ACdnThatDoesNotAnswerEndsTheLaunchAtTheTimeLimit()
+        {
+            // A CDN that takes the connection and never answers.
+            var silent = new TcpListener(IPAddress.Loopback, 0);
+            silent.Start();
+            try
+            {
+                var url = $"http://127.0.0.1:{((IPEndPoint) silent.LocalEndpoint).Port}/";
+                var watch = Stopwatch.StartNew();
+                using var host = new SdkHost(cfg =>
+                {
+                    for (var i = 0; i < Constants.GeneralConstants.CDN_URLS.Length; i++)
+                        Constants.GeneralConstants.CDN_URLS[i] = url;
+                    cfg.LaunchTimeLimit = 1;
+                    cfg.PreInit = PreInitType.LoadStaticData;
+                });
+
+                Assert.True(watch.Elapsed.TotalSeconds < 8, "the launch waited for the CDN");
+                Assert.False(host.Ready.Success);
+                var error = Controller.GetErrors().Single(e => e.Type == Controller.PreparationType.Storage).Error;
+                Assert.Equal(-2, error.Code);
+                Assert.Equal("Time limit launch", error.Message);
+                // Updates and pre-init are switched off under a time limit.
+                Assert.Equal(UpdateType.None, host.Config.UpdateType);
+                Assert.Equal(PreInitType.None, host.Config.PreInit);
+            }
+            finally
+            {
+                silent.Stop();
+            }
         }
     }
 }

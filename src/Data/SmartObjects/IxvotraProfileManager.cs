@@ -413,7 +413,10 @@ namespace Elrolix.Data.SmartObjects
             UnityHandler.RemoveOnPauseListener(OnPause);
             ElrolixTimer.UnsubscribeFromDayChanged(OnDayChanged);
             EventsManager.SetGetSessionMethod(null);
+            InternalEvents.Auth.UserAuthorizedEvent -= OnUserAuthorizedEvent;
         }
+
+        private static void OnUserAuthorizedEvent(string userid, Constants.AuthStatus status) => OnUserAuthorized(userid, status);
 
         private static void Authorize(
             bool dontCheckToken,
@@ -466,7 +469,7 @@ namespace Elrolix.Data.SmartObjects
                             // The handler is added only after the callback returns without
                             // throwing. If the callback throws, later sign-in changes never reach
                             // OnUserAuthorized.
-                            InternalEvents.Auth.UserAuthorizedEvent += (userid, status) => OnUserAuthorized(userid, status);
+                            InternalEvents.Auth.UserAuthorizedEvent += OnUserAuthorizedEvent;
                         }
                         catch (Exception e)
                         {
