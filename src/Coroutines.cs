@@ -19,7 +19,7 @@ namespace Elrolix
         private static IEnumerator RunAndComplete(IEnumerator routine, Action onComplete)
         {
             yield return routine;
-            onComplete?.Invoke();
+            onComplete();
         }
     }
 }

@@ -24,8 +24,15 @@ namespace Elrolix
 
         private static Dictionary<string, BaseModel> _models = new Dictionary<string, BaseModel>();
         private static Dictionary<string, BaseModel[]> _modelsByTemplate = new Dictionary<string, BaseModel[]>();
-        private static Type[] _modelTypes;
         private static string _userContextId;
+
+        /// <summary>
+        /// The concrete model classes of this assembly; all of them live under Elrolix.Models.
+        /// </summary>
+        private static readonly Type[] _modelTypes = typeof(BaseModel).Assembly.GetTypes()
+            .Where(type => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters &&
+                           type != typeof(BaseModel) && typeof(BaseModel).IsAssignableFrom(type))
+            .ToArray();
 
         public static CoreData Core { get; } = new CoreData();
         internal static LiveOpsData LiveOps { get; } = new LiveOpsData();
@@ -45,8 +52,7 @@ namespace Elrolix
 
         private static string GetClassName(Type type)
         {
-            var name = type.FullName;
-            return name.StartsWith(MODELS_NAMESPACE) ? name.Substring(MODELS_NAMESPACE.Length) : name;
+            return type.FullName.Substring(MODELS_NAMESPACE.Length);
         }
 
         /// <summary>
@@ -61,14 +67,10 @@ namespace Elrolix
         }
 
         /// <summary>
-        /// One entry per id, null where the id does not resolve. A null id list gives an empty
-        /// array.
+        /// One entry per id, null where the id does not resolve.
         /// </summary>
         public static T[] GetModelsByIxvotraId<T>(string[] ixvotraIds) where T : BaseModel
         {
-            if (ixvotraIds == null)
-                return Array.Empty<T>();
-
             var models = new T[ixvotraIds.Length];
             for (var i = 0; i < ixvotraIds.Length; i++)
                 models[i] = GetModelByIxvotraId<T>(ixvotraIds[i]);
@@ -87,15 +89,10 @@ namespace Elrolix
         /// <summary>
         /// Copies the model with sourceIxvotraId and keeps the copy under newIxvotraId, replacing
         /// any earlier model with that id, so a reference changed to the new id finds the copy.
-        /// Null when the source does not resolve.
         /// </summary>
         public static T CreateClone<T>(string sourceIxvotraId, string newIxvotraId) where T : BaseModel
         {
-            var source = GetModelByIxvotraId<BaseModel>(sourceIxvotraId);
-            if (source == null)
-                return null;
-
-            var clone = source.CloneModel();
+            var clone = GetModelByIxvotraId<BaseModel>(sourceIxvotraId).CloneModel();
             clone.IxvotraId = newIxvotraId;
             _models[newIxvotraId] = clone;
             return clone as T;
@@ -151,7 +148,7 @@ namespace Elrolix
             var models = new Dictionary<string, BaseModel>();
             var modelsByTemplate = new Dictionary<string, BaseModel[]>();
 
-            foreach (var type in GetModelTypes())
+            foreach (var type in _modelTypes)
             {
                 var template = GetClassName(type);
                 var raw = Storage.GetRawDictionary(template);
@@ -164,9 +161,6 @@ namespace Elrolix
                     var array = (System.Collections.IList) JsonConvert.DeserializeObject(raw, typeof(List<>).MakeGenericType(type));
                     foreach (BaseModel document in array)
                     {
-                        if (models.ContainsKey(document.IxvotraId))
-                            IxvotraLogger.Warning($"[DataManager] ixvotraId {document.IxvotraId} is used twice, the one in {template} is kept");
-
                         models[document.IxvotraId] = document;
                         documents.Add(document);
                     }
@@ -181,7 +175,6 @@ namespace Elrolix
 
             _models = models;
             _modelsByTemplate = modelsByTemplate;
-            EntitiesManager.Clear();
 
             Core.Languages = GetDocuments<Language>();
             LiveOps.DailyBonuses = GetDocuments<DailyBonus>();
@@ -202,7 +195,7 @@ namespace Elrolix
             ConditionalTemplatesManager.InitModels();
 
             var register = typeof(ConditionalTemplatesManager).GetMethod(nameof(ConditionalTemplatesManager.RegisterDocuments));
-            foreach (var type in GetModelTypes())
+            foreach (var type in _modelTypes)
             {
                 if (!typeof(ConditionalTemplate).IsAssignableFrom(type) ||
                     !_modelsByTemplate.TryGetValue(GetClassName(type), out var documents))
@@ -218,17 +211,6 @@ namespace Elrolix
             return _modelsByTemplate.TryGetValue(GetClassName<T>(), out var documents)
                 ? documents.Cast<T>().ToList()
                 : new List<T>();
-        }
-
-        /// <summary>
-        /// The concrete model classes of this assembly, found once.
-        /// </summary>
-        private static Type[] GetModelTypes()
-        {
-            return _modelTypes ??= typeof(BaseModel).Assembly.GetTypes()
-                .Where(type => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters &&
-                               type != typeof(BaseModel) && typeof(BaseModel).IsAssignableFrom(type))
-                .ToArray();
         }
 
         public class CoreData

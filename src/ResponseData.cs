@@ -11,24 +11,10 @@ namespace Elrolix
     public class ResponseData
     {
         [JsonProperty("success")]
-        private bool success;
+        public bool Success { get; set; }
 
         [JsonIgnore]
-        private Error error;
-
-        [JsonIgnore]
-        public bool Success
-        {
-            get => success;
-            set => success = value;
-        }
-
-        [JsonIgnore]
-        public Error Error
-        {
-            get => error;
-            set => error = value;
-        }
+        public Error Error { get; set; }
 
         public static T GetSuccessResponse<T>() where T : ResponseData, new()
         {

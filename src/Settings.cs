@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
@@ -8,8 +7,7 @@ namespace Elrolix
 {
     /// <summary>
     /// Keeps the access token, refresh token and user id per game id and environment across runs,
-    /// in one JSON file under persistentDataPath. Reads come from memory; every change rewrites the
-    /// file.
+    /// in one JSON file under persistentDataPath.
     /// </summary>
     internal static class Settings
     {
@@ -22,19 +20,17 @@ namespace Elrolix
             public string UserId;
         }
 
-        private static Dictionary<string, Tokens> _tokens;
-        private static string _loadedPath;
-
         public static void SetAccessTokenAndUserId(string gameId, Constants.Environment environment, string token,
             string userId, string refreshToken)
         {
-            GetAll()[GetKey(gameId, environment)] = new Tokens
+            var all = Load();
+            all[GetKey(gameId, environment)] = new Tokens
             {
                 AccessToken = token,
                 RefreshToken = refreshToken,
                 UserId = userId,
             };
-            Save();
+            Save(all);
         }
 
         /// <summary>
@@ -42,8 +38,9 @@ namespace Elrolix
         /// </summary>
         public static void ClearTokens(string gameId, Constants.Environment environment)
         {
-            if (GetAll().Remove(GetKey(gameId, environment)))
-                Save();
+            var all = Load();
+            if (all.Remove(GetKey(gameId, environment)))
+                Save(all);
         }
 
         public static string GetAccessToken(string gameId, Constants.Environment environment)
@@ -73,7 +70,7 @@ namespace Elrolix
 
         private static Tokens Get(string gameId, Constants.Environment environment)
         {
-            GetAll().TryGetValue(GetKey(gameId, environment), out var tokens);
+            Load().TryGetValue(GetKey(gameId, environment), out var tokens);
             return tokens;
         }
 
@@ -82,40 +79,19 @@ namespace Elrolix
             return Application.persistentDataPath + FILE;
         }
 
-        /// <summary>
-        /// Reads the file once per data folder; an unreadable file is logged and treated as empty.
-        /// </summary>
-        private static Dictionary<string, Tokens> GetAll()
+        private static Dictionary<string, Tokens> Load()
         {
             var path = GetPath();
-            if (_tokens != null && _loadedPath == path)
-                return _tokens;
-
-            _tokens = null;
-            _loadedPath = path;
-            if (File.Exists(path))
-            {
-                try
-                {
-                    _tokens = JsonConvert.DeserializeObject<Dictionary<string, Tokens>>(File.ReadAllText(path));
-                }
-                catch (Exception e)
-                {
-                    IxvotraLogger.Critical("Settings load failed " + e.Message);
-                }
-            }
-
-            if (_tokens == null)
-                _tokens = new Dictionary<string, Tokens>();
-
-            return _tokens;
+            return File.Exists(path)
+                ? JsonConvert.DeserializeObject<Dictionary<string, Tokens>>(File.ReadAllText(path))
+                : new Dictionary<string, Tokens>();
         }
 
-        private static void Save()
+        private static void Save(Dictionary<string, Tokens> all)
         {
             var path = GetPath();
             UnityUtils.CheckAndCreateDirectoryForFile(path);
-            File.WriteAllText(path, JsonConvert.SerializeObject(_tokens));
+            File.WriteAllText(path, JsonConvert.SerializeObject(all));
         }
     }
 }

@@ -133,14 +133,14 @@ namespace Elrolix
         {
             yield return new WaitForSeconds(seconds);
             if (Finish(task))
-                callback?.Invoke();
+                callback();
         }
 
         private static IEnumerator WaitOneFrameRoutine(Action callback, CancellationTokenSource task)
         {
             yield return null;
             if (Finish(task))
-                callback?.Invoke();
+                callback();
         }
 
         private static IEnumerator PeriodicRoutine(float delay, float period, Action<float> callback,
@@ -153,7 +153,7 @@ namespace Elrolix
             while (!task.IsCancellationRequested)
             {
                 var now = Time.time;
-                callback?.Invoke(now - lastTime);
+                callback(now - lastTime);
                 lastTime = now;
                 yield return new WaitForSeconds(period);
             }

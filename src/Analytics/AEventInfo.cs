@@ -16,11 +16,6 @@ namespace Elrolix.Analytics
         [JsonProperty("params")]
         public Dictionary<string, object> Params { get; private set; }
 
-        [JsonConstructor]
-        private AEventInfo()
-        {
-        }
-
         public AEventInfo(string name, Dictionary<string, object> prms = null)
         {
             Name = name;

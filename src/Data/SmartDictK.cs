@@ -20,9 +20,7 @@ namespace Elrolix.Data
 
         public SmartDictK(Dictionary<string, TV> dict)
         {
-            _dict = dict ?? new Dictionary<string, TV>();
-            foreach (var kv in _dict)
-                SubscribeForElement(kv.Value);
+            _dict = dict;
         }
     }
 }

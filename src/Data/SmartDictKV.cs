@@ -20,7 +20,7 @@ namespace Elrolix.Data
 
         public SmartDictKV(Dictionary<string, string> dict)
         {
-            _dict = dict ?? new Dictionary<string, string>();
+            _dict = dict;
         }
     }
 }

@@ -64,7 +64,7 @@ namespace Elrolix.Server
 
             public void ConditionPassed(object data)
             {
-                if (!_preload || _lifeTime.Content == null)
+                if (!_preload)
                     return;
 
                 foreach (var obj in _lifeTime.Content)
@@ -73,7 +73,7 @@ namespace Elrolix.Server
 
             public void ConditionFailed(object data)
             {
-                if (_preload || _lifeTime.Content == null)
+                if (_preload)
                     return;
 
                 foreach (var obj in _lifeTime.Content)

@@ -377,7 +377,7 @@ namespace Elrolix.SmartObjects
                 Price = product.Meta != null ? (float) product.Meta.LocalizedPrice : product.Price,
                 ProductId = response.ProductId,
                 Receipt = response.Receipt,
-                OrderId = response.Data?.OrderId
+                OrderId = response.Data.OrderId
             };
         }
 

@@ -20,17 +20,15 @@ namespace Elrolix.Stubs
         private static string _nextReceipt;
         private static readonly List<KeyValuePair<Product, string>> _bought = new List<KeyValuePair<Product, string>>();
 
-        /// <summary>The config the SDK passed to the store (Payments.SetStoreConfig).</summary>
-        public static IStoreConfig StoreConfig { get; private set; }
-
-        /// <summary>Called by the game before Controller.Init.</summary>
+        /// <summary>Called by the game before Controller.Init; the store starts with nothing paid or bought.</summary>
         public static void Install()
         {
+            _nextReceipt = null;
+            _bought.Clear();
             DefaultSocial.ActionPurchaseProduct = Purchase;
             DefaultSocial.UpdateProductsInfo = UpdateProducts;
             DefaultSocial.GetSubscriptionsInfo = callback => callback(new List<SubscriptionInfo>());
             DefaultSocial.RestorePurchases = Restore;
-            DefaultSocial.ActionSetStoreConfig = config => StoreConfig = config;
         }
 
         /// <summary>Test hook: the next purchase is paid on the store and comes with this receipt.</summary>

@@ -19,7 +19,6 @@ namespace UnityEngine
         private static readonly object Gate = new object();
         private static readonly List<GameObject> GameObjects = new List<GameObject>();
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
-        private static readonly Dictionary<(Type, string), MethodInfo> Methods = new Dictionary<(Type, string), MethodInfo>();
         private static readonly FrameContext Context = new FrameContext();
         private static int _frame;
 
@@ -139,7 +138,7 @@ namespace UnityEngine
         /// <summary>Calls the behaviour's own method of that name, if it has one; exceptions are logged.</summary>
         internal static void Call(MonoBehaviour behaviour, string name, params object[] args)
         {
-            var method = FindMethod(behaviour.GetType(), name);
+            var method = behaviour.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
             if (method == null || method.GetParameters().Length != args.Length)
                 return;
             try
@@ -149,20 +148,6 @@ namespace UnityEngine
             catch (TargetInvocationException e)
             {
                 LogException(e.InnerException);
-            }
-        }
-
-        private static MethodInfo FindMethod(Type type, string name)
-        {
-            lock (Gate)
-            {
-                if (Methods.TryGetValue((type, name), out var found))
-                    return found;
-                MethodInfo method = null;
-                for (var t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    method = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                Methods[(type, name)] = method;
-                return method;
             }
         }
 
@@ -233,7 +218,7 @@ namespace UnityEngine
 
     /// <summary>
     /// A running routine. A yielded nested IEnumerator runs to its end first; null (or any other
-    /// value) waits one frame; WaitForSeconds, AsyncOperation and Coroutine wait until they are over.
+    /// value) waits one frame; WaitForSeconds and AsyncOperation wait until they are over.
     /// </summary>
     public sealed class Coroutine : YieldInstruction
     {
@@ -256,8 +241,6 @@ namespace UnityEngine
             if (Time.realtimeSinceStartup < _resumeAt)
                 return true;
             if (_waitFor is AsyncOperation operation && !operation.Done)
-                return true;
-            if (_waitFor is Coroutine coroutine && !coroutine.finished)
                 return true;
             _waitFor = null;
 

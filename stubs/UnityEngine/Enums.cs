@@ -1,4 +1,4 @@
-// Stand-in for the game engine: the engine enums the SDK uses (numbers as in the engine).
+// Stand-in for the game engine: the engine enums the SDK uses (RuntimePlatform numbered as the SDK sends them).
 namespace UnityEngine
 {
     public enum RuntimePlatform
@@ -63,16 +63,16 @@ namespace UnityEngine
 
     public enum TextureFormat
     {
-        RGBA32 = 4
+        RGBA32
     }
 
     public enum TextureWrapMode
     {
-        Clamp = 1
+        Clamp
     }
 
     public enum SpriteMeshType
     {
-        FullRect = 0
+        FullRect
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for the game engine: its math, colour and vector value types.
-using System.Collections.Generic;
 using System.Globalization;
 
 namespace UnityEngine
@@ -21,7 +20,7 @@ namespace UnityEngine
     {
         private static readonly System.Random Source = new System.Random();
 
-        /// <summary>A float between min and max, both included.</summary>
+        /// <summary>A float from min up to max.</summary>
         public static float Range(float minInclusive, float maxInclusive)
         {
             lock (Source)
@@ -79,30 +78,15 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        private static readonly Dictionary<string, string> Names = new Dictionary<string, string>
-        {
-            {"red", "#FF0000"}, {"cyan", "#00FFFF"}, {"blue", "#0000FF"}, {"darkblue", "#0000A0"},
-            {"lightblue", "#ADD8E6"}, {"purple", "#800080"}, {"yellow", "#FFFF00"}, {"lime", "#00FF00"},
-            {"fuchsia", "#FF00FF"}, {"white", "#FFFFFF"}, {"silver", "#C0C0C0"}, {"grey", "#808080"},
-            {"black", "#000000"}, {"orange", "#FFA500"}, {"brown", "#A52A2A"}, {"maroon", "#800000"},
-            {"green", "#008000"}, {"olive", "#808000"}, {"navy", "#000080"}, {"teal", "#008080"},
-            {"aqua", "#00FFFF"}, {"magenta", "#FF00FF"}
-        };
-
         /// <summary>
-        /// Reads "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" (alpha defaults to opaque) or a colour
-        /// name; anything else gives false and clear black.
+        /// Reads "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA" (alpha defaults to opaque); anything else
+        /// gives false and clear black.
         /// </summary>
         public static bool TryParseHtmlString(string htmlString, out Color color)
         {
             color = default;
-            if (string.IsNullOrEmpty(htmlString))
+            if (string.IsNullOrEmpty(htmlString) || htmlString[0] != '#')
                 return false;
-            if (htmlString[0] != '#')
-            {
-                if (!Names.TryGetValue(htmlString.ToLowerInvariant(), out htmlString))
-                    return false;
-            }
 
             var hex = htmlString.Substring(1);
             if (hex.Length == 3 || hex.Length == 4)
@@ -192,19 +176,11 @@ namespace UnityEngine
         public static Vector4 zero => new Vector4(0f, 0f, 0f, 0f);
     }
 
+    /// <summary>Only passed to Sprite.Create, which keeps the whole texture, so it holds nothing.</summary>
     public struct Rect
     {
-        internal readonly float x;
-        internal readonly float y;
-        internal readonly float width;
-        internal readonly float height;
-
         public Rect(float x, float y, float width, float height)
         {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
         }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for the game engine: its web requests, done as real HTTP through one shared HttpClient.
 using System;
-using System.IO;
-using System.Net;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -24,28 +23,19 @@ namespace UnityEngine.Networking
             ProtocolError
         }
 
-        private static readonly HttpClient Client = new HttpClient(new HttpClientHandler
-        {
-            AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
-        })
-        {
-            Timeout = System.Threading.Timeout.InfiniteTimeSpan
-        };
+        private static readonly HttpClient Client = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
         private readonly string _url;
         private readonly string _method;
-        private readonly HttpRequestMessage _message;
+        private readonly Dictionary<string, string> _headers = new Dictionary<string, string>();
         private readonly CancellationTokenSource _cancel = new CancellationTokenSource();
         private volatile bool _isDone;
         private bool _aborted;
-        private long _received;
-        private long _expected = -1;
 
         public UnityWebRequest(string url, string method)
         {
             _url = url;
             _method = method;
-            _message = new HttpRequestMessage(new HttpMethod(method), url);
         }
 
         public static UnityWebRequest Get(string uri)
@@ -79,52 +69,18 @@ namespace UnityEngine.Networking
 
         public Result result { get; private set; } = Result.InProgress;
 
-        /// <summary>1 when done; otherwise the share of the body received, 0 while its length is unknown.</summary>
-        public float downloadProgress
-        {
-            get
-            {
-                if (_isDone)
-                    return 1f;
-                var expected = Interlocked.Read(ref _expected);
-                return expected > 0 ? (float)Interlocked.Read(ref _received) / expected : 0f;
-            }
-        }
+        /// <summary>0 while the request runs, 1 once it is done.</summary>
+        public float downloadProgress => _isDone ? 1f : 0f;
 
-        /// <summary>Request headers; Content-* headers go with the body.</summary>
         public void SetRequestHeader(string name, string value)
         {
-            if (name.StartsWith("Content-", StringComparison.OrdinalIgnoreCase))
-            {
-                if (_message.Content == null)
-                    _message.Content = new ByteArrayContent(new byte[0]);
-                _message.Content.Headers.Remove(name);
-                _message.Content.Headers.TryAddWithoutValidation(name, value);
-            }
-            else
-            {
-                _message.Headers.Remove(name);
-                _message.Headers.TryAddWithoutValidation(name, value);
-            }
+            _headers[name] = value;
         }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            if (uploadHandler != null)
-            {
-                var content = new ByteArrayContent(uploadHandler.data);
-                if (_message.Content != null)
-                {
-                    foreach (var header in _message.Content.Headers)
-                        content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-                }
-                if (content.Headers.ContentType == null)
-                    content.Headers.TryAddWithoutValidation("Content-Type", "application/octet-stream");
-                _message.Content = content;
-            }
             if (timeout > 0)
                 _cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
-
             Task.Run(Send);
             return new UnityWebRequestAsyncOperation(this);
         }
@@ -133,31 +89,28 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using (var response = await Client.SendAsync(_message, HttpCompletionOption.ResponseHeadersRead, _cancel.Token))
+                using (var message = new HttpRequestMessage(new HttpMethod(_method), _url))
                 {
-                    responseCode = (long)response.StatusCode;
-                    Interlocked.Exchange(ref _expected, response.Content.Headers.ContentLength ?? -1);
-                    var body = new MemoryStream();
-                    using (var stream = await response.Content.ReadAsStreamAsync())
-                    {
-                        var buffer = new byte[16384];
-                        int read;
-                        while ((read = await stream.ReadAsync(buffer, 0, buffer.Length, _cancel.Token)) > 0)
-                        {
-                            body.Write(buffer, 0, read);
-                            Interlocked.Add(ref _received, read);
-                        }
-                    }
-                    downloadHandler?.Receive(body.ToArray());
+                    if (uploadHandler != null)
+                        message.Content = new ByteArrayContent(uploadHandler.data);
+                    // Content-* headers go with the body.
+                    foreach (var header in _headers)
+                        if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value))
+                            message.Content?.Headers.TryAddWithoutValidation(header.Key, header.Value);
 
-                    if (responseCode >= 400)
+                    using (var response = await Client.SendAsync(message, _cancel.Token))
                     {
-                        error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
-                        result = Result.ProtocolError;
-                    }
-                    else
-                    {
-                        result = Result.Success;
+                        responseCode = (long)response.StatusCode;
+                        downloadHandler?.Receive(await response.Content.ReadAsByteArrayAsync());
+                        if (responseCode >= 400)
+                        {
+                            error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                            result = Result.ProtocolError;
+                        }
+                        else
+                        {
+                            result = Result.Success;
+                        }
                     }
                 }
             }
@@ -188,7 +141,6 @@ namespace UnityEngine.Networking
         {
             if (!_isDone)
                 Abort();
-            _message.Dispose();
         }
     }
 

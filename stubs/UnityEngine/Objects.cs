@@ -36,12 +36,10 @@ namespace UnityEngine
 
     public class GameObject : Object
     {
-        internal readonly string name;
         internal readonly List<Component> components = new List<Component>();
 
         public GameObject(string name)
         {
-            this.name = name;
             EngineLoop.Add(this);
         }
 
@@ -54,11 +52,6 @@ namespace UnityEngine
             if (component is MonoBehaviour behaviour)
                 EngineLoop.Call(behaviour, "Awake");
             return component;
-        }
-
-        public override string ToString()
-        {
-            return name;
         }
     }
 

@@ -20,8 +20,8 @@ namespace Elrolix.Data.SmartObjects
         {
             var res = new AbTestInfo
             {
-                ixvotraIdTest = test?.IxvotraId,
-                ixvotraIdVariant = variant?.IxvotraId
+                ixvotraIdTest = test.IxvotraId,
+                ixvotraIdVariant = variant.IxvotraId
             };
             res.Init();
             return res;

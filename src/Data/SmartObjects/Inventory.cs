@@ -38,14 +38,14 @@ namespace Elrolix.Data.SmartObjects
 
         public bool CanAcceptItem(Item item)
         {
-            return item != null && (item.Type & type) != 0;
+            return (item.Type & type) != 0;
         }
 
         public int GetTotalAmountOfItems(Item item)
         {
             var result = 0;
             foreach (var slot in slots)
-                if (slot.ItemId == item?.IxvotraId)
+                if (slot.ItemId == item.IxvotraId)
                     result += slot.Amount;
             return result;
         }
@@ -96,7 +96,7 @@ namespace Elrolix.Data.SmartObjects
             for (var i = slots.Count - 1; i >= 0 && amount > 0; i--)
             {
                 var slot = slots[i];
-                if (slot.ItemId != item?.IxvotraId || slot.Amount <= 0)
+                if (slot.ItemId != item.IxvotraId || slot.Amount <= 0)
                     continue;
 
                 var removed = Math.Min(amount, slot.Amount);

@@ -68,11 +68,11 @@ namespace Elrolix.Data.SmartObjects
         /// </summary>
         protected static T Instantiate<T>(int session) where T : OfferBase, new()
         {
-            OfferBase data = new T();
+            var data = new T();
             data.instanceId = Guid.NewGuid().ToString();
             data.startTime = (int) IxvotraTime.GetServerTime();
             data.session = session;
-            return (T) data;
+            return data;
         }
 
         protected override void AddAllParamsToCache(string path, IInternalStorageCache cache)

@@ -106,7 +106,6 @@ namespace Elrolix.Data.SmartObjects
             TotalSpend += purchase.PriceUSD;
             if (purchase.PriceUSD > MaxPayment)
                 MaxPayment = purchase.PriceUSD;
-            UpdateComfortablePayment();
         }
 
         internal void AddSoftPurchase(SoftPurchase purchase)
@@ -218,7 +217,7 @@ namespace Elrolix.Data.SmartObjects
         {
             // An unknown template gives null models, as NodeFindModel expects.
             var models = DataManager.GetModelsByTemplate(DataManager.GetClassName<GameConfig>());
-            var check = models != null && models.Length > 0 ? (models[0] as GameConfig)?.ComfortPay : null;
+            var check = models != null && models.Length > 0 ? ((GameConfig) models[0]).ComfortPay : null;
             if (check == null)
                 return;
 

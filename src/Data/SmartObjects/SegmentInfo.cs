@@ -42,7 +42,7 @@ namespace Elrolix.Data.SmartObjects
 
         internal static SegmentInfo Instantiate(SegmentOption segmentOption)
         {
-            var res = new SegmentInfo {ixvotraIdSegment = segmentOption?.IxvotraId};
+            var res = new SegmentInfo {ixvotraIdSegment = segmentOption.IxvotraId};
             res.Init();
             return res;
         }

@@ -62,8 +62,7 @@ namespace Elrolix.Models.SmartObjects
         /// </summary>
         internal void GetDynamicReward(Server.UserData userData, Action<Reward> callback)
         {
-            var storeItem = OverridesManager.ValidateModel(userData.EnvId, this) as StoreItem;
-            callback?.Invoke(storeItem?.Reward);
+            callback(((StoreItem) OverridesManager.ValidateModel(userData.EnvId, this)).Reward);
         }
 
         /// <summary>
