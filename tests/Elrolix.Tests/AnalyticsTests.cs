@@ -67,7 +67,8 @@ namespace Elrolix.Tests
                 AwaitNextBatchFromTheTimer(host, clock);
 
             var events = Events(host).ToList();
-            var sessionStart = events.Last(e => (string) e["name"] == "Global.SessionStart");
+            // A queue opened for the signed-in user starts with a session start of its own, with no parameters.
+            var sessionStart = events.Last(e => (string) e["name"] == "Global.SessionStart" && e["params"] != null);
             Assert.Equal("en", (string) sessionStart["params"]["Local"]);
             var levelUp = events.Single(e => (string) e["name"] == "level_up");
             Assert.Equal(3, (int) levelUp["params"]["level"]);
