@@ -49,9 +49,6 @@ namespace Elrolix
 
         public static void Init(AppConfig config)
         {
-            // Set before validation, so IsInitialized is true even when the config is rejected and
-            // the method returns early.
-            _initialized = true;
             try
             {
                 var configError = ValidateConfig(config);
@@ -63,6 +60,7 @@ namespace Elrolix
                     return;
                 }
 
+                _initialized = true;
                 InitServices(config);
                 InitStorage(config);
             }

@@ -98,10 +98,14 @@ namespace Elrolix
         }
 
         /// <summary>
-        /// Stops every task still pending. Coroutines started through Coroutines keep running.
+        /// Stops every task still pending and every coroutine started through Coroutines: their
+        /// host goes, and the next task makes a new one.
         /// </summary>
         public static void StopAllTasks()
         {
+            if (_host)
+                Object.Destroy(_host);
+            _host = null;
             // Copied first: a cancelled Delay resumes its awaiting code at once, and that code may
             // start new tasks.
             var tasks = _running.ToArray();

@@ -104,6 +104,11 @@ namespace Elrolix.Data
             // This drops all per-user load state without clearing it. Loads still in flight will
             // then see their dictionary as removed.
             _smartObjectsInfoUsers = new Dictionary<string, SmartObjectLoadInfoUser>();
+            // After a CleanUp the earlier session's objects stop saving, and the save check that
+            // ElrolixTimer.Init dropped is subscribed again.
+            ClearAllSmartObjects();
+            if (isSmartObjectInitialized)
+                ElrolixTimer.SubscribeForTimer(1, Update);
         }
         
         /// <summary>

@@ -1,14 +1,23 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using UnityEngine;
 using Xunit;
 
 namespace Elrolix.Tests
 {
     public class StartTests
     {
+        /// <summary>Makes every frame take 100 ms, so a launch takes longer than its time limit.</summary>
+        private sealed class SlowFrames : MonoBehaviour
+        {
+            private void Update() => Thread.Sleep(100);
+        }
+
         [Fact]
         public void InitLoadsTheContentAndSignsTheDeviceIn()
         {
@@ -59,6 +68,7 @@ namespace Elrolix.Tests
                 Assert.False(host.Ready.Success);
                 Assert.Equal(Errors.Unknown, host.Ready.Error.Code);
                 Assert.Equal("Please provide Game Id in Config", host.Ready.Error.Message);
+                Assert.False(Controller.IsInitialized);
             }
 
             using (var host = new SdkHost(cfg => cfg.PublicKey = null))
@@ -66,6 +76,15 @@ namespace Elrolix.Tests
                 Assert.False(host.Ready.Success);
                 Assert.Equal("Please provide Game Public Key in Config", host.Ready.Error.Message);
             }
+        }
+
+        [Fact]
+        public void TheConfigsUserDataOverrideSetsANewProfilesNewUserFlagAndInstallVersion()
+        {
+            using var host = new SdkHost(cfg => cfg.UserDataOverride = new UserDataOverride {IsNewUser = false, InstallVersion = "0.9.1"});
+
+            Assert.False(LiveOps.Profile.GeneralInfo.IsNewUser);
+            Assert.Equal("0.9.1", LiveOps.Profile.GeneralInfo.InstallVersion);
         }
 
         [Fact]
@@ -99,6 +118,26 @@ namespace Elrolix.Tests
             {
                 silent.Stop();
             }
+        }
+
+        [Fact]
+        public void AfterCleanUpTheLaunchStillLoadingPastItsTimeLimitDoesNotAnswerTheNextInit()
+        {
+            GameObject slow = null;
+            using var host = new SdkHost(cfg =>
+            {
+                cfg.LaunchTimeLimit = 1;
+                (slow = new GameObject("slow")).AddComponent<SlowFrames>();
+            });
+            Assert.False(host.Ready.Success); // answered at the time limit, storage still loading
+            Object.Destroy(slow);
+
+            Controller.CleanUp();
+            Application.persistentDataPath = Directory.CreateTempSubdirectory("elrolix-test-").FullName;
+            InitializedResponseData ready = null;
+            Controller.Init(new AppConfig {ApiGameId = "g1", PublicKey = "pk", OnReadyCallback = r => ready = r});
+            SdkHost.RunUntil(() => ready != null);
+            Assert.True(ready.Success, ready.Error?.Message);
         }
     }
 }

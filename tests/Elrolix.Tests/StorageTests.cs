@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Elrolix.API.Auth;
+using Elrolix.Data.SmartObjects;
 using UnityEngine;
 using Xunit;
 
@@ -109,9 +110,17 @@ namespace Elrolix.Tests
 
             // With the local copy lost, the cloud copy comes back and is written locally.
             Directory.Delete(Storage.GetSmartObjectPath(user), true);
+            var earlier = IxvotraProfileManager.Profile;
             host.Restart(dir);
             Assert.Equal(7, LiveOps.Profile.AdsInfo.InterstitialAdsPeriod);
             SdkHost.RunUntil(() => File.Exists(file) && File.ReadAllText(file).Contains(Period("7.0")));
+
+            // After the restart the once-a-second check saves the profile, and the earlier session's copy writes no more.
+            LiveOps.Profile.AdsInfo.InterstitialAdsPeriod = 8;
+            SdkHost.RunUntil(() => File.ReadAllText(file).Contains(Period("8.0")));
+            earlier.AdsInfo.InterstitialAdsPeriod = 3;
+            EngineLoop.Quit();
+            Assert.Contains(Period("8.0"), File.ReadAllText(file));
         }
 
         private static string[] LoadKeys(string collection)

@@ -240,11 +240,11 @@ namespace Elrolix.Data.SmartObjects
         /// </summary>
         public void UpdateInfo(int lastSession)
         {
-            IsNewUser = lastSession == 0;
+            IsNewUser = (Controller.Config as AppConfig)?.UserDataOverride?.IsNewUser ?? lastSession == 0;
             if (FirstLoginTime == 0)
             {
                 FirstLoginTime = (int) IxvotraTime.GetServerTime();
-                InstallVersion = UnityEngine.Application.version;
+                InstallVersion = (Controller.Config as AppConfig)?.UserDataOverride?.InstallVersion ?? UnityEngine.Application.version;
             }
 
             if (string.IsNullOrEmpty(DeviceId))
