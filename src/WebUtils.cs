@@ -310,7 +310,7 @@ namespace Elrolix
                     result != null && result.Success,
                     result != null ? (int)result.Code : -1,
                     result != null ? result.Error : "Unknown error",
-                    totalAttempts + 1
+                    totalAttempts
                 );
                 
                 Callbacks.OnNetworkDownloadFinished(downloadCompletedInfo);

@@ -135,8 +135,8 @@ namespace Elrolix.Dictionaries
 		}
 
 		/// <summary>
-		/// The first call starts the loading chain; later calls only append, because the list stays
-		/// non-null even once it has drained.
+		/// The first call starts the loading chain; calls while it runs only append, and once it has
+		/// drained the list is null again, so the next call starts a new chain.
 		/// </summary>
 		internal static void PrepareCacheDataObjects(DataObjects dataObjects)
 		{
@@ -157,6 +157,8 @@ namespace Elrolix.Dictionaries
 				_dataObjectsToLoad.RemoveAt(0);
 				LoadAllFiles(dataObjects);
 			}
+			else
+				_dataObjectsToLoad = null;
 		}
 
 		/// <summary>

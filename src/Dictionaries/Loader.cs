@@ -15,7 +15,7 @@ namespace Elrolix.Dictionaries
     {	
         private const string CUSTOM_VISUAL_SCRIPTING = "VisualScripting";
         private const string CUSTOM_SMART_OBJECTS = "SmartObjects";
-        private static readonly string[] _customExports = new string[] { "VisualScripting" };
+        private static readonly string[] _customExports = new string[] { CUSTOM_VISUAL_SCRIPTING, CUSTOM_SMART_OBJECTS };
 
         public bool IsOfflineMode { get; private set; }
         private DataLoader _defaultLoader;
@@ -208,9 +208,7 @@ namespace Elrolix.Dictionaries
         }
         
         /// <summary>
-        /// Builds one DataLoader per entry in _customExports, keyed by its name. Only
-        /// VisualScripting is listed, so a lookup under CUSTOM_SMART_OBJECTS throws
-        /// KeyNotFoundException.
+        /// Builds one DataLoader per entry in _customExports, keyed by its name.
         /// </summary>
         private void PrepareCustomLoaders(string downloadUrl, string gameId, bool saveToResources)
         {

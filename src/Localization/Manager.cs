@@ -35,14 +35,12 @@ namespace Elrolix.Localization
         
         internal static void Init()
         {
-            // The cache is cleared on every call, but the subscription and first language switch
-            // below run only once.
+            // The cache is cleared and the language applied again on every call, so a new start
+            // reads the texts it loaded; the subscription below is made only once.
             loadedLocalizations.Clear();
             
-            if (_inited)
-                return;
-            
-            DataLoader.onLocalizationWasUpdated += OnLocalizationWasUpdated;
+            if (!_inited)
+                DataLoader.onLocalizationWasUpdated += OnLocalizationWasUpdated;
             _inited = true;
             // The language saved in the profile wins; the device language is used only when the
             // profile or any link on the way to it is null.

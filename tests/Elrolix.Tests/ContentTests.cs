@@ -55,7 +55,7 @@ namespace Elrolix.Tests
         /// Lets every pending wait of the SDK's timers (Tasks, on the engine's coroutines) end on the next
         /// frame, as if their time had passed.
         /// </summary>
-        private static void ExpireSdkTimers()
+        internal static void ExpireSdkTimers()
         {
             const BindingFlags any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static | BindingFlags.Instance;
             var coroutines = (IList) typeof(EngineLoop).GetField("Coroutines", any).GetValue(null);
@@ -210,6 +210,9 @@ namespace Elrolix.Tests
             Assert.Null(Storage.GetRawDictionary("No.Such.Template"));
             Assert.Equal(ServerFile("entities/g1/main/custom/VisualScripting/VisualScripting.ScriptNode/8001_v1.json"),
                 Storage.GetScriptById("8001"));
+            var view = ServerFile("entities/g1/main/custom/SmartObjects/SmartObjects.RootEntity/9001_v1.json");
+            Assert.Equal(view, Storage.GetRootEntityById("9001"));
+            Assert.Equal(view, Storage.GetRootEntityByName("9001"));
             Assert.Equal("main", Storage.GetActualBranch());
             Assert.Equal(1, Storage.GetDeployVersion());
             Assert.Equal(new[] {"offer_starter", "pack_small"},

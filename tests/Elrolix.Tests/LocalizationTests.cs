@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Models.SmartObjects;
+using UnityEngine;
 using Xunit;
 using Texts = Elrolix.Localization.Manager;
 
@@ -64,6 +66,31 @@ namespace Elrolix.Tests
                 Texts.UnsubscribeOnAfterLocalizationChanged(after);
                 Texts.ChangeLocalization("en");
             }
+        }
+
+        [Fact]
+        public void AfterARestartOnAFolderHoldingNewerTextsTheActiveLanguageHasThem()
+        {
+            using var content = new ContentCopy();
+            var texts = Path.Combine(content.Dir, "localization", "g1", "main");
+            File.WriteAllText(Path.Combine(texts, "en_v2.json"),
+                File.ReadAllText(Path.Combine(texts, "en_v1.json")).Replace("\"Coins\"", "\"Gold coins\""));
+            var versions = Path.Combine(content.Dir, "entities", "g1", "main", "versions.json");
+            void EnglishVersion(int from, int to) =>
+                File.WriteAllText(versions, File.ReadAllText(versions).Replace($"\"en\": {{ \"v\": {from} }}", $"\"en\": {{ \"v\": {to} }}"));
+            EnglishVersion(1, 2);
+            using var host = new SdkHost(contentDir: content.Dir);
+            var newerTexts = Application.persistentDataPath;
+
+            // Another folder gets the older texts; then the first one, already holding the newer, starts again.
+            EnglishVersion(2, 1);
+            host.Restart();
+            Assert.Equal("Coins", Texts.Get("item.coins"));
+            EnglishVersion(1, 2);
+            host.Restart(newerTexts);
+
+            Assert.Equal("Gold coins", Texts.Get("item.coins", "en"));
+            Assert.Equal("Gold coins", Texts.Get("item.coins"));
         }
     }
 }

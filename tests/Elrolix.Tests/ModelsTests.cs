@@ -27,6 +27,9 @@ namespace Elrolix.Tests
             Assert.Equal("offer_starter", storeItem.Price.Product.ProductId);
             Assert.Equal(new[] {"2002:50", "2003:1"}, storeItem.Reward.Items.Select(i => i.Item.IxvotraId + ":" + i.Count));
             Assert.Equal("Starter offer", Offer("1001").Name.Value);
+            var view = Offer("1001").View;
+            Assert.Equal("9001", view.IxvotraId);
+            Assert.Equal("title", Assert.Single(view.Children).Name);
 
             var gameEvent = DataManager.GetModelByIxvotraId<GameEvent>("4001");
             Assert.Equal("5002", gameEvent.Condition.IxvotraId);
@@ -107,7 +110,8 @@ namespace Elrolix.Tests
         {
             var png = Convert.FromBase64String(
                 "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNk+M9QDwADhgGAWjR9awAAAABJRU5ErkJggg==");
-            using var content = new ContentCopy();
+            using var content = new ContentCopy()
+                .Edit("SmartObjects.GameOffer", docs => ContentCopy.Doc(docs, "1001")["sprite"] = new JsonObject {["ixvotraId"] = "img1"});
             // The images come from their own stand-in; the list's rootPath is that stand-in's address.
             using var images = new StandInServer();
             var requests = 0;
@@ -124,9 +128,10 @@ namespace Elrolix.Tests
             var versions = JsonNode.Parse(File.ReadAllText(versionsFile));
             versions["dataObjects"] = JsonNode.Parse("[{\"id\": \"img\", \"type\": 1, \"version\": 1, \"path\": \"objects/images_v1.json\"}]");
             File.WriteAllText(versionsFile, versions.ToJsonString());
-            using var host = new SdkHost(contentDir: content.Dir);
+            using var host = new SdkHost(cfg => cfg.UpdatePeriod = 10, contentDir: content.Dir);
 
-            var sprite = SdkHost.Await<Sprite>(done => DataObjectsManager.GetObject("img1", done));
+            // The offer's sprite loads its image.
+            var sprite = SdkHost.Await<Sprite>(done => Offer("1001").Sprite.LoadSprite(done));
             Assert.Equal((1, 1), (sprite.texture.width, sprite.texture.height));
             Assert.Equal(1, requests);
             Assert.Equal(png, File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "Elrolix", "Models", "g1_Cache", "Files", "icon.png")));
@@ -142,6 +147,17 @@ namespace Elrolix.Tests
             DataObjectsManager.GetObject("nope", s => { Assert.Null(s); answers++; });
             Assert.Equal(2, answers);
             Assert.Equal(1, requests);
+
+            // A content update lists a new image flagged for preload (2): it is downloaded unasked.
+            File.WriteAllBytes(Path.Combine(content.Dir, "images", "new.png"), png);
+            File.WriteAllText(Path.Combine(content.Dir, "objects", "images_v2.json"),
+                "{\"meta\": {\"type\": 1, \"rootPath\": \"" + imagesUrl + "images\"}, \"objects\": [" +
+                "{\"ixvotraId\": \"img1\", \"path\": \"icon.png\", \"flags\": 0}, {\"ixvotraId\": \"img3\", \"path\": \"new.png\", \"flags\": 2}]}");
+            versions["dataObjects"] = JsonNode.Parse("[{\"id\": \"img\", \"type\": 1, \"version\": 2, \"path\": \"objects/images_v2.json\"}]");
+            File.WriteAllText(versionsFile, versions.ToJsonString());
+            ContentTests.ExpireSdkTimers();
+            SdkHost.RunUntil(() => File.Exists(Path.Combine(Application.persistentDataPath, "Elrolix", "Models", "g1_Cache", "Files", "new.png")));
+            Assert.Equal(2, requests);
         }
     }
 

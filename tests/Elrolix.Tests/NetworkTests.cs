@@ -54,6 +54,7 @@ namespace Elrolix.Tests
                 var done = Assert.Single(finished, i => i.RelativePath == settings);
                 Assert.True(done.Success);
                 Assert.Equal(200, done.Code);
+                Assert.Equal(1, done.Attempts);
                 Assert.Equal(Encoding.UTF8.GetByteCount(File.ReadAllText(Path.Combine(StandInServer.DefaultContentDir, settings))),
                     done.DataSize);
 
@@ -93,6 +94,7 @@ namespace Elrolix.Tests
                     var done = Assert.Single(finished, i => i.RelativePath == first);
                     Assert.True(done.Success);
                     Assert.Equal(host.Server.BaseUrl, done.Domain);
+                    Assert.Equal(2, done.Attempts);
                 }
 
                 // Later requests start from the mirror that answered.
