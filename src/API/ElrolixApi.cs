@@ -153,7 +153,11 @@ namespace Elrolix.API
 			// Country is overwritten only when one is given; an empty code keeps the stored value.
 			if (!string.IsNullOrEmpty(countryCode))
 			{
-				Data.SmartObjects.IxvotraProfileManager.Profile.GeneralInfo.Country = countryCode;
+				_lastCountry = countryCode;
+				if (Data.SmartObjects.IxvotraProfileManager.Profile != null && Data.SmartObjects.IxvotraProfileManager.Profile.GeneralInfo != null)
+				{
+					Data.SmartObjects.IxvotraProfileManager.Profile.GeneralInfo.Country = countryCode;
+				}
 			}
 
 			// Tokens are stored before time sync and the authorized event so that listeners

@@ -95,29 +95,34 @@ namespace Elrolix.Stubs
             });
         }
 
-        /// <summary>/v2/auth/device|firebase|fb|nutaku: the id finds its user, or creates one.</summary>
-        private Reply SignIn(JsonObject body, string kind, string idField)
+        /// <summary>/v2/auth/device|firebase|fb|nutaku: the id finds its user, or is a new login (NewLogin).</summary>
+        private Reply SignIn(JsonObject body, string token, string kind, string idField)
         {
             var scope = ScopeOf(body);
             var login = scope + kind + ":" + Text(body, idField);
             if (_logins.TryGetValue(login, out var user))
                 return AuthReply(user, Loaded);
-            user = NewUser(Text(body, "game_id"), scope);
-            Link(user, login);
-            return AuthReply(user, Created);
+            return NewLogin(body, token, scope, login);
         }
 
-        private Reply SignInByName(JsonObject body)
+        private Reply SignInByName(JsonObject body, string token)
         {
             var scope = ScopeOf(body);
             var login = scope + "name:" + Text(body, "name");
             var password = Text(body, "password");
             if (_logins.TryGetValue(login, out var user))
                 return _passwords[login] == password ? AuthReply(user, Loaded) : Error(401, "wrong password");
-            user = NewUser(Text(body, "game_id"), scope);
-            Link(user, login);
             _passwords[login] = password;
-            return AuthReply(user, Created);
+            return NewLogin(body, token, scope, login);
+        }
+
+        /// <summary>A login no user has yet: sent with a signed-in user's token it joins that user (account linking), else a new user.</summary>
+        private Reply NewLogin(JsonObject body, string token, string scope, string login)
+        {
+            var linked = token != null && _tokens.ContainsKey(token);
+            var user = linked ? _tokens[token] : NewUser(Text(body, "game_id"), scope);
+            Link(user, login);
+            return AuthReply(user, linked ? Linked : Created);
         }
 
         /// <summary>Gives the signed-in user a name and password; a name of another user moves only with "force".</summary>

@@ -162,11 +162,11 @@ namespace Elrolix.Stubs
         {
             switch (method + " " + path)
             {
-                case "POST /v2/auth/device": return SignIn(Body(body), "device", "device_id");
-                case "POST /v2/auth/name": return SignInByName(Body(body));
-                case "POST /v2/auth/firebase": return SignIn(Body(body), "firebase", "token");
-                case "POST /v2/auth/fb": return SignIn(Body(body), "fb", "token");
-                case "POST /v2/auth/nutaku": return SignIn(Body(body), "nutaku", "user_id");
+                case "POST /v2/auth/device": return SignIn(Body(body), token, "device", "device_id");
+                case "POST /v2/auth/name": return SignInByName(Body(body), token);
+                case "POST /v2/auth/firebase": return SignIn(Body(body), token, "firebase", "token");
+                case "POST /v2/auth/fb": return SignIn(Body(body), token, "fb", "token");
+                case "POST /v2/auth/nutaku": return SignIn(Body(body), token, "nutaku", "user_id");
                 case "POST /v2/link/name": return WithUser(token, user => LinkName(user, Body(body)));
                 case "POST /v2/resolve": return Resolve(Body(body));
                 case "POST /v2/firebase/token": return WithUser(token, user => SetFirebaseToken(user, Body(body)));

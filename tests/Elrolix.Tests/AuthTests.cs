@@ -30,9 +30,12 @@ namespace Elrolix.Tests
                 Assert.Equal(deviceUser, device.UserId);
                 Assert.Equal(Constants.AuthStatus.Loaded, device.Status);
 
+                // A new name signed in while signed in is linked to the signed-in user.
                 var named = SdkHost.Await<AuthResponseData>(cb => Auth.WithName("ann", "secret", cb));
                 Assert.True(named.Success, named.Error?.Message);
-                Assert.Equal(new[] {deviceUser, named.UserId}, authorized);
+                Assert.Equal(deviceUser, named.UserId);
+                Assert.Equal(new[] {deviceUser, deviceUser}, authorized);
+                Assert.Equal(Constants.AuthStatus.Linked, named.Status);
 
                 var wrong = SdkHost.Await<AuthResponseData>(cb => Auth.WithName("ann", "guess", cb));
                 Assert.False(wrong.Success);
@@ -54,19 +57,20 @@ namespace Elrolix.Tests
         }
 
         [Fact]
-        public void ExternalSignInKeepsTheGamesUserTokenAndServerTime()
+        public void ExternalSignInKeepsTheGamesUserTokenServerTimeAndCountry()
         {
             using var host = new SdkHost(cfg => cfg.AutoLogin = false);
             Assert.False(Auth.IsAuthorized());
             var serverTime = DateTimeOffset.UtcNow.AddDays(2).ToUnixTimeMilliseconds();
 
-            Auth.External("ext-7", "token-of-the-games-server", null, serverTime);
+            Auth.External("ext-7", "token-of-the-games-server", "DE", serverTime);
 
             Assert.True(Auth.IsAuthorized());
             Assert.Equal("ext-7", Auth.GetUserId());
             Assert.InRange((long) IxvotraTime.GetServerTime(), serverTime / 1000, serverTime / 1000 + 5);
             SdkHost.RunUntil(() => IxvotraProfileManager.Profile != null);
             Assert.Equal("ext-7", IxvotraProfileManager.Profile.IxvotraSystem.ProfileId);
+            Assert.Equal("DE", IxvotraProfileManager.Profile.GeneralInfo.Country);
             // The stored token goes out with the next call (the stand-in does not know it).
             var mail = SdkHost.Await<MailsResponseData>(cb => Mail.GetMails(cb));
             Assert.Equal("unknown access token", mail.Error?.Message);

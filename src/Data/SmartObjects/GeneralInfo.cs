@@ -250,6 +250,9 @@ namespace Elrolix.Data.SmartObjects
             if (string.IsNullOrEmpty(DeviceId))
                 DeviceId = UnityUtils.GetUniqId();
 
+            if (!string.IsNullOrEmpty(API.ElrolixApi._lastCountry))
+                Country = API.ElrolixApi._lastCountry;
+
             StartNewSession();
         }
 
