@@ -129,12 +129,11 @@ namespace Elrolix
                 doneCallback?.Invoke(cachedProducts.OriginalResponse);
             }
 
-            // The lambda reads the static field, not a local, so if the cache is replaced or
-            // invalidated before this callback runs, MetaLoaded hits the newer entry or throws on
-            // null. The success flag is ignored, so waiters are released even when metadata fails.
+            // The success flag is ignored, so waiters are released even when metadata fails.
+            var cached = cachedProducts;
             DefaultSocial.GetInstance().UpdateProducts(responseData.Products, (success) =>
             {
-                cachedProducts.MetaLoaded();
+                cached.MetaLoaded();
             });
         }
 
@@ -300,9 +299,7 @@ namespace Elrolix
                                 IxvotraProfileManager.UserData?.SmartManager.PaymentsManager.OfferWasPurchasedConfirmed(offer, paymentInfo, responseData.Data, true);
                                 break;
                             case CompletedPurchaseType.OfferGroup:
-                                // An OfferGroup completion reads offer.Reward, so offer must be
-                                // non-null for this type too.
-                                IxvotraProfileManager.UserData?.SmartManager.PaymentsManager.SavePurchase(storeItem, responseData, paymentInfo, null, offer.Reward);
+                                IxvotraProfileManager.UserData?.SmartManager.PaymentsManager.SavePurchase(storeItem, responseData, paymentInfo, null, storeItem.Reward);
                                 IxvotraProfileManager.UserData?.SmartManager.PaymentsManager.OfferWasPurchasedConfirmed(offerGroup, storeItem, paymentInfo, responseData.Data, true);
                                 break;
                             case CompletedPurchaseType.StoreItem:
@@ -376,12 +373,8 @@ namespace Elrolix
         private static void ContinuePurchase(string productId, Action<PurchaseProductResponseData> doneCallback,
             Product productInfo)
         {
-            // A null doneCallback means the purchase event below is never raised either.
             DefaultSocial.GetInstance().PurchaseProduct(productInfo, purchaseData =>
             {
-                if (doneCallback == null)
-                    return;
-
                 purchaseData.ProductId = productId;
                 purchaseData.Product = productInfo;
 
@@ -394,7 +387,7 @@ namespace Elrolix
                         
                     }, purchaseData.Data);
                 
-                doneCallback.Invoke(purchaseData);
+                doneCallback?.Invoke(purchaseData);
             });
         }
 

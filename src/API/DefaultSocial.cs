@@ -102,7 +102,7 @@ namespace Elrolix.API
         }
 
         /// <summary>
-        /// Without a registered handler, doneCallback is never invoked.
+        /// Without a registered handler, doneCallback gets an Unknown error response.
         /// </summary>
         internal void CompleteUnknownPurchase(Product product, API.Payments.Purchase data,
             Action<PurchaseProductResponseData, Elrolix.Payments.CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem>
@@ -110,6 +110,8 @@ namespace Elrolix.API
         {
             if(ActionCompleteUnknownPurchase != null)
                 ActionCompleteUnknownPurchase.Invoke(product, data, doneCallback);
+            else
+                SendError<PurchaseProductResponseData>("completeUnknownPurchase", response => doneCallback.Invoke(response, Elrolix.Payments.CompletedPurchaseType.None, null, null, null));
         }
 
         internal void PrePurchaseProduct(Product product, OfferInfo offerInfo)

@@ -2,8 +2,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Elrolix.API;
 using Elrolix.API.Payments;
+using Elrolix.Data.SmartObjects;
+using Elrolix.Models.SmartObjects;
 
 namespace Elrolix.Stubs
 {
@@ -29,6 +32,7 @@ namespace Elrolix.Stubs
             DefaultSocial.UpdateProductsInfo = UpdateProducts;
             DefaultSocial.GetSubscriptionsInfo = callback => callback(new List<SubscriptionInfo>());
             DefaultSocial.RestorePurchases = Restore;
+            DefaultSocial.ActionCompleteUnknownPurchase = CompleteUnknown;
         }
 
         /// <summary>Test hook: the next purchase is paid on the store and comes with this receipt.</summary>
@@ -52,6 +56,27 @@ namespace Elrolix.Stubs
                 if (response.Success)
                     _bought.Add(new KeyValuePair<Product, string>(product, receipt));
                 callback(response);
+            });
+        }
+
+        /// <summary>
+        /// A backend order the SDK did not start: claimed through the SDK's own backend call, then handed on with
+        /// the active offer, else the active offer group's item, that sells its product (else as a bare product).
+        /// </summary>
+        private static void CompleteUnknown(Product product, API.Payments.Purchase purchase,
+            Action<PurchaseProductResponseData, Payments.CompletedPurchaseType, OfferInfo, OfferGroupInfo, StoreItem> callback)
+        {
+            DefaultSocial.GetInstance().ClaimPurchase(purchase.OrderId, response =>
+            {
+                bool Sells(StoreItem item) => item.Price.Product?.ProductId == product.ProductId;
+                var offer = LiveOps.GameOffers.GetActiveOffers().FirstOrDefault(o => o.ProductId == product.ProductId);
+                var group = LiveOps.GameOffers.GetActiveOfferGroups().FirstOrDefault(g => g.GameOfferGroup.StoreItems.Any(Sells));
+                if (offer != null)
+                    callback(response, Payments.CompletedPurchaseType.Offer, offer, null, null);
+                else if (group != null)
+                    callback(response, Payments.CompletedPurchaseType.OfferGroup, null, group, group.GameOfferGroup.StoreItems.First(Sells));
+                else
+                    callback(response, Payments.CompletedPurchaseType.Product, null, null, null);
             });
         }
 

@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
+using Elrolix.API;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
 using Elrolix.Models.SmartObjects;
@@ -53,6 +56,22 @@ namespace Elrolix.Tests
             Assert.True(offline.Success);
             Assert.NotNull(offline.Error);
             Assert.Equal(2, offline.Products.Length);
+
+            // A refetch while the store still loads the first fetch's listing: each caller is answered by its own.
+            var listings = new List<Action<bool>>();
+            DefaultSocial.UpdateProductsInfo = (_, loaded) => listings.Add(loaded);
+            ProductsResponseData first = null, second = null;
+            Payments.InvalidateCache();
+            Payments.GetProducts(r => first = r);
+            SdkHost.RunUntil(() => listings.Count == 1);
+            Payments.InvalidateCache();
+            Payments.GetProducts(r => second = r);
+            SdkHost.RunUntil(() => listings.Count == 2);
+            listings[0](true);
+            Assert.NotNull(first);
+            Assert.Null(second);
+            listings[1](true);
+            Assert.NotNull(second);
         }
 
         [Fact]
@@ -120,6 +139,44 @@ namespace Elrolix.Tests
             Assert.Equal(0, LiveOps.Profile.GeneralInfo.TimeSincePurchase);
             // Limit 1: bought once, the offer ends.
             Assert.Null(Offer("1001"));
+        }
+
+        [Fact]
+        public void ABackendOrderOfAnOfferGroupsItemIsCompletedWithTheItemsReward()
+        {
+            using var host = new SdkHost();
+            WaitForOffers();
+            var reported = new List<PaymentInfo>();
+            InternalEvents.SmartObjects.PurchaseRawDelegate onPurchase = (payment, _) => reported.Add(payment);
+            InternalEvents.SmartObjects.NewRawPurchaseEvent += onPurchase;
+            try
+            {
+                // Bought with no callback: the order is made at the backend and the purchase still reported.
+                host.Server.MarkPaid("receipt-order");
+                StorePlugin.PayNextPurchase("receipt-order");
+                Payments.PurchaseProduct("pack_small", null);
+                SdkHost.RunUntil(() => reported.Count == 1);
+                Assert.Equal("pack_small", reported[0].ProductId);
+            }
+            finally
+            {
+                InternalEvents.SmartObjects.NewRawPurchaseEvent -= onPurchase;
+            }
+            var order = SdkHost.Await<PurchasesResponseData>(cb => Payments.GetPurchases(Constants.PurchaseStatusFilter.Completed, cb)).Purchases.Single();
+            Assert.Equal(0, Amount("2001"));
+
+            // With no store hook to complete it the game is told so; the store plugin's hook lands group 1101's item 3002.
+            var complete = DefaultSocial.ActionCompleteUnknownPurchase;
+            DefaultSocial.ActionCompleteUnknownPurchase = null;
+            var unhandled = SdkHost.Await<PurchaseProductResponseData>(cb => Payments.CompletePurchase(order, (r, _, _, _, _) => cb(r)));
+            Assert.False(unhandled.Success);
+            DefaultSocial.ActionCompleteUnknownPurchase = complete;
+            OfferGroupInfo group = null;
+            var completed = SdkHost.Await<PurchaseProductResponseData>(cb => Payments.CompletePurchase(order, (r, _, _, g, _) => { group = g; cb(r); }));
+            Assert.True(completed.Success, completed.Error?.Message);
+            Assert.Equal("1101", group.GameOfferGroup.IxvotraId);
+            Assert.Equal(500, Amount("2001"));
+            Assert.Equal("3002", LiveOps.Profile.GetPaymentsInfo().Purchases[0].Item);
         }
 
         [Fact]
