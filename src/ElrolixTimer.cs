@@ -63,7 +63,7 @@ namespace Elrolix
             // Seeding the current minute and day keeps the first update from firing change events
             // straight away.
             _currentMinute = (int) (serverTime / SECONDS_IN_A_MINUTE);
-            _currentDay = (int) (serverTime / SECONDS_IN_A_DAY);
+            _currentDay = IxvotraTime.GetAdminDay();
             
             // Polls every 0.1 seconds, so timers and change events fire up to about that much
             // after their due time.
@@ -92,8 +92,8 @@ namespace Elrolix
                 pair.Value.Action?.Invoke();
             }
 
-            // Minute and day boundaries are counted from server time in whole seconds, so days
-            // change at multiples of 86400 seconds.
+            // Minute boundaries are counted from server time in whole seconds; days from admin
+            // time, the day every day-change listener reads.
             var minute = (int) (serverTime / SECONDS_IN_A_MINUTE);
             if (minute != _currentMinute)
             {
@@ -101,7 +101,7 @@ namespace Elrolix
                 onMinuteChanged?.Invoke();
             }
 
-            var day = (int) (serverTime / SECONDS_IN_A_DAY);
+            var day = IxvotraTime.GetAdminDay();
             if (day != _currentDay)
             {
                 _currentDay = day;

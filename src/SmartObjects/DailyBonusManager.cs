@@ -106,9 +106,9 @@ namespace Elrolix.SmartObjects
         private bool IsEverythingCollected()
         {
 	        var nextReward = GetNextRewardNumber();
-            // With 7 rewards, collecting 7 makes the next number 8, which is beyond the end. A
-            // null reward array compares as false.
-            return nextReward > GetAllRewards()?.Length;
+            // With 7 rewards and a bonus reward, collecting 8 makes the next number 9, which is
+            // beyond the end. A null reward array compares as false.
+            return nextReward > GetAllRewards()?.Length + (_liveOpsInfo.ActiveDailyBonus.BonusReward != null ? 1 : 0);
         }
 
         private bool IsNewMonthStarted()

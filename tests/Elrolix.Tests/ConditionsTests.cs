@@ -129,6 +129,11 @@ namespace Elrolix.Tests
             using var clock = new ShiftedClock();
             using var host = new SdkHost(contentDir: content.Dir);
             var listener = new Listener();
+            // Two subscribers of the one condition, both gone again, leave it on the clock for the next.
+            LiveOps.General.ConditionSubscribe(Condition("5402"), "a", listener, PassType.True);
+            LiveOps.General.ConditionSubscribe(Condition("5402"), "b", listener, PassType.True);
+            LiveOps.General.ConditionUnsubscribe("a", listener);
+            LiveOps.General.ConditionUnsubscribe("b", listener);
 
             LiveOps.General.ConditionSubscribe(Condition("5402"), "window", listener, PassType.Delayed);
             Assert.Equal(new[] {"+window"}, listener.Calls);
@@ -146,6 +151,43 @@ namespace Elrolix.Tests
             Assert.Equal(PassType.True, LiveOps.General.CanPassCondition(Condition("5001")));
             clock.Forward(-10L * 365 * 24 * 3600); // before 2020, the start of the content's time range
             Assert.Equal(PassType.False, LiveOps.General.CanPassCondition(Condition("5001")));
+        }
+
+        [Fact]
+        public void DayOfTheWeekAndOrAnswerTheSecondsFromTheDateTheyAreGiven()
+        {
+            // From 06:00 of tomorrow: event 4001 runs on every day but yesterday, event 4003 (an Or) on yesterday only.
+            var now = DateTime.UtcNow;
+            var today = now.Date.AddDays(1);
+            var yesterday = 1 << (int) today.AddDays(-1).DayOfWeek;
+            using var content = new ContentCopy()
+                .Add("SmartObjects.Conditions.DayOfTheWeek", $"{{\"ixvotraId\": \"5501\", \"days\": {127 - yesterday}}}")
+                .Add("SmartObjects.Conditions.DayOfTheWeek", $"{{\"ixvotraId\": \"5502\", \"days\": {yesterday}}}")
+                .Add("SmartObjects.Conditions.And", "{\"ixvotraId\": \"5503\", \"ixvotraIdConditions\": [\"5501\"]}")
+                .Add("SmartObjects.Conditions.Or", "{\"ixvotraId\": \"5504\", \"ixvotraIdConditions\": [\"5502\"]}")
+                .Add("SmartObjects.GameEvent", "{\"ixvotraId\": \"4003\", \"ixvotraIdCondition\": \"5504\", \"FinishType\": 0}")
+                .Edit("SmartObjects.GameEvent", docs => ContentCopy.Doc(docs, "4001")["ixvotraIdCondition"] = "5503");
+            using var clock = new ShiftedClock();
+            clock.Forward((today.AddHours(6) - now).TotalSeconds);
+            using var host = new SdkHost(contentDir: content.Dir);
+            var mostDays = DataManager.GetModelByIxvotraId<GameEvent>("4001");
+            var oneDay = DataManager.GetModelByIxvotraId<GameEvent>("4003");
+            const int fiveDaysAnd18Hours = (5 * 24 + 18) * 3600;
+
+            // 18 hours of today and the five days to yesterday's weekday; the Or is not running (-1).
+            Assert.InRange(mostDays.GetSecondsLeftBeforeDeactivation(), fiveDaysAnd18Hours - 60, fiveDaysAnd18Hours);
+            Assert.InRange(oneDay.GetSecondsBeforeActivation(), fiveDaysAnd18Hours - 60, fiveDaysAnd18Hours);
+            Assert.Equal(-1, oneDay.GetSecondsLeftBeforeDeactivation());
+
+            // Back at 20:00 five days on: at logout the event had more time left than the player was away, so it runs on.
+            SdkHost.RunUntil(() => LiveOps.GameEvents.GetActiveEvents().Any(e => e.GameEvent == mostDays));
+            var startTime = LiveOps.GameEvents.GetActiveEvents().Single(e => e.GameEvent == mostDays).StartTime;
+            UnityEngine.EngineLoop.Quit();
+            clock.Forward((5 * 24 + 14) * 3600);
+            host.Restart(UnityEngine.Application.persistentDataPath);
+            mostDays = DataManager.GetModelByIxvotraId<GameEvent>("4001");
+            SdkHost.RunUntil(() => LiveOps.GameEvents.GetActiveEvents().Any(e => e.GameEvent == mostDays));
+            Assert.Equal(startTime, LiveOps.GameEvents.GetActiveEvents().Single(e => e.GameEvent == mostDays).StartTime);
         }
     }
 }

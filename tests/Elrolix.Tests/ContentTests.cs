@@ -66,7 +66,7 @@ namespace Elrolix.Tests
                     resumeAt.SetValue(coroutine, 0f);
         }
 
-        private static void SetDictionaryVersion(string contentDir, string name, int version, int v2)
+        internal static void SetDictionaryVersion(string contentDir, string name, int version, int v2)
         {
             var file = Path.Combine(contentDir, "entities/g1/main/versions.json");
             var versions = JsonNode.Parse(File.ReadAllText(file));

@@ -89,8 +89,16 @@ namespace Elrolix.Tests
             using var clock = new ShiftedClock();
             using var host = new SdkHost(contentDir: content.Dir);
             SdkHost.RunUntil(() => IsOfferActive("1001"));
+            var offer = LiveOps.GameOffers.GetActiveOffers().Single(o => o.GameOffer.IxvotraId == "1001").InstanceId;
 
-            clock.Forward(601);
+            // Logged out with 600 s left and back 400 s later: the event runs on with its offer.
+            UnityEngine.EngineLoop.Quit();
+            clock.Forward(400);
+            host.Restart(UnityEngine.Application.persistentDataPath);
+            SdkHost.RunUntil(() => IsOfferActive("1001"));
+            Assert.Equal(offer, LiveOps.GameOffers.GetActiveOffers().Single(o => o.GameOffer.IxvotraId == "1001").InstanceId);
+
+            clock.Forward(201);
             SdkHost.RunUntil(() => !IsEventActive("4001"));
             Assert.False(IsOfferActive("1001"));
             for (var i = 0; i < 20; i++)

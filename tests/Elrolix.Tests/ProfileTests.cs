@@ -156,8 +156,14 @@ namespace Elrolix.Tests
             ToNextNoon(clock);
             Assert.Same(bonus.Rewards[2], LiveOps.DailyBonus.ClaimNextReward());
 
-            // After the last reward comes the bonus reward.
+            // After the last reward comes the bonus reward, also once the day change is checked.
+            var available = 0;
+            InternalEvents.DailyBonus.DailyRewardDelegate onAvailable = (reward, day) => available = day;
+            InternalEvents.DailyBonus.DailyRewardAvailableEvent += onAvailable;
             ToNextNoon(clock);
+            SdkHost.RunUntil(() => available > 0);
+            InternalEvents.DailyBonus.DailyRewardAvailableEvent -= onAvailable;
+            Assert.Equal(4, available);
             Assert.True(LiveOps.DailyBonus.IsNextRewardBonus());
             Assert.Equal(new[] {RewardStatus.Claimed, RewardStatus.Claimed, RewardStatus.Claimed}, Statuses());
             Assert.Same(bonus.BonusReward, LiveOps.DailyBonus.ClaimNextReward());
@@ -170,10 +176,13 @@ namespace Elrolix.Tests
         }
 
         [Fact]
-        public void ASkipToResetBonusStartsOverWhenADayIsMissed()
+        public void ASkipToResetBonusStartsOverWhenAnAdminDayIsMissed()
         {
             using var content = new ContentCopy().Edit("LiveOps.DailyBonus",
                 docs => ContentCopy.Doc(docs, "4501")["type"] = (int) Models.LiveOps.DailyBonusType.SkipToReset);
+            // Admin time runs 6 hours ahead: server noon is 18:00 admin time.
+            var settings = Path.Combine(content.Dir, "settings/g1/settings.json");
+            File.WriteAllText(settings, File.ReadAllText(settings).Replace("\"gameTimeOffset\": 0", "\"gameTimeOffset\": 6"));
             using var clock = new ShiftedClock();
             using var host = new SdkHost(contentDir: content.Dir);
             ToNextNoon(clock);
@@ -184,7 +193,10 @@ namespace Elrolix.Tests
             Assert.Equal(3, LiveOps.DailyBonus.GetNextRewardNumber());
 
             ToNextNoon(clock);
-            ToNextNoon(clock);
+            SdkHost.RunUntil(() => IxvotraProfileManager.Profile.GeneralInfo.CurrentDay == IxvotraTime.GetAdminDay());
+            Assert.Equal(3, LiveOps.DailyBonus.GetNextRewardNumber());
+            // The next admin day begins at 18:00 server time, within the same server day.
+            clock.Forward(6.5 * 3600);
             SdkHost.RunUntil(() => LiveOps.DailyBonus.GetNextRewardNumber() == 1);
             Assert.True(LiveOps.DailyBonus.CanClaimNextReward());
         }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Elrolix.API.Payments;
 using Elrolix.Data.SmartObjects;
@@ -32,9 +34,11 @@ namespace Elrolix.Tests
         }
 
         [Fact]
-        public void TheDefaultStoreShowsItsPageWithItsSlots()
+        public void TheDefaultStoreShowsItsPageWithItsSlotsAlsoAfterAContentUpdate()
         {
-            using var host = new SdkHost();
+            using var content = new ContentCopy();
+            LoaderResponseData update = null;
+            using var host = new SdkHost(cfg => cfg.OnContentUpdateCallback = data => update = data, content.Dir);
             var store = LiveOps.Store.DefaultStore;
 
             Assert.Equal("3901", store.IxvotraId);
@@ -47,6 +51,23 @@ namespace Elrolix.Tests
             Assert.Equal("3001", page.ActiveSlots[1].GetStoreItem().IxvotraId);
             Assert.All(page.ActiveSlots, slot => Assert.True(slot.IsAvailable()));
             Assert.Equal(1f, LiveOps.Store.GetResourcesMultiplier());
+
+            // A content update gives the store a new config with its page; the old one is cleared, so
+            // only the new page tells of a change.
+            var main = Path.Combine(content.Dir, "entities/g1/main");
+            File.Copy(Path.Combine(main, "SmartObjects.SmartConfig_v1.json"), Path.Combine(main, "SmartObjects.SmartConfig_v2.json"));
+            ContentTests.SetDictionaryVersion(content.Dir, "SmartObjects.SmartConfig", 2, 2);
+            ContentTests.ExpireSdkTimers();
+            SdkHost.RunUntil(() => update != null);
+            var newPage = Assert.Single(LiveOps.Store.DefaultStore.ActivePages);
+            Assert.NotSame(page, newPage);
+            var updated = new List<Page>();
+            InternalEvents.Store.StorePageDelegate onUpdated = (s, p) => updated.Add(p);
+            InternalEvents.Store.StorePageUpdatedEvent += onUpdated;
+            IxvotraProfileManager.UserData.ActivateMultiplier(2f);
+            SdkHost.RunUntil(() => updated.Contains(newPage));
+            InternalEvents.Store.StorePageUpdatedEvent -= onUpdated;
+            Assert.Equal(new[] {newPage}, updated);
         }
 
         [Fact]

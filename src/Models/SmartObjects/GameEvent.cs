@@ -55,10 +55,10 @@ namespace Elrolix.Models.SmartObjects
                     // -1 when this user has no recorded start for the event.
                     if (eventInfo == null) 
                         return -1;
-                    // Counts from server time, not the dateTime argument. For example, StartTime
-                    // 1000 plus Duration 300 at server time 1200 leaves 100. The result goes
-                    // negative once the end has passed.
-                    return eventInfo.StartTime + Duration - (int)IxvotraTime.GetServerTime();
+                    // Counts from the server time at dateTime. For example, StartTime 1000 plus
+                    // Duration 300 at server time 1200 leaves 100. The result goes negative once
+                    // the end has passed.
+                    return eventInfo.StartTime + Duration - (int)IxvotraTime.GetServerTime() + (int)(IxvotraTime.GetAdminDate() - dateTime).TotalSeconds;
                 }
             // Scripted events never report a deadline here.
             case EventFinishType.FromScript:

@@ -47,9 +47,11 @@ namespace Elrolix.Models.LiveOps.Store
 
 		private void OnSmartStoreUpdated(BaseModel obj)
 		{
-			// A fresh config is built on each change; unlike Init, the new one is not given the
-			// user data before OnUpdated.
+			// A fresh config is built on each change; the old one is cleared and the new one is
+			// given the user data, as in Init, before OnUpdated.
+			_smartConfig?.Clear();
 			_smartConfig = DataManager.SmartObjects.SmartConfig?.Get()?.CreateConfig() as Elrolix.Models.SmartObjects.SmartConfig;
+			_smartConfig?.Init(_userData);
 			_smartConfig?.OnUpdated();
 		}
 		

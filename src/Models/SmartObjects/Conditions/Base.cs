@@ -67,13 +67,13 @@ namespace Elrolix.Models.SmartObjects.Conditions
         }
         
         /// <summary>
-        /// Removing an unknown EnvId is a no-op on the dictionary, but the subclass unsubscribe
-        /// still runs.
+        /// Removing an unknown EnvId is a no-op, and the subclass unsubscribe runs only for an
+        /// environment that was removed, as Subscribe runs it only for one that was added.
         /// </summary>
         internal void Unsubscribe(Action<IUserConditionEnvironment> onUpdate, IUserConditionEnvironment environment)
         {
-            _onUpdate.Remove(environment.EnvId);
-            Unsubscribe(environment);
+            if (_onUpdate.Remove(environment.EnvId))
+                Unsubscribe(environment);
         }
 
         public virtual T GetFirstCondition<T>() where T : Base

@@ -31,9 +31,9 @@ namespace Elrolix.Models.SmartObjects.Conditions
         {
             var startDay = (Int32) date.DayOfWeek;
             
-            // Only 6 days are checked. If all of them are active, Int32.MaxValue (never) is
+            // All 7 days are checked. If all of them are active, Int32.MaxValue (never) is
             // returned.
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
                 var day = (Int32)(1 << curDay);
@@ -46,7 +46,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
                     // Example: if the first inactive day is i=2, the result is the time left today
                     // plus one full day.
                     var addDays = (i - 1) * 3600 * 24;
-                    return GetSecondsLeftTillTheEndOfTheDay() + addDays;
+                    return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
 
@@ -57,7 +57,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         {
             var startDay = (Int32) date.DayOfWeek;
 
-            for (var i = 0; i < 6; i++)
+            for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
                 var day = (Int32)(1 << curDay);
@@ -68,19 +68,15 @@ namespace Elrolix.Models.SmartObjects.Conditions
                         return -1;
 
                     var addDays = (i - 1) * 3600 * 24;
-                    return GetSecondsLeftTillTheEndOfTheDay() + addDays;
+                    return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
 
             return Int32.MaxValue;
         }
 
-        /// <summary>
-        /// Uses the current admin date, not the date argument given to the callers.
-        /// </summary>
-        private static Int32 GetSecondsLeftTillTheEndOfTheDay()
+        private static Int32 GetSecondsLeftTillTheEndOfTheDay(DateTime date)
         {
-            var date = IxvotraTime.GetAdminDate();
             var seconds = date.Hour * 3600 + date.Minute * 60 + date.Second;
             return 24 * 3600 - seconds;
         }

@@ -54,11 +54,11 @@ namespace Elrolix.Models.SmartObjects.Conditions
         }
 
         /// <summary>
-        /// Starts at 0, so a result of -1 from every child yields 0, not -1.
+        /// Starts at -1, as And keeps it, so a result of -1 from every child yields -1.
         /// </summary>
         internal override int GetSecondsLeftBeforeDeactivation(IUserConditionEnvironment environment, DateTime date)
         {
-            var result = 0;
+            var result = -1;
 
             foreach (var condition in Conditions)
             {
