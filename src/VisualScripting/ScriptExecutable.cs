@@ -77,11 +77,10 @@ namespace Elrolix.VisualScripting
         {
             if (!(_state is ScriptState scriptState)) return;
 
-            // Resuming waits for the inputs first; auto-start nodes the saved state lacks are
-            // launched before the saved nodes run.
+            // Resuming waits for the inputs first; the saved nodes are collected, then auto-start
+            // nodes the saved state lacks are launched, then the saved nodes run.
             RequestInput(() =>
             {
-                SubscribeForEvents(true);
                 // The closures are collected before any runs, because running a node can add
                 // entries to scriptState.Nodes and change the dictionary during the loop.
                 Action[] actions = new Action[scriptState.Nodes.Count];
@@ -91,6 +90,7 @@ namespace Elrolix.VisualScripting
                     actions[i++] = () => { RunSavedNode(kvp.Key, kvp.Value); };
                 }
 
+                SubscribeForEvents(true);
                 foreach (var act in actions)
                 {
                     act();
@@ -354,7 +354,7 @@ namespace Elrolix.VisualScripting
             if (ScripState()?.HasVariableValue(variableId) ?? false) return true;
             // Falls back to the root script's variables, so inner scripts see the variables shared
             // from the root.
-            return GetRootState().variables.TryGetValue(variableId, out var _);
+            return GetRootState().variables.ContainsValue(variableId);
         }
 
         internal ScriptState GetRootState()

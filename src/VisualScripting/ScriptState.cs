@@ -259,7 +259,7 @@ namespace Elrolix.VisualScripting
         
         public bool HasVariableValue(string variableId)
         {
-            return variables.TryGetValue(variableId, out string _);
+            return variables.ContainsValue(variableId);
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using Elrolix.Data.SmartObjects;
 using Elrolix.VisualScripting;
+using Elrolix.VisualScripting.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -102,7 +103,8 @@ namespace Elrolix.Tests
 
         /// <summary>
         /// Two auto-started waits (no linked enter): level above 3 writes "level" to the profile; tutorial step
-        /// above 2 ends the script.
+        /// above 2 ends the script. Before the restart the script gains a third wait, level above 4, which
+        /// activates offer 1002.
         /// </summary>
         [Fact]
         public void AWaitThatFiredIsNotResumedAndOneStillWaitingIsAfterARestart()
@@ -115,10 +117,9 @@ namespace Elrolix.Tests
                     new[] {("Id", (object) Profile), ("Path", "GeneralInfo.CustomId"), ("Value", "level")})
                 .Node("n4", NodeType.FieldNumberWaitGreater, new[] {"Exit", "Event"},
                     new[] {("Id", (object) Profile), ("Path", "GeneralInfo.TutorialStep"), ("Value", 2)})
-                .Link("s-Enter", "n1-Enter").Link("n2-Event", "n3-Enter").Link("n4-Event", "s-Exit")
-                .Json("Exit");
+                .Link("s-Enter", "n1-Enter").Link("n2-Event", "n3-Enter").Link("n4-Event", "s-Exit");
             using var content = new ContentCopy();
-            File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path), script);
+            File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path), script.Json("Exit"));
             var completed = new List<string>();
             ExternalEvents.VisualScripting.ScriptWasCompletedDelegate onCompleted = (i, s, e) => completed.Add(e);
             ExternalEvents.VisualScripting.ScriptWasCompletedEvent += onCompleted;
@@ -136,12 +137,23 @@ namespace Elrolix.Tests
                 var folder = Storage.GetSmartObjectPath(Auth.GetUserId()) + "/IxvotraProfile/";
                 EngineLoop.Quit();
                 SdkHost.RunUntil(() => File.ReadAllText(folder + "GeneralInfo").Contains("game"));
+                script.Node("n5", NodeType.FieldNumberWaitGreater, new[] {"Exit", "Event"},
+                        new[] {("Id", (object) Profile), ("Path", "GeneralInfo.Level"), ("Value", 4)})
+                    .Node("n6", NodeType.ActivateOffer, new[] {"Exit", "Purchased", "Ended"}, new[] {("Id", (object) "1002"), ("Discount", 0)})
+                    .Link("n5-Event", "n6-Enter");
+                var versions = System.IO.Path.Combine(content.Dir, "entities/g1/main/custom/VisualScripting/versions.json");
+                File.WriteAllText(versions, File.ReadAllText(versions).Replace("\"version\": 1, \"v2\": 1", "\"version\": 2, \"v2\": 2"));
+                File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path.Replace("_v1", "_v2")), script.Json("Exit"));
                 host.Restart(Application.persistentDataPath);
                 for (var i = 0; i < 10; i++)
                     EngineLoop.RunFrame();
 
                 // The level still passes, so a resumed (or newly auto-started) n2 would fire again.
                 Assert.Equal("game", LiveOps.Profile.GeneralInfo.CustomId);
+                // The new n5 waits, and fires once when the level passes.
+                LiveOps.Profile.GeneralInfo.Level = 5;
+                SdkHost.RunUntil(() => Offers("1002").Length > 0);
+                Assert.Single(Offers("1002"));
                 Assert.Empty(completed);
                 LiveOps.Profile.GeneralInfo.TutorialStep = 3;
                 SdkHost.RunUntil(() => completed.Count > 0);
@@ -151,6 +163,60 @@ namespace Elrolix.Tests
             {
                 ExternalEvents.VisualScripting.ScriptWasCompletedEvent -= onCompleted;
             }
+        }
+
+        /// <summary>Called by the function node of the script below.</summary>
+        public static NodeRunFunctionReturnType Repeat(int count, string item) =>
+            new NodeRunFunctionReturnType(new Dictionary<string, object> {["Result"] = string.Concat(Enumerable.Repeat(item, count))});
+
+        /// <summary>
+        /// One run: a ForEach over a list holding list ["x"] twice keeps its first item in an object variable and,
+        /// after the loop, writes that list's size to the level; a function node is fed Item, Count for
+        /// Repeat(count, item) and writes its result to the custom id; a model node on the null traffic source with a
+        /// parameter that has no output, and one on the level whose parameter is no full path, lead to a write of
+        /// the traffic campaign.
+        /// </summary>
+        [Fact]
+        public void ObjectVariablesFunctionInputsAndNullModelFieldsCarryTheGraphOn()
+        {
+            string Field(string path) => $"<{Profile}>|<GeneralInfo.{path}>";
+            var script = new Script()
+                .Add("n1", NodeType.ListCreate, new[] {"Enter"}, new[] {"Exit"}, new (string, object)[0], new[] {"List"})
+                .Add("n2", NodeType.ListCreate, new[] {"Enter"}, new[] {"Exit"}, new (string, object)[0], new[] {"List"})
+                .Node("n3", NodeType.ListAddItem, new[] {"Exit"}, new[] {("List", (object) ""), ("Item", "x"), ("Index", -1)})
+                .Node("n4", NodeType.ListAddItem, new[] {"Exit"}, new[] {("List", (object) ""), ("Item", ""), ("Index", -1)})
+                .Node("n5", NodeType.ListAddItem, new[] {"Exit"}, new[] {("List", (object) ""), ("Item", ""), ("Index", -1)})
+                .Add("n6", NodeType.ListForEach, new[] {"Enter"}, new[] {"Exit", "Body"}, new[] {("List", (object) "")}, new[] {"Item"})
+                .Node("n7", NodeType.CallsCounter, new[] {"Exit"}, ("Count", 1))
+                .Node("n8", NodeType.SetObjectVariable, new[] {"Exit"}, new[] {("INTERNAL_VARIABLE_ID", (object) "v-item"), ("Value", "")})
+                .Node("n9", NodeType.SetProfileValue, new[] {"Exit"}, new[] {("Id", (object) Profile), ("Path", "GeneralInfo.Level"), ("Value", 0)})
+                .Data("n10", NodeType.ListGetSize, "Count", ("List", ""))
+                .Data("n11", NodeType.GetObjectVariable, "Value", ("INTERNAL_VARIABLE_ID", "v-item"))
+                .Node("n12", NodeType.RunFunction, new[] {"Exit"},
+                    new[] {("Path", (object) "Elrolix.Tests.ScriptTests.Repeat"), ("Item", "ab"), ("Count", 2)})
+                .Node("n13", NodeType.SetProfileValue, new[] {"Exit"}, new[] {("Id", (object) Profile), ("Path", "GeneralInfo.CustomId"), ("Value", "")})
+                .Node("n14", NodeType.GetModel, new[] {"Exit"}, new[] {("Id", (object) Field("TrafficSource")), ("Param_1", Field("Level"))})
+                .Add("n15", NodeType.GetModel, new[] {"Enter"}, new[] {"Exit"}, new[] {("Id", (object) Field("Level")), ("Param_1", "Level")}, new[] {"Result", "Output_1"})
+                .Node("n16", NodeType.SetProfileValue, new[] {"Exit"}, new[] {("Id", (object) Profile), ("Path", "GeneralInfo.TrafficCampaign"), ("Value", "reached")})
+                .Link("s-Enter", "n1-Enter").Link("n1-Exit", "n2-Enter").Link("n2-Exit", "n3-Enter").Link("n3-List", "n2-List")
+                .Link("n3-Exit", "n4-Enter").Link("n4-List", "n1-List").Link("n4-Item", "n2-List")
+                .Link("n4-Exit", "n5-Enter").Link("n5-List", "n1-List").Link("n5-Item", "n2-List")
+                .Link("n5-Exit", "n6-Enter").Link("n6-List", "n1-List").Link("n6-Body", "n7-Enter")
+                .Link("n7-Exit", "n8-Enter").Link("n8-Value", "n6-Item")
+                .Link("n6-Exit", "n9-Enter").Link("n9-Value", "n10-Count").Link("n10-List", "n11-Value")
+                .Link("n9-Exit", "n12-Enter").Link("n12-Exit", "n13-Enter").Link("n13-Value", "n12-Result")
+                .Link("n13-Exit", "n14-Enter").Link("n14-Exit", "n15-Enter").Link("n15-Exit", "n16-Enter");
+            using var content = new ContentCopy();
+            File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path), script.Json("Exit"));
+            using var host = new SdkHost(contentDir: content.Dir);
+            SdkHost.RunUntil(() => SavedScripts().Count == 1 && SavedScripts()[0].State.Nodes.ContainsKey("n9"));
+            for (var i = 0; i < 10; i++)
+                EngineLoop.RunFrame();
+
+            Assert.Equal(1, LiveOps.Profile.GeneralInfo.Level);
+            Assert.Equal("abab", LiveOps.Profile.GeneralInfo.CustomId);
+            Assert.Null(LiveOps.Profile.GeneralInfo.TrafficSource);
+            Assert.Equal("reached", LiveOps.Profile.GeneralInfo.TrafficCampaign);
         }
 
         [Fact]
@@ -214,12 +280,13 @@ namespace Elrolix.Tests
                     ["id"] = "8001", ["name"] = "8001",
                     ["enter"] = Ports("s", new[] {"Enter"}), ["exit"] = Ports("s", exits),
                     ["input"] = new JsonArray(), ["output"] = new JsonArray(),
-                    ["variables"] = new JsonArray {new JsonObject {["id"] = "v-counter", ["name"] = "counter", ["defaultValue"] = "0"}},
-                    ["nodes"] = _nodes, ["links"] = _links,
+                    ["variables"] = new JsonArray {new JsonObject {["id"] = "v-counter", ["name"] = "counter", ["defaultValue"] = "0"},
+                        new JsonObject {["id"] = "v-item", ["name"] = "item", ["defaultValue"] = ""}},
+                    ["nodes"] = _nodes.DeepClone(), ["links"] = _links.DeepClone(),
                 }.ToJsonString();
             }
 
-            private Script Add(string id, NodeType type, string[] enters, string[] exits, (string Name, object Value)[] inputs, string[] outputs)
+            public Script Add(string id, NodeType type, string[] enters, string[] exits, (string Name, object Value)[] inputs, string[] outputs)
             {
                 var input = new JsonArray();
                 foreach (var (name, value) in inputs)

@@ -148,8 +148,6 @@ namespace Elrolix.VisualScripting.Nodes
                 if (parentData != null)
                 {
                     var result = parentData.GetStorageValue(path);
-                    if (result == null)
-                        return;
 
                     nodeRun.SetPortOutValue(RESULT, result);
 
@@ -162,7 +160,7 @@ namespace Elrolix.VisualScripting.Nodes
                             if (nodeRun.GetNode().GetPortOutByName(outPortName) == null)
                             {
                                 IxvotraLogger.Critical("NodeGetModel: can't find matched output port for input port " + portIn.Name);
-                                return;
+                                break;
                             }
 
                             var valuePath = portIn.Value.ToString();
@@ -173,7 +171,7 @@ namespace Elrolix.VisualScripting.Nodes
                             if (fullPath == null)
                             {
                                 IxvotraLogger.Critical("NodeGetModel: empty path in port " + portIn.Name);
-                                return;
+                                break;
                             }
 
                             var pathInSmartObject = fullPath.Path;

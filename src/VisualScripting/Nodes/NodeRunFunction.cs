@@ -117,8 +117,7 @@ namespace Elrolix.VisualScripting.Nodes
                 var nodeInput = nodeInputs[i];
                 var nodeInputNameLowerNoWhitespace = RemoveWhitespace(nodeInput.Name).ToLower();
                 // Names match ignoring whitespace and case, so input "Param 1" fills parameter
-                // "param1". Arguments are placed by input order, not by the matched parameter's
-                // position, so inputs must be in the same order as the parameters.
+                // "param1".
                 var parameter = parameters.FirstOrDefault(x => RemoveWhitespace(x.Name).ToLower() == nodeInputNameLowerNoWhitespace);
                 
                 // Check if the param was not found
@@ -135,22 +134,22 @@ namespace Elrolix.VisualScripting.Nodes
                 // type gets the raw input value and must already fit.
                 switch (Type.GetTypeCode(parameter.ParameterType))
                 {
-                    case TypeCode.Byte: methodParams[i] = Convert.ToByte(value); break;
-                    case TypeCode.SByte: methodParams[i] = Convert.ToSByte(value); break;
-                    case TypeCode.UInt16: methodParams[i] = Convert.ToUInt16(value); break;
-                    case TypeCode.UInt32: methodParams[i] = Convert.ToUInt32(value); break;
-                    case TypeCode.UInt64: methodParams[i] = Convert.ToUInt64(value); break;
-                    case TypeCode.Int16: methodParams[i] = Convert.ToInt16(value); break;
-                    case TypeCode.Int32: methodParams[i] = Convert.ToInt32(value); break;
-                    case TypeCode.Int64: methodParams[i] = Convert.ToInt64(value); break;
-                    case TypeCode.Decimal: methodParams[i] = Convert.ToDecimal(value); break;
-                    case TypeCode.Double: methodParams[i] = Convert.ToDouble(value); break;
-                    case TypeCode.Single: methodParams[i] = Convert.ToSingle(value); break;
-                    case TypeCode.Boolean: methodParams[i] = Convert.ToBoolean(value); break;
-                    case TypeCode.Char: methodParams[i] = Convert.ToChar(value); break;
-                    case TypeCode.DateTime: methodParams[i] = Convert.ToDateTime(value); break;
-                    case TypeCode.String: methodParams[i] = Convert.ToString(value); break;
-                    default: methodParams[i] = value; break;
+                    case TypeCode.Byte: methodParams[parameter.Position] = Convert.ToByte(value); break;
+                    case TypeCode.SByte: methodParams[parameter.Position] = Convert.ToSByte(value); break;
+                    case TypeCode.UInt16: methodParams[parameter.Position] = Convert.ToUInt16(value); break;
+                    case TypeCode.UInt32: methodParams[parameter.Position] = Convert.ToUInt32(value); break;
+                    case TypeCode.UInt64: methodParams[parameter.Position] = Convert.ToUInt64(value); break;
+                    case TypeCode.Int16: methodParams[parameter.Position] = Convert.ToInt16(value); break;
+                    case TypeCode.Int32: methodParams[parameter.Position] = Convert.ToInt32(value); break;
+                    case TypeCode.Int64: methodParams[parameter.Position] = Convert.ToInt64(value); break;
+                    case TypeCode.Decimal: methodParams[parameter.Position] = Convert.ToDecimal(value); break;
+                    case TypeCode.Double: methodParams[parameter.Position] = Convert.ToDouble(value); break;
+                    case TypeCode.Single: methodParams[parameter.Position] = Convert.ToSingle(value); break;
+                    case TypeCode.Boolean: methodParams[parameter.Position] = Convert.ToBoolean(value); break;
+                    case TypeCode.Char: methodParams[parameter.Position] = Convert.ToChar(value); break;
+                    case TypeCode.DateTime: methodParams[parameter.Position] = Convert.ToDateTime(value); break;
+                    case TypeCode.String: methodParams[parameter.Position] = Convert.ToString(value); break;
+                    default: methodParams[parameter.Position] = value; break;
                 }
             }
 
