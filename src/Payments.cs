@@ -74,8 +74,9 @@ namespace Elrolix
             {
                 // With waitForMeta the callback is queued until store metadata arrives for this
                 // cache entry. If metadata never loads, the callback never fires.
+                var cached = cachedProducts;
                 if (waitForMeta)
-                    cachedProducts.WaitForMetaToLoad(() => { doneCallback?.Invoke(cachedProducts.OriginalResponse); });
+                    cached.WaitForMetaToLoad(() => { doneCallback?.Invoke(cached.OriginalResponse); });
                 else
                     doneCallback?.Invoke(cachedProducts.OriginalResponse);
                 
@@ -119,10 +120,11 @@ namespace Elrolix
                 FormattedProductsByPlatform = CreateFormattedByPlatformProducts(responseData.Products)
             };
 
+            var cached = cachedProducts;
             if (waitForMeta)
-                cachedProducts.WaitForMetaToLoad(() =>
+                cached.WaitForMetaToLoad(() =>
                 {
-                    doneCallback?.Invoke(cachedProducts.OriginalResponse);
+                    doneCallback?.Invoke(cached.OriginalResponse);
                 });
             else
             {
@@ -130,7 +132,6 @@ namespace Elrolix
             }
 
             // The success flag is ignored, so waiters are released even when metadata fails.
-            var cached = cachedProducts;
             DefaultSocial.GetInstance().UpdateProducts(responseData.Products, (success) =>
             {
                 cached.MetaLoaded();

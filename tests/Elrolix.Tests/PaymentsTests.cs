@@ -57,7 +57,8 @@ namespace Elrolix.Tests
             Assert.NotNull(offline.Error);
             Assert.Equal(2, offline.Products.Length);
 
-            // A refetch while the store still loads the first fetch's listing: each caller is answered by its own.
+            // A refetch while the store still loads the first fetch's listing: each caller is answered by its own,
+            // also when the cache is dropped before the listing comes.
             var listings = new List<Action<bool>>();
             DefaultSocial.UpdateProductsInfo = (_, loaded) => listings.Add(loaded);
             ProductsResponseData first = null, second = null;
@@ -70,8 +71,10 @@ namespace Elrolix.Tests
             listings[0](true);
             Assert.NotNull(first);
             Assert.Null(second);
+            Payments.InvalidateCache();
             listings[1](true);
             Assert.NotNull(second);
+            Assert.NotSame(first, second);
         }
 
         [Fact]
