@@ -14,7 +14,8 @@ namespace Elrolix
 		{
 			Get,
 			Post,
-			Delete
+			Delete,
+			Patch
 		}
 
 		public class RequestData : Utils.IRequestInfo
@@ -39,6 +40,7 @@ namespace Elrolix
 					case Method.Get: return "GET";
 					case Method.Post: return "POST";
 					case Method.Delete: return "DELETE";
+					case Method.Patch: return "PATCH";
 					default: throw new ArgumentOutOfRangeException();
 				}
 			}

@@ -140,7 +140,7 @@ namespace Elrolix
         }
 
         /// <summary>
-        /// Returns null for any method other than post, delete or get.
+        /// Returns null for any method other than post, patch, delete or get.
         /// </summary>
         static UnityWebRequest SendRequest(RequestsConfig config, string url, Dictionary<string, string> headers, Dictionary<string, object> body, 
             string token, string method)
@@ -150,7 +150,8 @@ namespace Elrolix
             switch (method.ToLower())
             {
                 case "post":
-                    request = new UnityWebRequest(url, "POST");
+                case "patch":
+                    request = new UnityWebRequest(url, method.ToUpper());
                     SetupRequest(config, headers, body, token, request);
                     break;
                 case "delete":

@@ -131,6 +131,7 @@ namespace Elrolix.API
 
         public void Patch()
         {
+            method = ElrolixApiRequestsManager.Method.Patch;
             PrepareAndSendRequest();
         }
 

@@ -125,5 +125,18 @@ namespace Elrolix.Tests
             var deleted = SdkHost.Await<ResponseData>(cb => Storage.Delete("notes", cb));
             Assert.True(deleted.Success, deleted.Error?.Message);
         }
+
+        [Fact]
+        public void APatchRequestGoesOutAsPatch()
+        {
+            using var host = new SdkHost();
+            var lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            host.Server.Log = lines.Enqueue;
+            var answered = false;
+            new API.ElrolixApiRequest("/v1/saves", new Dictionary<string, object>(),
+                new WebUtils.RequestsConfig(new[] {host.Server.BaseUrl}, 10, 1), (_, _) => answered = true, API.RequestType.API).Patch();
+            SdkHost.RunUntil(() => answered);
+            Assert.Contains(lines, l => l.StartsWith("PATCH /v1/saves "));
+        }
     }
 }
