@@ -76,7 +76,8 @@ namespace Elrolix
         {
             var serverTime = IxvotraTime.GetServerTime();
 
-            foreach (var pair in _timers)
+            // A copy, so a timer action may subscribe to a new delay.
+            foreach (var pair in new List<KeyValuePair<int, TimerInfo>>(_timers))
             {
                 if (pair.Value.Action == null)
                     continue;

@@ -183,8 +183,8 @@ namespace Elrolix
             /// </summary>
             public static RewardInfo[] GetAllRewards()
             {
-                var allRewards = IxvotraProfileManager.UserData.DailyBonusManager.GetAllRewards();
-                // A null list is passed on as null, not turned into an empty array.
+                var allRewards = IxvotraProfileManager.UserData?.DailyBonusManager.GetAllRewards();
+                // No user data, or a null list, gives null, not an empty array.
                 if (allRewards == null) return null;
                 var result = new RewardInfo[allRewards.Length];
                 var isAvailable = CanClaimNextReward();

@@ -107,6 +107,10 @@ namespace Elrolix
 
             LoadObject<T>(url, spriteInfo, result =>
             {
+                // Removed before the callbacks run, so a callback that asks for the same URL gets
+                // the cached object, or after a failure starts a new download.
+                _loadingQueue.Remove(url);
+
                 // Only successful loads are cached. A failure answers every waiting caller with
                 // null, and the next request retries.
                 if (result != null)
@@ -125,10 +129,6 @@ namespace Elrolix
                     foreach (var queueCallback in newQueue)
                         queueCallback(null);
                 }
-                
-                // Removed after all callbacks run, so a callback that asks for the same URL gets
-                // the cached object instead of queueing.
-                _loadingQueue.Remove(url);
             });
         }
 

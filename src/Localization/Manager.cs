@@ -200,7 +200,7 @@ namespace Elrolix.Localization
                 if (!string.IsNullOrEmpty(localizationStr))
                 {
                     localization = JsonConvert.DeserializeObject <Localization> (localizationStr);
-                    loadedLocalizations.Add(localizationCode, localization);
+                    loadedLocalizations[localizationCode] = localization;
                 } 
             }
             

@@ -69,6 +69,29 @@ namespace Elrolix.Tests
         }
 
         [Fact]
+        public void AListedLanguageWhoseFileIsMissingFallsBackToTheEnglishAlreadyRead()
+        {
+            using var host = new SdkHost();
+            Texts.ChangeLocalization("en");
+            foreach (var file in Directory.GetFiles(Application.persistentDataPath, "ru*", SearchOption.AllDirectories))
+                File.Delete(file);
+            var heard = new List<string>();
+            Action<string> listener = heard.Add;
+            Texts.SubscribeOnLocalizationChanged(listener);
+            try
+            {
+                Texts.ChangeLocalization("ru");
+
+                Assert.Equal(new[] {"en"}, heard);
+                Assert.Equal("Starter offer", StarterOfferName);
+            }
+            finally
+            {
+                Texts.UnsubscribeOnLocalizationChanged(listener);
+            }
+        }
+
+        [Fact]
         public void AfterARestartOnAFolderHoldingNewerTextsTheActiveLanguageHasThem()
         {
             using var content = new ContentCopy();

@@ -159,6 +159,21 @@ namespace Elrolix.Tests
             SdkHost.RunUntil(() => File.Exists(Path.Combine(Application.persistentDataPath, "Elrolix", "Models", "g1_Cache", "Files", "new.png")));
             Assert.Equal(2, requests);
         }
+
+        [Fact]
+        public void ASpriteRequestedAgainFromTheCallbackOfAFailedDownloadIsAnswered()
+        {
+            using var host = new SdkHost();
+            var url = host.Server.BaseUrl + "images/missing.png";
+            var answers = 0;
+            ObjectsLoader.GetSprite(url, new ObjectsLoader.SpriteInfo(), first =>
+            {
+                Assert.Null(first);
+                answers++;
+                ObjectsLoader.GetSprite(url, new ObjectsLoader.SpriteInfo(), again => answers++);
+            });
+            SdkHost.RunUntil(() => answers == 2);
+        }
     }
 
     /// <summary>

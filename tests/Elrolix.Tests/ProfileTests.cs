@@ -201,6 +201,13 @@ namespace Elrolix.Tests
             Assert.True(LiveOps.DailyBonus.CanClaimNextReward());
         }
 
+        [Fact]
+        public void TheDailyBonusRewardsAreNullWhileNoProfileIsLoaded()
+        {
+            Controller.CleanUp();
+            Assert.Null(LiveOps.DailyBonus.GetAllRewards());
+        }
+
         private sealed class Listener : IConditionsListener
         {
             public readonly List<bool> Results = new List<bool>();
