@@ -308,6 +308,10 @@ namespace Elrolix
             {
                 foreach (var storeItem in storeItems)
                 {
+                    // A null entry was skipped when the multiplier was applied, so it has nothing to reset.
+                    if (storeItem == null)
+                        continue;
+
                     var items = storeItem.Reward.Items;
                     for (var i = 0; i < items.Length; i++)
                     {

@@ -263,7 +263,7 @@ namespace Elrolix
         /// <summary>
         /// Parses a string into the current runtime type of the target member and assigns it.
         /// Returns false when the path breaks or the current value is null, since the type is read
-        /// from that value.
+        /// from that value, or when the text gives no value of that type.
         /// </summary>
         public static bool SetObjectParam(object model, string path, string value)
         {
@@ -287,11 +287,12 @@ namespace Elrolix
             switch (typeCode)
             {
                 case TypeCode.Int32:
-                case TypeCode.Int64:
-                    // Int64 targets are parsed as int too, so values outside the Int32 range leave
-                    // setterValue null.
                     if (int.TryParse(value, out int r))
                         setterValue = r;
+                    break;
+                case TypeCode.Int64:
+                    if (long.TryParse(value, out long l))
+                        setterValue = l;
                     break;
                 case TypeCode.String:
                     setterValue = value;
@@ -303,9 +304,9 @@ namespace Elrolix
                 case TypeCode.Single:
                 case TypeCode.Double:
                 case TypeCode.Decimal:
-                    // Double and Decimal targets also receive a boxed float here.
-                    if (float.TryParse(value, out float f))
-                        setterValue = f;
+                    // Parsed as a double and converted to the member's own type.
+                    if (double.TryParse(value, out double f))
+                        setterValue = Convert.ChangeType(f, typeCode);
                     break;
                 case TypeCode.Object:
                     // For a localized string, the text is written into its Key member instead of
@@ -330,7 +331,8 @@ namespace Elrolix
                     break;
             }
 
-            // When no case produced a value, for example a failed parse, null is written.
+            // When no case produced a value, for example a failed parse, nothing is written.
+            if (setterValue == null) return false;
             var fieldInfo = parentModel.GetType().GetField(propertyName, ChildrenFlag);
             if (fieldInfo != null)
                 fieldInfo.SetValue(parentModel, setterValue);
@@ -357,10 +359,10 @@ namespace Elrolix
 
             var F = src.GetType().GetField(propName, ChildrenFlag);
             if (F != null)
-                return F.GetType();
+                return F.FieldType;
 
             var P = src.GetType().GetProperty(propName, ChildrenFlag);
-            return P?.GetType();
+            return P?.PropertyType;
         }
 
         internal static void PrintProps(object src)

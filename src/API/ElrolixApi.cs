@@ -412,11 +412,11 @@ namespace Elrolix.API
 				return;
 			}
 
-			// The key is left out when empty to load the whole collection; neither value is
+			// The key is left out when empty to load the whole collection; both values are
 			// URL-escaped.
 			CreateDefaultGetRequest<LoadMultipleResponseData<T>>(
-				"/v1/saves" + "?collection=" + collection +
-				(string.IsNullOrEmpty(key) ? "" : "&key=" + key), doneCallback);
+				"/v1/saves" + "?collection=" + Uri.EscapeDataString(collection) +
+				(string.IsNullOrEmpty(key) ? "" : "&key=" + Uri.EscapeDataString(key)), doneCallback);
 		}
 
 		/// <summary>

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Elrolix.Core;
 using Elrolix.Models.SmartObjects;
+using Elrolix.Models.SmartObjects.Conditions;
 using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
@@ -82,6 +83,16 @@ namespace Elrolix.Tests
             Assert.True(Utils.SetObjectParam(storeItem, "Reward.Items.[0].count", "250"));
             Assert.Equal(250, Utils.GetObjectParam(storeItem, "Reward.Items.[0].Count"));
             Assert.False(Utils.SetObjectParam(offer, "No.Such", "1"));
+
+            // Long and decimal members take their own types; a text that is no number changes nothing.
+            var level = JsonConvert.DeserializeObject<ProfileFieldLong>("{\"value\": 5}");
+            Assert.True(Utils.SetObjectParam(level, "Value", "5000000000"));
+            Assert.Equal(5000000000L, level.Value);
+            var revenue = JsonConvert.DeserializeObject<Revenue>("{\"value\": 1}");
+            Assert.True(Utils.SetObjectParam(revenue, "Value", "2.5"));
+            Assert.Equal(2.5m, revenue.Value);
+            Assert.False(Utils.SetObjectParam(offer, "Duration", "soon"));
+            Assert.Equal(42, offer.Duration);
         }
 
         [Fact]
@@ -177,6 +188,39 @@ namespace Elrolix.Tests
             finally
             {
                 ElrolixTimer.UnsubscribeFromMinuteChanged(minute);
+                IxvotraTime.OnGetServerDateRequested = null;
+                EngineLoop.Reset();
+            }
+        }
+
+        [Fact]
+        public void ATimerCallbackMaySubscribeToANewDelayAndTheTimersKeepRunning()
+        {
+            var now = new DateTime(2030, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            var later = 0;
+            var subscribed = false;
+            Action onLater = () => later++;
+            Action subscribe = null;
+            subscribe = () =>
+            {
+                ElrolixTimer.UnsubscribeFromTimer(1, subscribe);
+                ElrolixTimer.SubscribeForTimer(2, onLater);
+                subscribed = true;
+            };
+
+            EngineLoop.Reset();
+            IxvotraTime.OnGetServerDateRequested = () => now;
+            try
+            {
+                ElrolixTimer.Init();
+                ElrolixTimer.SubscribeForTimer(1, subscribe);
+                now = now.AddSeconds(1);
+                SdkHost.RunUntil(() => subscribed);
+                now = now.AddSeconds(2);
+                SdkHost.RunUntil(() => later == 1);
+            }
+            finally
+            {
                 IxvotraTime.OnGetServerDateRequested = null;
                 EngineLoop.Reset();
             }
