@@ -142,10 +142,11 @@ namespace Elrolix.Server
 
         public void SetProfile(IxvotraProfile profile)
         {
+            // The earlier profile's handlers and managers are cleared first, so InitProfile
+            // subscribes them once for the new one.
+            Clear();
             conditionData.Profile = profile;
             InitProfile();
-            // Every call to SetProfile runs InitProfile again, which subscribes the localization,
-            // profile and timer handlers a second time and rebuilds all managers.
             _storeManager.Update();
         }
 
@@ -301,13 +302,13 @@ namespace Elrolix.Server
 
         public void Clear()
         {
-            // Undoes the subscriptions made by InitProfile. Profile change handlers are not
-            // removed, and the managers are cleared in a different order from the one they were
-            // set up in.
+            // Undoes the subscriptions made by InitProfile. The managers are cleared in a
+            // different order from the one they were set up in.
             global::Elrolix.Localization.Manager.UnsubscribeOnLocalizationChanged(OnLocalizationChanged);
             ClearTimers();
             _conditionsManager?.Clear();
             // Throws if Init has never run, because conditionData is still null at that point.
+            conditionData.Profile?.IxvotraSystem.UnsubscribeFromChanges(SynchProfileId);
             conditionData.AbTestsManager?.Clear();
             conditionData.SegmentsManager?.Clear();
             conditionData.SmartManager?.Clear();

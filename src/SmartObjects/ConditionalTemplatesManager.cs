@@ -273,9 +273,10 @@ namespace Elrolix.SmartObjects
                 return;
 
             // Recorded before the loop so subscriptions created later inside callbacks see the new
-            // state.
+            // state; the loop leaves those to that back-fill and updates only the ones there now.
             _modelPassed[data.IxvotraId] = passed;
-            for (var i = 0; i < _activeSubscriptions.Count; i++)
+            var count = _activeSubscriptions.Count;
+            for (var i = 0; i < count; i++)
             {
                 var model = _activeSubscriptions[i];
                 // A template counts toward every subscription for its own type or any base type.

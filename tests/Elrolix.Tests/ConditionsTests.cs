@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
+using Elrolix.Data.SmartObjects;
 using Elrolix.Models.SmartObjects;
 using Elrolix.Models.SmartObjects.Conditions;
 using Elrolix.SmartObjects;
@@ -21,6 +23,9 @@ namespace Elrolix.Tests
         }
 
         private static Logic Condition(string id) => DataManager.GetModelByIxvotraId<Logic>(id);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static WeakReference WeakUserData() => new WeakReference(IxvotraProfileManager.UserData);
 
         private static ContentCopy WithLevelCondition()
         {
@@ -49,6 +54,16 @@ namespace Elrolix.Tests
             LiveOps.Profile.GeneralInfo.Level = 1;
             Assert.Equal(2, listener.Calls.Count);
             Assert.Equal(PassType.True, LiveOps.General.CanPassCondition(Condition("5006")));
+
+            // Once unsubscribed, the condition keeps no hold on the user's data after a restart.
+            var userData = WeakUserData();
+            host.Restart();
+            for (var i = 0; i < 3; i++)
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+            }
+            Assert.False(userData.IsAlive);
         }
 
         [Fact]
@@ -93,6 +108,17 @@ namespace Elrolix.Tests
             LiveOps.Profile.GeneralInfo.Level = 1;
             Assert.Equal(new[] {"4001-"}, calls);
             Assert.Equal(new[] {"4001", "4002"}, LiveOps.General.GetAllActiveConditionalTemplates<GameEvent>().Select(e => e.IxvotraId));
+
+            // A callback that subscribes a type for the first time while a pass is told: the template is listed there once.
+            LiveOps.General.SubscribeForConditions<GameEvent>((gameEvent, passed) =>
+            {
+                if (passed)
+                    LiveOps.General.SubscribeForConditions<ConditionalTemplate>((model, modelPassed) => { }, false);
+            }, false);
+            LiveOps.Profile.GeneralInfo.Level = 5;
+            LiveOps.Profile.GeneralInfo.Level = 1;
+            LiveOps.Profile.GeneralInfo.Level = 5;
+            Assert.DoesNotContain(LiveOps.General.GetAllActiveConditionalTemplates<ConditionalTemplate>(), m => m.IxvotraId == "4001");
         }
 
         [Fact]
@@ -137,6 +163,8 @@ namespace Elrolix.Tests
 
             LiveOps.General.ConditionSubscribe(Condition("5402"), "window", listener, PassType.Delayed);
             Assert.Equal(new[] {"+window"}, listener.Calls);
+            // At the second the window opened it had its 100 s left.
+            Assert.Equal(100, Condition("5402").GetSecondsLeftBeforeDeactivation(IxvotraProfileManager.UserData, DateTime.UnixEpoch.AddSeconds(now - 50)));
 
             clock.Forward(100);
             SdkHost.RunUntil(() => listener.Calls.Count == 2);

@@ -133,6 +133,17 @@ namespace Elrolix.Tests
         }
 
         [Fact]
+        public void SetProfileCountsThePlayTimeOncePerSecond()
+        {
+            using var host = new SdkHost();
+            IxvotraProfileManager.UserData.SetProfile(IxvotraProfileManager.Profile);
+            var playTime = IxvotraProfileManager.Profile.GeneralInfo.PlayTime;
+
+            SdkHost.RunUntil(() => IxvotraProfileManager.Profile.GeneralInfo.PlayTime != playTime);
+            Assert.Equal(playTime + 1, IxvotraProfileManager.Profile.GeneralInfo.PlayTime);
+        }
+
+        [Fact]
         public void TheDailyBonusGivesOneRewardADayInOrderAndStartsOverOnceAllAreCollected()
         {
             using var clock = new ShiftedClock();

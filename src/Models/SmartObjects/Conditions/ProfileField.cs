@@ -51,8 +51,8 @@ namespace Elrolix.Models.SmartObjects.Conditions
         }
         
         /// <summary>
-        /// Static and shared by all ProfileField instances. Entries are added but never removed on
-        /// Unsubscribe.
+        /// Static and shared by all ProfileField instances. Unsubscribe removes the entry; a change
+        /// whose environment is not listed notifies all subscribers.
         /// </summary>
         private static System.Collections.Generic.Dictionary<String, IUserConditionEnvironment> _allEnvironments = new System.Collections.Generic.Dictionary<string, IUserConditionEnvironment>();
         public override void Subscribe(IUserConditionEnvironment environment)
@@ -69,6 +69,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         public override void Unsubscribe(IUserConditionEnvironment environment)
         {
             base.Unsubscribe(environment);
+            _allEnvironments.Remove(environment.EnvId);
             SmartStorage.UnsubscribeFromFieldUpdate(environment.EnvId, FullPath, null, OnUpdate);
         }
 

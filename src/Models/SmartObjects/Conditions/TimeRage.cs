@@ -107,8 +107,8 @@ namespace Elrolix.Models.SmartObjects.Conditions
                 return 0;
             
             var delta = time - Start.Time;
-            // delta is unsigned, so only equality with Start makes this branch return -1.
-            if (delta <= 0)
+            // delta is unsigned, so a time before Start is told by comparing the times.
+            if (time < Start.Time)
                 return -1;
             
             return (Int32) delta / Repeat;
