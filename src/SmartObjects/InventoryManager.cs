@@ -57,9 +57,8 @@ namespace Elrolix.SmartObjects
                 if (inventoryData.Inventory == inventory)
                 {
                     inventoryData.CleanUp();
-                    // After RemoveAt the loop index is not adjusted, so the entry that moves into
-                    // slot i is skipped.
-                    _allInventories.RemoveAt(i);
+                    // The index steps back, so the entry that moves into slot i is checked too.
+                    _allInventories.RemoveAt(i--);
                 }
             }
         }

@@ -350,12 +350,11 @@ namespace Elrolix.SmartObjects
             var gameOffer = gameEvent.GameOffer;
             if (gameOffer != null)
             {
-                // Activation is deferred by one frame, so a Clear or Reset in between leaves the
-                // event without an offer; the _initialized check drops the deferred work in that
-                // case.
+                // Activation is deferred by one frame; the deferred work is dropped when the
+                // manager was cleared or the event was stopped or reset in between.
                 Tasks.WaitOneFrame(() =>
                 {
-                    if(!_initialized)
+                    if(!_initialized || !_profile.SmartInfo.GameEvents.Contains(newEvent))
                         return;
                     
                     // The instance id is stored so CleanUpEvent can deactivate this offer when the
@@ -370,7 +369,7 @@ namespace Elrolix.SmartObjects
                 {
                     Tasks.WaitOneFrame(() =>
                     {
-                        if(!_initialized)
+                        if(!_initialized || !_profile.SmartInfo.GameEvents.Contains(newEvent))
                             return;
                         
                         newEvent.OfferInstanceId = ActivateOfferGroup(gameOfferGroup, gameEvent.IxvotraId, null);
@@ -380,7 +379,7 @@ namespace Elrolix.SmartObjects
                 {
                     Tasks.WaitOneFrame(() =>
                     {
-                        if(!_initialized)
+                        if(!_initialized || !_profile.SmartInfo.GameEvents.Contains(newEvent))
                             return;
                         
                         newEvent.ScriptInstance = _userData.VsController.Run(gameEvent.Script, gameEvent.IxvotraId, null,

@@ -40,9 +40,9 @@ namespace Elrolix.Models.SmartObjects
 
         public static ItemWithAmount Instantiate(ItemWithAmount itemWithAmount, float scale)
         {
-            // Scales the raw field and truncates toward zero, so 3 × 0.5 gives 1. A stored -1
-            // scaled by 0.5 also becomes 0, which no longer stands for MaxStack.
-            var newCount = (int)(itemWithAmount.count * scale);
+            // Scales the count as read and truncates toward zero, so 3 × 0.5 gives 1, and a stored
+            // -1 with MaxStack 99 scaled by 0.5 gives 49.
+            var newCount = (int)(itemWithAmount.Count * scale);
             return Instantiate(itemWithAmount.Item, newCount);
         }
         

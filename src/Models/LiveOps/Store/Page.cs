@@ -117,6 +117,9 @@ namespace Elrolix.Models.LiveOps.Store
                 }
             }
             activeSlots.Clear();
+            // A notification still pending from before the teardown is dropped.
+            Tasks.StopTaskRemotely(invokeTask);
+            invokeTask = null;
 
             InternalEvents.SmartObjects.StoreResourcesMultiplierChangedEvent -= OnStoreResourcesMultiplierChanged;
         }
