@@ -238,9 +238,8 @@ namespace Elrolix.VisualScripting
             var genericType = objType.GetGenericTypeDefinition();
             if (genericType == typeof(List<>))
             {
-                // This cast works only for List<object>; another List<T> throws
-                // InvalidCastException.
-                var list = (List<object>) obj;
+                // Only a List<object> is returned; another List<T> gives null.
+                var list = obj as List<object>;
                 return list;
             }
 

@@ -461,7 +461,7 @@ namespace Elrolix.VisualScripting
             _isStopping = true;
             
             // Every running node gets OnPreExit before any of them is stopped.
-            foreach (var runningNode in _runningNodes)
+            foreach (var runningNode in _runningNodes.ToArray())
                 runningNode.OnPreExit();
 
             InternalEvents.VisualScripting.InvokeScriptWillExit(this);
@@ -469,7 +469,7 @@ namespace Elrolix.VisualScripting
             // Marks the script as stopped, so a later StopExecution or player-leave call does
             // nothing.
             _stopping = true;
-            foreach (var runningNode in _runningNodes)
+            foreach (var runningNode in _runningNodes.ToArray())
                 runningNode.StopExecution();
             
             base.FinishLogic(port, cleanUp);
@@ -490,7 +490,7 @@ namespace Elrolix.VisualScripting
             _stopping = true;
             
             base.StopExecution();
-            foreach (var runningNode in _runningNodes)
+            foreach (var runningNode in _runningNodes.ToArray())
                 runningNode.StopExecution();
         }
 

@@ -167,17 +167,17 @@ namespace Elrolix.Tests
 
         /// <summary>Called by the function node of the script below.</summary>
         public static NodeRunFunctionReturnType Repeat(int count, string item) =>
-            new NodeRunFunctionReturnType(new Dictionary<string, object> {["Result"] = string.Concat(Enumerable.Repeat(item, count))});
+            new NodeRunFunctionReturnType(new Dictionary<string, object> {["result"] = string.Concat(Enumerable.Repeat(item, count))});
 
         /// <summary>
         /// One run: a ForEach over a list holding list ["x"] twice keeps its first item in an object variable and,
         /// after the loop, writes that list's size to the level; a function node is fed Item, Count for
-        /// Repeat(count, item) and writes its result to the custom id; a model node on the null traffic source with a
-        /// parameter that has no output, and one on the level whose parameter is no full path, lead to a write of
-        /// the traffic campaign.
+        /// Repeat(count, item) and writes its "result" to the custom id through its Result port; a model node on the
+        /// null traffic source with a parameter that has no output, one on the level whose parameter is no full path,
+        /// and a switch whose value is empty lead to a write of the traffic campaign.
         /// </summary>
         [Fact]
-        public void ObjectVariablesFunctionInputsAndNullModelFieldsCarryTheGraphOn()
+        public void ObjectVariablesFunctionInputsAndOutputsNullModelFieldsAndAnEmptySwitchCarryTheGraphOn()
         {
             string Field(string path) => $"<{Profile}>|<GeneralInfo.{path}>";
             var script = new Script()
@@ -198,6 +198,7 @@ namespace Elrolix.Tests
                 .Node("n14", NodeType.GetModel, new[] {"Exit"}, new[] {("Id", (object) Field("TrafficSource")), ("Param_1", Field("Level"))})
                 .Add("n15", NodeType.GetModel, new[] {"Enter"}, new[] {"Exit"}, new[] {("Id", (object) Field("Level")), ("Param_1", "Level")}, new[] {"Result", "Output_1"})
                 .Node("n16", NodeType.SetProfileValue, new[] {"Exit"}, new[] {("Id", (object) Profile), ("Path", "GeneralInfo.TrafficCampaign"), ("Value", "reached")})
+                .Node("n17", NodeType.ConditionSwitch, new[] {"Exit", "Exit_1"}, new[] {("Value", (object) null), ("Case_1", 1)})
                 .Link("s-Enter", "n1-Enter").Link("n1-Exit", "n2-Enter").Link("n2-Exit", "n3-Enter").Link("n3-List", "n2-List")
                 .Link("n3-Exit", "n4-Enter").Link("n4-List", "n1-List").Link("n4-Item", "n2-List")
                 .Link("n4-Exit", "n5-Enter").Link("n5-List", "n1-List").Link("n5-Item", "n2-List")
@@ -205,7 +206,7 @@ namespace Elrolix.Tests
                 .Link("n7-Exit", "n8-Enter").Link("n8-Value", "n6-Item")
                 .Link("n6-Exit", "n9-Enter").Link("n9-Value", "n10-Count").Link("n10-List", "n11-Value")
                 .Link("n9-Exit", "n12-Enter").Link("n12-Exit", "n13-Enter").Link("n13-Value", "n12-Result")
-                .Link("n13-Exit", "n14-Enter").Link("n14-Exit", "n15-Enter").Link("n15-Exit", "n16-Enter");
+                .Link("n13-Exit", "n14-Enter").Link("n14-Exit", "n15-Enter").Link("n15-Exit", "n17-Enter").Link("n17-Exit", "n16-Enter");
             using var content = new ContentCopy();
             File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path), script.Json("Exit"));
             using var host = new SdkHost(contentDir: content.Dir);
@@ -217,6 +218,59 @@ namespace Elrolix.Tests
             Assert.Equal("abab", LiveOps.Profile.GeneralInfo.CustomId);
             Assert.Null(LiveOps.Profile.GeneralInfo.TrafficSource);
             Assert.Equal("reached", LiveOps.Profile.GeneralInfo.TrafficCampaign);
+        }
+
+        /// <summary>
+        /// Script 8001 runs script 8002 in a node and, in parallel, waits for the level to pass 4; it ends when the
+        /// tutorial step passes 2. Script 8002 sets the level to 5 when it is stopped, so the level wait fires while
+        /// the nodes are being stopped, once as the script ends and once as the scripts are reset.
+        /// </summary>
+        [Fact]
+        public void ANodeThatExitsWhileTheScriptStopsItsNodesLeavesTheRestStopped()
+        {
+            var outer = new Script()
+                .Node("n1", NodeType.Parallel, new[] {"First", "Second"})
+                .Node("n2", NodeType.Custom, new[] {"Exit"}, ("INTERNAL_SCRIPT_ID", "8002"))
+                .Node("n3", NodeType.FieldNumberWaitGreater, new[] {"Exit", "Event"},
+                    new[] {("Id", (object) Profile), ("Path", "GeneralInfo.Level"), ("Value", 4)})
+                .Node("n4", NodeType.FieldNumberWaitGreater, new[] {"Exit", "Event"},
+                    new[] {("Id", (object) Profile), ("Path", "GeneralInfo.TutorialStep"), ("Value", 2)})
+                .Link("s-Enter", "n1-Enter").Link("n1-First", "n2-Enter").Link("n1-Second", "n3-Enter").Link("n4-Event", "s-Exit");
+            var inner = new Script("8002")
+                .Node("i1", NodeType.OnScriptWillExit, new[] {"Exit", "Event"})
+                .Node("i2", NodeType.SetProfileValue, new[] {"Exit"}, new[] {("Id", (object) Profile), ("Path", "GeneralInfo.Level"), ("Value", 5)})
+                .Link("i1-Event", "i2-Enter");
+            using var content = new ContentCopy();
+            File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path), outer.Json("Exit"));
+            File.WriteAllText(System.IO.Path.Combine(content.Dir, Script.Path.Replace("8001", "8002")), inner.Json("Exit"));
+            var versions = System.IO.Path.Combine(content.Dir, "entities/g1/main/custom/VisualScripting/versions.json");
+            File.WriteAllText(versions, File.ReadAllText(versions).Replace("\"v2\": 1 }", "\"v2\": 1 }, { \"id\": \"8002\", \"version\": 1, \"v2\": 1 }"));
+            var completed = new List<string>();
+            ExternalEvents.VisualScripting.ScriptWasCompletedDelegate onCompleted = (i, s, e) => completed.Add(e);
+            ExternalEvents.VisualScripting.ScriptWasCompletedEvent += onCompleted;
+            try
+            {
+                using var host = new SdkHost(contentDir: content.Dir);
+                SdkHost.RunUntil(() => SavedScripts().Count == 1 && SavedScripts()[0].State.Nodes.ContainsKey("n3"));
+
+                LiveOps.Profile.GeneralInfo.TutorialStep = 3;
+                SdkHost.RunUntil(() => completed.Count > 0);
+                Assert.Equal(new[] {"Exit"}, completed);
+                Assert.Equal(5, LiveOps.Profile.GeneralInfo.Level);
+                Assert.Empty(SavedScripts());
+
+                LiveOps.Profile.GeneralInfo.TutorialStep = 0;
+                LiveOps.Profile.GeneralInfo.Level = 0;
+                LiveOps.General.GetScriptById("8001").Run(null, null);
+                SdkHost.RunUntil(() => SavedScripts().Count == 1 && SavedScripts()[0].State.Nodes.ContainsKey("n3"));
+                LiveOps.Profile.ResetScripts();
+                Assert.Empty(SavedScripts());
+                Assert.Equal(5, LiveOps.Profile.GeneralInfo.Level);
+            }
+            finally
+            {
+                ExternalEvents.VisualScripting.ScriptWasCompletedEvent -= onCompleted;
+            }
         }
 
         [Fact]
@@ -246,13 +300,19 @@ namespace Elrolix.Tests
             }
         }
 
-        /// <summary>Writes a VisualScripting.ScriptNode document (id 8001, format of protocol.md 5.4).</summary>
+        /// <summary>Writes a VisualScripting.ScriptNode document (id 8001 unless given, format of protocol.md 5.4).</summary>
         private sealed class Script
         {
             public const string Path = "entities/g1/main/custom/VisualScripting/VisualScripting.ScriptNode/8001_v1.json";
 
+            private readonly string _id;
             private readonly JsonArray _nodes = new JsonArray();
             private readonly JsonArray _links = new JsonArray();
+
+            public Script(string id = "8001")
+            {
+                _id = id;
+            }
 
             /// <summary>A flow node with one "Enter" port; port ids are "&lt;node&gt;-&lt;port name&gt;".</summary>
             public Script Node(string id, NodeType type, string[] exits, params (string Name, object Value)[] inputs)
@@ -277,7 +337,7 @@ namespace Elrolix.Tests
             {
                 return new JsonObject
                 {
-                    ["id"] = "8001", ["name"] = "8001",
+                    ["id"] = _id, ["name"] = _id,
                     ["enter"] = Ports("s", new[] {"Enter"}), ["exit"] = Ports("s", exits),
                     ["input"] = new JsonArray(), ["output"] = new JsonArray(),
                     ["variables"] = new JsonArray {new JsonObject {["id"] = "v-counter", ["name"] = "counter", ["defaultValue"] = "0"},

@@ -15,7 +15,7 @@ namespace Elrolix.VisualScripting.Nodes
 
 			// Port numbering starts at 1 because input 0 is taken to be VALUE; Case_i maps to
 			// Exit_i, and index 0 means no match.
-			switch (System.Type.GetTypeCode(value.GetType()))
+			switch (System.Type.GetTypeCode(value?.GetType()))
 			{
 				case System.TypeCode.Int32:
 				case System.TypeCode.Int64:
@@ -46,7 +46,7 @@ namespace Elrolix.VisualScripting.Nodes
 					}
 					break;
 				default:
-					IxvotraLogger.Critical("UNSUPPORTED SWITCH TYPE " + value.GetType());
+					IxvotraLogger.Critical("UNSUPPORTED SWITCH TYPE " + value?.GetType());
 					break;
 			}
 			

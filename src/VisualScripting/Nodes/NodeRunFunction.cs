@@ -210,7 +210,7 @@ namespace Elrolix.VisualScripting.Nodes
                     }
 
                     // Pass the output
-                    nodeRun.SetPortOutValue(output.Key, output.Value);
+                    nodeRun.SetPortOutValue(outputPort.Name, output.Value);
                 }
 
                 // Pass the exit port
