@@ -25,8 +25,8 @@ namespace Elrolix.Data
             foreach (var val in values)
             {
                 JObject obj = new JObject();
-                obj["$type"] = RemoveAssemblyDetails(val.Value.GetType().AssemblyQualifiedName);
-                obj["$value"] = JToken.FromObject(val.Value);
+                obj["$type"] = RemoveAssemblyDetails((val.Value?.GetType() ?? typeof(object)).AssemblyQualifiedName);
+                obj["$value"] = val.Value == null ? null : JToken.FromObject(val.Value);
                 
                 valuesObj[val.Key] = obj;
             }
@@ -57,7 +57,7 @@ namespace Elrolix.Data
                             values[key] = deserializedObject;
                             break;
                         default:
-                            values[key] = _value;
+                            values[key] = _value.ToObject(System.Type.GetType(_type) ?? typeof(object));
                             break;
                     }
                     
@@ -126,7 +126,8 @@ namespace Elrolix.Data
         
         public void Set(TK key, TV value)
         {
-            UnsubscribeFromElement(_dict[key]);
+            if (_dict.TryGetValue(key, out var oldValue))
+                UnsubscribeFromElement(oldValue);
             _dict[key] = value;
             SubscribeForElement(value);
             SetDirty();

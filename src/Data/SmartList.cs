@@ -218,7 +218,7 @@ namespace Elrolix.Data
             }
         }
 
-        public int Count => _list.Count;
+        public override int Count => _list.Count;
         public List<T>.Enumerator GetEnumerator() => _finalList.GetEnumerator();
 
         public int FindIndex(Predicate<T> match) => _finalList.FindIndex(match);

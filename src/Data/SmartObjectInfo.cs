@@ -353,14 +353,14 @@ namespace Elrolix.Data
 					SmartObject.IxvotraSystem.Version++;
 				_lastCloudUpdateTime = DateTime.UtcNow;
 				_statusCloud = SmartObjectStatus.Synching;
-				// Only the newest request may set Synched, so an older reply cannot hide a change
-				// made after a newer save began.
+				// Only the newest request, with no change made since it began, may set Synched, so
+				// a reply cannot hide a later change; a failed one leaves it Dirty for a retry.
 				var requestId = ++_cloudRequestId;
 				_watcher.SaveInCloud(saveAllKeys, delegate (string error)
 				{
 					if (string.IsNullOrEmpty(error))
 					{
-						if (requestId == _cloudRequestId)
+						if (requestId == _cloudRequestId && _statusCloud == SmartObjectStatus.Synching)
 							_statusCloud = SmartObjectStatus.Synched;
 						
 						SmartObject.MarkAsUsed(-1);
@@ -368,6 +368,8 @@ namespace Elrolix.Data
 					}
 					else
 					{
+						if (requestId == _cloudRequestId && _statusCloud == SmartObjectStatus.Synching)
+							_statusCloud = SmartObjectStatus.Dirty;
 						SmartObject.LastFailedCloudSave = (int) IxvotraTime.GetServerTime();
 						IxvotraLogger.Critical("Cloud Save Error " + error
 						                                        + " ;user = " + SmartObject.IxvotraSystem.ProfileId, false);

@@ -93,9 +93,8 @@ namespace Elrolix.Data
 			string value = null;
 			try
 			{
-				var f = new StreamReader(path, true);
-				value = f.ReadToEnd();
-				f.Close();
+				using (var f = new StreamReader(path, true))
+					value = f.ReadToEnd();
 			}
 			catch (Exception e)
 			{

@@ -26,6 +26,7 @@ namespace Elrolix.Data
 			public bool IsSavingLocal;
 			public bool IsDirtyLocal;
 			public bool IsDirtyCloud;
+			public int LocalWrites;
 			
 			public string SavePath;
 			public PropertyInfo PropertyInfo;
@@ -110,8 +111,6 @@ namespace Elrolix.Data
 				var serializedValue = JsonConvert.SerializeObject(child.Data);
 
 				str += string.Format("{0} ({1}); ", p.Name, serializedValue.Length);
-
-				child.IsDirtyLocal = false;
 			}
 			IxvotraLogger.Debug("UPDTED " + str);
 		}
@@ -120,8 +119,7 @@ namespace Elrolix.Data
 		{
 			foreach (var child in _children)
 			{
-				// A child still being written by a background thread is written again, so a
-				// finished older write cannot be the last one.
+				// A child whose newest write is still running or has failed is written again.
 				if (!child.IsDirtyLocal && !saveAllKeys && !child.IsSavingLocal)
 					continue;
 
@@ -129,28 +127,30 @@ namespace Elrolix.Data
 				var path = child.SavePath;
 				var serializedValue = JsonConvert.SerializeObject(data);
 				child.IsSavingLocal = true;
+				var write = ++child.LocalWrites;
 				if (Application.platform == RuntimePlatform.WebGLPlayer)
 				{
-					SaveSerializedData(path, serializedValue);
-					child.IsSavingLocal = false;
+					child.IsSavingLocal = !SaveSerializedData(path, serializedValue);
 				} 
 				else 
 				{
 					try
 					{
 						// Writes run on a new thread off the main loop; WebGL has no threads so it
-						// writes inline, as does the fallback if the thread cannot start.
+						// writes inline, as does the fallback if the thread cannot start. Writes of
+						// one child take turns, and one that a newer write follows is dropped.
 						var t = new System.Threading.Thread(() =>
 						{
-							SaveSerializedData(path, serializedValue);
-							child.IsSavingLocal = false;
+							lock (child)
+								if (write == child.LocalWrites)
+									child.IsSavingLocal = !SaveSerializedData(path, serializedValue);
 						});
 						t.Start();
 					}
 					catch (Exception)
 					{
-						SaveSerializedData(path, serializedValue);
-						child.IsSavingLocal = false;
+						lock (child)
+							child.IsSavingLocal = !SaveSerializedData(path, serializedValue);
 					}
 				}
 
@@ -158,18 +158,20 @@ namespace Elrolix.Data
 			}
 		}
 
-		private void SaveSerializedData(string path, string serializedValue)
+		private bool SaveSerializedData(string path, string serializedValue)
 		{
 			try
 			{
 				var sw = new StreamWriter(path, false);
 				sw.Write(serializedValue);
 				sw.Close();
+				return true;
 			}
 			catch (Exception e)
 			{
 				IxvotraLogger.Warning("Failed to save SmartData " + path
 																 + ", reason " + e.Message);
+				return false;
 			}
 		}
 

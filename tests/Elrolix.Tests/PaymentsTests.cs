@@ -235,7 +235,7 @@ namespace Elrolix.Tests
             var payments = LiveOps.Profile.GetPaymentsInfo();
             Assert.Equal(0, payments.Purchases.Count);
             Assert.NotNull(payments.GetSoftPurchaseByItemId("1002"));
-            Assert.NotNull(payments.GetSoftPurchaseByItemId("3001"));
+            Assert.False(payments.GetSoftPurchaseByItemId("3001").HasAttachment("x"));
             Assert.NotNull(payments.GetSoftPurchaseByItemId("3004"));
         }
 

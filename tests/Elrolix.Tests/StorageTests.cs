@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Elrolix.API.Auth;
 using Elrolix.Data.SmartObjects;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -85,6 +86,58 @@ namespace Elrolix.Tests
             var file = Storage.GetSmartObjectPath(Auth.GetUserId()) + "/IxvotraProfile/AdsInfo";
             SdkHost.RunUntil(() => File.Exists(file) && File.ReadAllText(file).Contains(Period("42.5")));
             WaitUntilTheCloudProfileHas("adsInfo", Period("42.5"));
+
+            // Printing the changes leaves them to be saved.
+            var folder = Directory.CreateTempSubdirectory("elrolix-watcher-").FullName;
+            var watcher = new Data.SmartObjectWatcher(IxvotraProfileManager.Profile, folder, "IxvotraProfile");
+            LiveOps.Profile.AdsInfo.InterstitialAdsPeriod = 5;
+            watcher.PrintChanges();
+            watcher.SaveLocal(false);
+            SdkHost.RunUntil(() => File.Exists(folder + "/AdsInfo") && File.ReadAllText(folder + "/AdsInfo").Contains(Period("5.0")));
+        }
+
+        [Fact]
+        public void ACloudSaveThatFailedOrMissedALaterChangeIsMadeAgain()
+        {
+            using var host = new SdkHost();
+            var collection = NewCollection();
+            var profile = JsonConvert.DeserializeObject<IxvotraProfile>("{}");
+            profile.IxvotraSystem.ProfileId = Auth.GetUserId();
+            var info = new Data.SmartObjectInfo<IxvotraProfile>(profile, Constants.DataSynchType.LocalAndCloud, Auth.GetUserId(), collection);
+            var saves = 0;
+            profile.OnAfterCloudSave += () => saves++;
+
+            // A change saved locally while the upload is on its way goes up with the next upload.
+            profile.AdsInfo.InterstitialAdsPeriod = 1;
+            info.ForceSave(true);
+            profile.AdsInfo.InterstitialAdsPeriod = 2;
+            info.ForceSave(false);
+            SdkHost.RunUntil(() => saves == 1);
+            info.ForceSave(true);
+            WaitUntilTheCloudProfileHas("adsInfo", Period("2.0"), collection);
+            SdkHost.RunUntil(() => saves == 2);
+
+            // An upload that fails is made again.
+            var port = new Uri(host.Server.BaseUrl).Port;
+            host.Server.Stop();
+            profile.AdsInfo.InterstitialAdsPeriod = 3;
+            info.ForceSave(true);
+            SdkHost.RunUntil(() => saves == 3, 60);
+            host.Server.Start(port, null);
+            info.ForceSave(true);
+            WaitUntilTheCloudProfileHas("adsInfo", Period("3.0"), collection);
+            info.Clear();
+        }
+
+        [Fact]
+        public void AScriptStatesStoredNumbersAndNullsComeBackFromItsSavedText()
+        {
+            var state = new VisualScripting.ScriptState();
+            state.storage.Set("count", 5);
+            state.storage.Set("none", null);
+            var back = JsonConvert.DeserializeObject<VisualScripting.ScriptState>(JsonConvert.SerializeObject(state)).storage;
+            Assert.Equal(5, (int) back["count"]);
+            Assert.Null(back["none"]);
         }
 
         [Fact]
@@ -131,11 +184,11 @@ namespace Elrolix.Tests
         }
 
         /// <summary>Runs frames until the server's copy of one profile part contains the text.</summary>
-        private static void WaitUntilTheCloudProfileHas(string key, string text)
+        private static void WaitUntilTheCloudProfileHas(string key, string text, string collection = "IxvotraProfile")
         {
             SdkHost.RunUntil(() =>
             {
-                var cloud = SdkHost.Await<LoadMultipleResponseData<string>>(cb => Storage.Load("IxvotraProfile", cb));
+                var cloud = SdkHost.Await<LoadMultipleResponseData<string>>(cb => Storage.Load(collection, cb));
                 return cloud.Data?.FirstOrDefault(d => d.Key == key)?.Value?.Contains(text) == true;
             });
         }

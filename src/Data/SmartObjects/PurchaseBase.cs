@@ -57,7 +57,7 @@ namespace Elrolix.Data.SmartObjects
 		/// </summary>
 		public bool HasAttachment(string attachment)
 		{
-			var attachments = AttachmentsRaw;
+			var attachments = AttachmentsRaw ?? Array.Empty<string>();
 			for (var i = 0; i < attachments.Length; i++)
 			{
 				var a = attachments[i];
