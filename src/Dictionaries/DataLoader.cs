@@ -128,7 +128,7 @@ namespace Elrolix.Dictionaries
 		private static string ConvertBranchName(string branchName)
 		{
 			// Example: "release/1.2" becomes "release.1.2".
-			return branchName.Replace("/", ".");
+			return branchName?.Replace("/", ".");
 		}
 
 		internal int GetDeployVersion()
@@ -748,7 +748,7 @@ namespace Elrolix.Dictionaries
 
 			void AddScripts(UNEntityInfo script, bool local)
 			{
-				if (script.AllDocuments == null)
+				if (script?.AllDocuments == null)
 					return;
 
 				foreach (var doc in script.AllDocuments)
@@ -759,11 +759,12 @@ namespace Elrolix.Dictionaries
 				}
 			}
 
-			if (_localVersion == null)
+			// A copy without the entity adds nothing, so only the other one is read.
+			if (_localVersion?.GetEntityByName(entityName) == null)
 			{
-				AddScripts(_resourcesVersion.GetEntityByName(entityName), false);				
+				AddScripts(_resourcesVersion?.GetEntityByName(entityName), false);				
 			}
-			else if (_resourcesVersion == null)
+			else if (_resourcesVersion?.GetEntityByName(entityName) == null)
 			{
 				AddScripts(_localVersion.GetEntityByName(entityName), true);				
 			}

@@ -82,6 +82,8 @@ namespace Elrolix.Dictionaries
 					{
 						if (sprite.texture)
 							Resources.UnloadAsset(sprite.texture);
+						if (sprite)
+							Object.Destroy(sprite);
 					}
 				}
 			}
@@ -163,14 +165,13 @@ namespace Elrolix.Dictionaries
 				}
 			}
 			
-			// Resources come before disk and network; an entry that already exists is not replaced
-			// here.
+			// Resources come before disk and network; an entry for an older path is replaced here.
 			if (dataObject.Original.ShouldSaveInResources())
 			{
 				var sprite = TryToLoadFromResources(dataObject, dataObject.Original.GetBorder(), dataObject.Original.PixelsPerUnit);
 				if (sprite != null)
 				{
-					if (!_cachedObjects.TryGetValue(dataObject.Id, out cacheInfo))
+					if (!_cachedObjects.TryGetValue(dataObject.Id, out cacheInfo) || !string.Equals(cacheInfo.Path, dataObject.Path))
 					{
 						cacheInfo = new CacheInfo
 						{
@@ -179,7 +180,7 @@ namespace Elrolix.Dictionaries
 							Loaded = true,
 							IsRuntimeCreated = false
 						};
-						_cachedObjects.Add(dataObject.Id, cacheInfo);
+						_cachedObjects[dataObject.Id] = cacheInfo;
 					}
 					callback?.Invoke(sprite);
 					return AsyncLoadHandler.CreateHandler(AsyncLoadHandler.Status.Finished);
@@ -201,8 +202,9 @@ namespace Elrolix.Dictionaries
 				SaveToFilePath = FileHelper.GetPathForFile(dataObject.SavePath),
 			}, (loadedSprite) =>
 			{
-				// An entry added while this load ran is kept, and a null result is never cached.
-				if (!_cachedObjects.ContainsKey(dataObject.Id) && loadedSprite != null)
+				// An entry for this path added while this load ran is kept, one for an older path is
+				// replaced, and a null result is never cached.
+				if ((!_cachedObjects.TryGetValue(dataObject.Id, out var cached) || !string.Equals(cached.Path, dataObject.Path)) && loadedSprite != null)
 				{
 					var info = new CacheInfo
 					{
@@ -211,7 +213,7 @@ namespace Elrolix.Dictionaries
 						Loaded = true,
 						IsRuntimeCreated = true
 					};
-					_cachedObjects.Add(dataObject.Id, info);
+					_cachedObjects[dataObject.Id] = info;
 
 					TryToSynch();
 				}

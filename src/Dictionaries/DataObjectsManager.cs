@@ -110,7 +110,7 @@ namespace Elrolix.Dictionaries
 		/// </summary>
 		internal static void CleanUpObject(string ixvotraId)
 		{
-			_preloadingQueue.Remove(ixvotraId);
+			_preloadingQueue.RemoveAll(id => id == ixvotraId);
 			ClearFromDisk(ixvotraId);
 			ClearFromMemory(ixvotraId);
 		}

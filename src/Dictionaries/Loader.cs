@@ -216,7 +216,7 @@ namespace Elrolix.Dictionaries
             foreach (var customExport in _customExports)
             {
                 var newDataLoader = new DataLoader(downloadUrl + "custom/" + customExport + "/", customExport + "/", gameId, saveToResources, true);
-                _defaultLoader.SetCheckDataObjectsMethod(_checkDataObjectsStatus);
+                newDataLoader.SetCheckDataObjectsMethod(_checkDataObjectsStatus);
                 _customLoaders.Add(customExport, newDataLoader);
             }
         }

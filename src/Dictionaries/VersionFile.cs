@@ -141,8 +141,8 @@ namespace Elrolix.Dictionaries
 
         /// <summary>
         /// True only when the remote entry exists with a version of at least the given one, and the
-        /// local copy is absent or not newer. For example, remote 5, given 4 and local 3 give true;
-        /// local 6 gives false.
+        /// local copy is absent or not newer than it. For example, remote 5, given 4 and local 3
+        /// give true; local 6 gives false.
         /// </summary>
         public bool HasNewerOrEqualLocalization(string code, int version, VersionFile localFiles)
         {
@@ -153,7 +153,7 @@ namespace Elrolix.Dictionaries
             UNLocalizationInfo.LanguageInfo localVersion = null;
             localFiles?.Localization?.Languages?.TryGetValue(code, out localVersion);
 
-            return localVersion == null || localVersion.Version <= version;
+            return localVersion == null || localVersion.Version <= remoteVersion.Version;
         }
 
         /// <summary>

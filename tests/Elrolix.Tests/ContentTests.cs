@@ -6,8 +6,10 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using Elrolix.Data.SmartObjects;
+using Elrolix.Dictionaries;
 using Elrolix.Models.SmartObjects;
 using Elrolix.Stubs;
+using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
@@ -213,6 +215,10 @@ namespace Elrolix.Tests
             var view = ServerFile("entities/g1/main/custom/SmartObjects/SmartObjects.RootEntity/9001_v1.json");
             Assert.Equal(view, Storage.GetRootEntityById("9001"));
             Assert.Equal(view, Storage.GetRootEntityByName("9001"));
+            // The main content has no scripts, and its languages are as new as the server's.
+            Assert.Empty(new DataLoader("entities/g1/{0}/", "", "g1", false).GetAllScripts());
+            var versions = JsonConvert.DeserializeObject<VersionFile>(ServerFile("entities/g1/main/versions.json"));
+            Assert.True(versions.HasNewerOrEqualLocalization("en", 0, versions));
             Assert.Equal("main", Storage.GetActualBranch());
             Assert.Equal(1, Storage.GetDeployVersion());
             Assert.Equal(new[] {"offer_starter", "pack_small"},

@@ -148,16 +148,25 @@ namespace Elrolix.Tests
             Assert.Equal(2, answers);
             Assert.Equal(1, requests);
 
-            // A content update lists a new image flagged for preload (2): it is downloaded unasked.
+            // A content update lists a new image flagged for preload (2): it is downloaded unasked. Image img1
+            // moves to a new path: it is downloaded once more, and the next start takes it from the disk.
             File.WriteAllBytes(Path.Combine(content.Dir, "images", "new.png"), png);
+            File.WriteAllBytes(Path.Combine(content.Dir, "images", "moved.png"), png);
             File.WriteAllText(Path.Combine(content.Dir, "objects", "images_v2.json"),
                 "{\"meta\": {\"type\": 1, \"rootPath\": \"" + imagesUrl + "images\"}, \"objects\": [" +
-                "{\"ixvotraId\": \"img1\", \"path\": \"icon.png\", \"flags\": 0}, {\"ixvotraId\": \"img3\", \"path\": \"new.png\", \"flags\": 2}]}");
+                "{\"ixvotraId\": \"img1\", \"path\": \"moved.png\", \"flags\": 0}, {\"ixvotraId\": \"img3\", \"path\": \"new.png\", \"flags\": 2}]}");
             versions["dataObjects"] = JsonNode.Parse("[{\"id\": \"img\", \"type\": 1, \"version\": 2, \"path\": \"objects/images_v2.json\"}]");
             File.WriteAllText(versionsFile, versions.ToJsonString());
             ContentTests.ExpireSdkTimers();
             SdkHost.RunUntil(() => File.Exists(Path.Combine(Application.persistentDataPath, "Elrolix", "Models", "g1_Cache", "Files", "new.png")));
             Assert.Equal(2, requests);
+            Assert.NotNull(SdkHost.Await<Sprite>(done => DataObjectsManager.GetObject("img1", done)));
+            Assert.Equal(3, requests);
+            ContentTests.ExpireSdkTimers();
+            EngineLoop.RunFrame();
+            host.Restart(Application.persistentDataPath);
+            Assert.NotNull(SdkHost.Await<Sprite>(done => DataObjectsManager.GetObject("img1", done)));
+            Assert.Equal(3, requests);
         }
     }
 
