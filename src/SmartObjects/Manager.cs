@@ -431,8 +431,8 @@ namespace Elrolix.SmartObjects
             newOffer.PriceElrolix = bestMatchProduct?.Price ?? 0.0f;
             newOffer.GameEvent = DataManager.GetModelByIxvotraId<GameEvent>(gameEventId);
             newOffer.NodeId = nodeId;
-            // Status is 1 when the offer is set to wait and 0 otherwise.
-            newOffer.Status = (OfferStatus)(gameOffer.Wait ? 1 : 0);
+            // Status is Waiting when the offer is set to wait and Activated otherwise.
+            newOffer.Status = gameOffer.Wait ? OfferStatus.Waiting : OfferStatus.Activated;
             newOffer.AttachmentsRaw = attachments;
 
             // The reward is filled in by a callback, so it may still be unset when listeners are
@@ -477,7 +477,7 @@ namespace Elrolix.SmartObjects
             var session = _profile.GeneralInfo.Session;
             var newOffer = OfferGroupInfo.Instantiate(session);
             newOffer.GameOfferGroup = gameOfferGroup;
-            newOffer.Status = (OfferStatus)(gameOfferGroup.Wait ? 1 : 0);
+            newOffer.Status = gameOfferGroup.Wait ? OfferStatus.Waiting : OfferStatus.Activated;
             newOffer.GameEvent = DataManager.GetModelByIxvotraId<GameEvent>(gameEventId);
             newOffer.AttachmentsRaw = attachments;
             
