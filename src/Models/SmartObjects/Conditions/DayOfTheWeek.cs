@@ -45,7 +45,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
 
                     // Example: if the first inactive day is i=2, the result is the time left today
                     // plus one full day.
-                    var addDays = (i - 1) * 3600 * 24;
+                    var addDays = (i - 1) * IxvotraTime.SECONDS_IN_A_DAY;
                     return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
@@ -67,7 +67,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
                     if (i == 0)
                         return -1;
 
-                    var addDays = (i - 1) * 3600 * 24;
+                    var addDays = (i - 1) * IxvotraTime.SECONDS_IN_A_DAY;
                     return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
@@ -77,8 +77,8 @@ namespace Elrolix.Models.SmartObjects.Conditions
 
         private static Int32 GetSecondsLeftTillTheEndOfTheDay(DateTime date)
         {
-            var seconds = date.Hour * 3600 + date.Minute * 60 + date.Second;
-            return 24 * 3600 - seconds;
+            var seconds = date.Hour * IxvotraTime.SECONDS_IN_AN_HOUR + date.Minute * 60 + date.Second;
+            return IxvotraTime.SECONDS_IN_A_DAY - seconds;
         }
     }
 

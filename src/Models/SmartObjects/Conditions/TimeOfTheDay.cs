@@ -39,7 +39,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         {
             InitTimers();
 
-            var time = date.Hour * 3600 + date.Minute * 60 + date.Second;
+            var time = date.Hour * IxvotraTime.SECONDS_IN_AN_HOUR + date.Minute * 60 + date.Second;
             var start = _startInMinutes * 60;
             var finish = _finishInMinutes * 60;
 
@@ -53,7 +53,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         {
             InitTimers();
 
-            var time = date.Hour * 3600 + date.Minute * 60 + date.Second;
+            var time = date.Hour * IxvotraTime.SECONDS_IN_AN_HOUR + date.Minute * 60 + date.Second;
             var start = _startInMinutes * 60;
             var finish = _finishInMinutes * 60;
 
@@ -64,7 +64,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
 
                 // Already past today's finish, so activation comes at tomorrow's start. Example:
                 // start 10:00, now 20:00 gives 14 hours.
-                return start - time + 24 * 60 * 60;
+                return start - time + IxvotraTime.SECONDS_IN_A_DAY;
             }
 
             return start - time;
