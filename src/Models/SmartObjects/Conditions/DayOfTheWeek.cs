@@ -16,7 +16,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         public override PassType CanPass(IUserConditionEnvironment environment)
         {
             var date = IxvotraTime.GetAdminDate();
-            var day = (Int32)(1 << (Int32)date.DayOfWeek);
+            var day = 1 << (Int32)date.DayOfWeek;
 
             if (((day & (Int32)Days)) == 0)
                 return PassType.False;
@@ -36,7 +36,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
             for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
-                var day = (Int32)(1 << curDay);
+                var day = 1 << curDay;
 
                 if (((day & (Int32)Days)) == 0)
                 {
@@ -60,7 +60,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
             for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
-                var day = (Int32)(1 << curDay);
+                var day = 1 << curDay;
 
                 if (((day & (Int32)Days)) != 0)
                 {
