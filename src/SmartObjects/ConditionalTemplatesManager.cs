@@ -148,7 +148,7 @@ namespace Elrolix.SmartObjects
 
         internal T GetModelWithHighestPriority<T>() where T : ConditionalTemplate
         {
-            var models = GetSorterByPriorityModels<T>();
+            var models = GetSortedByPriorityModels<T>();
             if(models.Count > 0)
                 return models[0];
             return null;
@@ -160,7 +160,7 @@ namespace Elrolix.SmartObjects
             return activeModels?.GetModelWithHighestPriority();
         }
 
-        internal List<T> GetSorterByPriorityModels<T>() where T : ConditionalTemplate
+        internal List<T> GetSortedByPriorityModels<T>() where T : ConditionalTemplate
         {
             var activeModels = GetSubscriptionInfo<T>(false);
             if (activeModels == null)

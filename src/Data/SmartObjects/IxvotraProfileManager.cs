@@ -761,7 +761,7 @@ namespace Elrolix.Data.SmartObjects
         
         internal static List<T> GetAllActiveConditionalTemplates<T>() where T : Models.SmartObjects.ConditionalTemplate
         {
-            return _userData?.ConditionalTemplatesManager.GetSorterByPriorityModels<T>();
+            return _userData?.ConditionalTemplatesManager.GetSortedByPriorityModels<T>();
         }
 
         internal static void Subscribe(
