@@ -88,14 +88,14 @@ namespace Elrolix.SmartObjects
         
         private void ResetOfferGroups()
         {
-            var gameOffers = _profile.SmartInfo.GameOfferGroups;
+            var gameOfferGroups = _profile.SmartInfo.GameOfferGroups;
             var removedOfferGroups = new List<OfferGroupInfo>();
-            for (int i = gameOffers.Count - 1; i >= 0; i--)
+            for (int i = gameOfferGroups.Count - 1; i >= 0; i--)
             {
-                var gameOffer = gameOffers[i];
-                gameOffers.RemoveAt(i);
+                var gameOfferGroup = gameOfferGroups[i];
+                gameOfferGroups.RemoveAt(i);
 
-                removedOfferGroups.Add(gameOffer);
+                removedOfferGroups.Add(gameOfferGroup);
             }
 
             for (int i = removedOfferGroups.Count - 1; i >= 0; i--)
@@ -212,16 +212,16 @@ namespace Elrolix.SmartObjects
         
         private void CleanUpEndedOfferGroups()
         {
-            var gameOffers = _profile.SmartInfo.GameOfferGroups;
+            var gameOfferGroups = _profile.SmartInfo.GameOfferGroups;
             var removedOfferGroups = new List<OfferGroupInfo>();
-            for (int i = gameOffers.Count - 1; i >= 0; i--)
+            for (int i = gameOfferGroups.Count - 1; i >= 0; i--)
             {
-                var gameOffer = gameOffers[i];
+                var gameOfferGroup = gameOfferGroups[i];
 
-                if (gameOffer.GetSecondsLeftBeforeDeactivation(_userData) <= 0)
+                if (gameOfferGroup.GetSecondsLeftBeforeDeactivation(_userData) <= 0)
                 {
-                    gameOffers.RemoveAt(i);
-                    removedOfferGroups.Add(gameOffer);
+                    gameOfferGroups.RemoveAt(i);
+                    removedOfferGroups.Add(gameOfferGroup);
                 }
             }
 
@@ -410,8 +410,8 @@ namespace Elrolix.SmartObjects
             var gameOfferGroups = _profile.SmartInfo.GameOfferGroups;
             for (var i = gameOfferGroups.Count - 1; i >= 0; i--)
             {
-                var offer = gameOfferGroups[i];
-                if (offer.InstanceId == instanceId)
+                var offerGroup = gameOfferGroups[i];
+                if (offerGroup.InstanceId == instanceId)
                     return true;
             }
 
@@ -475,17 +475,17 @@ namespace Elrolix.SmartObjects
         public string ActivateOfferGroup(GameOfferGroup gameOfferGroup, string gameEventId, string[] attachments)
         {
             var session = _profile.GeneralInfo.Session;
-            var newOffer = OfferGroupInfo.Instantiate(session);
-            newOffer.GameOfferGroup = gameOfferGroup;
-            newOffer.Status = gameOfferGroup.Wait ? OfferStatus.Waiting : OfferStatus.Activated;
-            newOffer.GameEvent = DataManager.GetModelByIxvotraId<GameEvent>(gameEventId);
-            newOffer.AttachmentsRaw = attachments;
+            var newOfferGroup = OfferGroupInfo.Instantiate(session);
+            newOfferGroup.GameOfferGroup = gameOfferGroup;
+            newOfferGroup.Status = gameOfferGroup.Wait ? OfferStatus.Waiting : OfferStatus.Activated;
+            newOfferGroup.GameEvent = DataManager.GetModelByIxvotraId<GameEvent>(gameEventId);
+            newOfferGroup.AttachmentsRaw = attachments;
             
-            _profile.SmartInfo.GameOfferGroups.Add(newOffer);
+            _profile.SmartInfo.GameOfferGroups.Add(newOfferGroup);
 
             try
             {
-                InternalEvents.SmartObjects.InvokeNewOfferGroupActivated(newOffer);
+                InternalEvents.SmartObjects.InvokeNewOfferGroupActivated(newOfferGroup);
             }
             catch (Exception e)
             {
@@ -498,7 +498,7 @@ namespace Elrolix.SmartObjects
                 });
             }
             
-            return newOffer.InstanceId;
+            return newOfferGroup.InstanceId;
         }
 
         public bool DeactivateOffer(string instanceId, bool wasPurchased)
@@ -521,14 +521,14 @@ namespace Elrolix.SmartObjects
         
         public bool DeactivateOfferGroup(string instanceId, bool wasPurchased)
         {
-            var offers = _profile.SmartInfo.GameOfferGroups;
-            for (var i = 0; i < offers.Count; i++)
+            var offerGroups = _profile.SmartInfo.GameOfferGroups;
+            for (var i = 0; i < offerGroups.Count; i++)
             {
-                var offer = offers[i];
-                if (offer.InstanceId == instanceId)
+                var offerGroup = offerGroups[i];
+                if (offerGroup.InstanceId == instanceId)
                 {
-                    offers.RemoveAt(i);
-                    InternalEvents.SmartObjects.InvokeOfferGroupDeactivated(offer, wasPurchased);
+                    offerGroups.RemoveAt(i);
+                    InternalEvents.SmartObjects.InvokeOfferGroupDeactivated(offerGroup, wasPurchased);
                     return true;
                 }
             }
