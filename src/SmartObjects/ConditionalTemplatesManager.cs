@@ -156,18 +156,18 @@ namespace Elrolix.SmartObjects
         
         internal ConditionalTemplate GetModelWithHighestPriority(Type type)
         {
-            var activeModels = GetSubscriptionInfo(type);
-            return activeModels?.GetModelWithHighestPriority();
+            var info = GetSubscriptionInfo(type);
+            return info?.GetModelWithHighestPriority();
         }
 
         internal List<T> GetSortedByPriorityModels<T>() where T : ConditionalTemplate
         {
-            var activeModels = GetSubscriptionInfo<T>(false);
-            if (activeModels == null)
+            var info = GetSubscriptionInfo<T>(false);
+            if (info == null)
                 return new List<T>();
             // Returns the live sorted list, not a copy; callers that modify it change the
             // manager's state.
-            return activeModels.SortedActiveModels;
+            return info.SortedActiveModels;
         }
 
         internal void Unsubscribe<T>(OnConditionChangedDelegate<T> callback) where T : ConditionalTemplate
@@ -278,17 +278,17 @@ namespace Elrolix.SmartObjects
             var count = _activeSubscriptions.Count;
             for (var i = 0; i < count; i++)
             {
-                var model = _activeSubscriptions[i];
+                var info = _activeSubscriptions[i];
                 // A template counts toward every subscription for its own type or any base type.
-                if (data.GetType() == model.Type || data.GetType().IsSubclassOf(model.Type))
+                if (data.GetType() == info.Type || data.GetType().IsSubclassOf(info.Type))
                 {
                     if(passed)
-                        model.AddActiveModel(data);
+                        info.AddActiveModel(data);
                     else
-                        model.RemoveDeactivatedModel(data);
+                        info.RemoveDeactivatedModel(data);
                     // Runs after the sorted list is updated, so callbacks can query the new
                     // highest priority.
-                    model.Invoke(data, passed);
+                    info.Invoke(data, passed);
                 }
             }
         }
