@@ -95,12 +95,12 @@ namespace Elrolix.SmartObjects
             private PassType _conditionPassed;
             private IUserConditionEnvironment _environment;
 
-            public SubscriptionData(Logic conditionLogic, object data, IConditionsListener listener, PassType isActive, IUserConditionEnvironment environment)
+            public SubscriptionData(Logic conditionLogic, object data, IConditionsListener listener, PassType passType, IUserConditionEnvironment environment)
             {
                 _conditionLogic = conditionLogic;
                 _data = data;
                 _listener = listener;
-                _conditionPassed = isActive;
+                _conditionPassed = passType;
                 _environment = environment;
             }
             

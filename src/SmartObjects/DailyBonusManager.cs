@@ -134,10 +134,10 @@ namespace Elrolix.SmartObjects
 
         private int GetDaysFromLastCollection()
         {
-	        var currentTime = IxvotraTime.GetAdminDay();
+	        var currentDay = IxvotraTime.GetAdminDay();
 	        // Day numbers are whole days since the epoch; a zero collect time gives day 0.
-	        var lastCollectionTimeApp = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
-	        return currentTime - lastCollectionTimeApp;
+	        var lastCollectionDay = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
+	        return currentDay - lastCollectionDay;
         }
 
         private void UnsubscribeFromDailyBonuses()
@@ -238,15 +238,15 @@ namespace Elrolix.SmartObjects
 		{
 			var day = _liveOpsInfo.DailyRewardCollectTime / IxvotraTime.SECONDS_IN_A_DAY;
 			var seconds = (int) IxvotraTime.GetAdminTime();
-			var nowTime = seconds / IxvotraTime.SECONDS_IN_A_DAY;
-			if (nowTime > day)
+			var today = seconds / IxvotraTime.SECONDS_IN_A_DAY;
+			if (today > day)
 				return 0;
 			// -1 means the stored claim time lies in the future.
-			if (nowTime < day)
+			if (today < day)
 				return -1;
 			// Seconds until the next day boundary: at 3600 seconds into a day of 86400, the result
 			// is 82800.
-			return (nowTime + 1) * IxvotraTime.SECONDS_IN_A_DAY - seconds;
+			return (today + 1) * IxvotraTime.SECONDS_IN_A_DAY - seconds;
 		}
 
 		public bool IsBonusAvailable()

@@ -27,10 +27,10 @@ namespace Elrolix.Models.SmartObjects
             get
             {
                 if (ixvotraIdStoreItems == null) return Array.Empty<StoreItem>();
-                var units = new StoreItem[ixvotraIdStoreItems.Length];
+                var storeItems = new StoreItem[ixvotraIdStoreItems.Length];
                 for (int i = 0; i < ixvotraIdStoreItems.Length; i++)
-                    units[i] = DataManager.GetModelByIxvotraId<StoreItem>(ixvotraIdStoreItems[i]);
-                return units;
+                    storeItems[i] = DataManager.GetModelByIxvotraId<StoreItem>(ixvotraIdStoreItems[i]);
+                return storeItems;
             }
         }
     }

@@ -110,10 +110,10 @@ namespace Elrolix.Models.SmartObjects
         void SortActivePages()
         {
             var list = new List<Page>();
-            foreach (var product in Pages)
+            foreach (var page in Pages)
             {
-                if (IsPageActive(product))
-                    list.Add(product);
+                if (IsPageActive(page))
+                    list.Add(page);
             }
 
             activePages = list;

@@ -80,9 +80,9 @@ namespace Elrolix.Models.SmartObjects.Conditions
         private void OnUpdate(ParentBaseData parentBaseData, object newValue)
         {
             if (String.IsNullOrEmpty(parentBaseData.IxvotraSystem.ProfileId) == false
-                && _allEnvironments.TryGetValue(parentBaseData.IxvotraSystem.ProfileId, out var envId))
+                && _allEnvironments.TryGetValue(parentBaseData.IxvotraSystem.ProfileId, out var environment))
             {
-                OnUpdate(envId);
+                OnUpdate(environment);
                 return;
             }
             OnUpdate(null);

@@ -9,9 +9,9 @@ namespace Elrolix.Models.SmartObjects.Conditions
         protected override PassType CanPass(object value)
         {
             // A missing or non-bool profile value fails, whatever Value is set to.
-            if (!(value is bool valueType))
+            if (!(value is bool boolValue))
                 return PassType.False;
-            if (valueType != Value)
+            if (boolValue != Value)
                 return PassType.False;
             return PassType.True;
         }
