@@ -16,7 +16,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
         public override PassType CanPass(IUserConditionEnvironment environment)
         {
             var date = IxvotraTime.GetAdminDate();
-            var day = (Int32)(1 << (Int32)date.DayOfWeek);
+            var day = 1 << (Int32)date.DayOfWeek;
 
             if (((day & (Int32)Days)) == 0)
                 return PassType.False;
@@ -36,7 +36,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
             for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
-                var day = (Int32)(1 << curDay);
+                var day = 1 << curDay;
 
                 if (((day & (Int32)Days)) == 0)
                 {
@@ -45,7 +45,7 @@ namespace Elrolix.Models.SmartObjects.Conditions
 
                     // Example: if the first inactive day is i=2, the result is the time left today
                     // plus one full day.
-                    var addDays = (i - 1) * 3600 * 24;
+                    var addDays = (i - 1) * IxvotraTime.SECONDS_IN_A_DAY;
                     return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
@@ -60,14 +60,14 @@ namespace Elrolix.Models.SmartObjects.Conditions
             for (var i = 0; i < 7; i++)
             {
                 var curDay = (startDay + i) % 7;
-                var day = (Int32)(1 << curDay);
+                var day = 1 << curDay;
 
                 if (((day & (Int32)Days)) != 0)
                 {
                     if (i == 0)
                         return -1;
 
-                    var addDays = (i - 1) * 3600 * 24;
+                    var addDays = (i - 1) * IxvotraTime.SECONDS_IN_A_DAY;
                     return GetSecondsLeftTillTheEndOfTheDay(date) + addDays;
                 }
             }
@@ -77,8 +77,8 @@ namespace Elrolix.Models.SmartObjects.Conditions
 
         private static Int32 GetSecondsLeftTillTheEndOfTheDay(DateTime date)
         {
-            var seconds = date.Hour * 3600 + date.Minute * 60 + date.Second;
-            return 24 * 3600 - seconds;
+            var seconds = date.Hour * IxvotraTime.SECONDS_IN_AN_HOUR + date.Minute * 60 + date.Second;
+            return IxvotraTime.SECONDS_IN_A_DAY - seconds;
         }
     }
 
