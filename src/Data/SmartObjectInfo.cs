@@ -282,7 +282,7 @@ namespace Elrolix.Data
 			var diff = DateTime.UtcNow - _lastLocalUpdateTime;
 			// Local writes are held until at least 5 seconds after the last one, so bursts of
 			// changes share one write.
-			if (diff.TotalSeconds < 5)
+			if (diff.TotalSeconds < Constants.CACHE_SAVE_DELAY)
 				return;
 
 			SaveLocal();
@@ -322,8 +322,8 @@ namespace Elrolix.Data
 			// Urgent changes wait 20 seconds and deferrable ones 100 seconds since the last cloud
 			// activity.
 			int maxWaitSeconds = _statusCloud == SmartObjectStatus.Dirty ? 
-				20 :
-				100;
+				Constants.STORAGE_DELAY :
+				Constants.STORAGE_DELAY_NOT_URGENT;
 			var diff = time - _lastCloudUpdateTime;
 			if (diff.TotalSeconds < maxWaitSeconds)
 				return;

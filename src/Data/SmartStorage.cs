@@ -254,7 +254,7 @@ namespace Elrolix.Data
             // cloud.
             var userId = Auth.GetUserId();
             if (string.IsNullOrEmpty(userId))
-                userId = "LocalUser";
+                userId = Constants.LOCAL_USER;
             LoadSmartObjectPrivate(userId, callback, synchType, false);
         }
         
@@ -408,7 +408,7 @@ namespace Elrolix.Data
 
         private static bool IsLocalUser(string userId)
         {
-            return userId == "LocalUser";
+            return userId == Constants.LOCAL_USER;
         }
 
         /// <summary>

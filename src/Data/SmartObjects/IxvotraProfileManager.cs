@@ -224,7 +224,7 @@ namespace Elrolix.Data.SmartObjects
             // "LocalUser" is the offline profile's id. Keeping it just renames the data to the new
             // account. Dropping it deletes the offline folder from disk and reloads the profile
             // for the signed-in user.
-            if (_conflictData.CurrentUserId == "LocalUser")
+            if (_conflictData.CurrentUserId == Constants.LOCAL_USER)
             {
                 if (selectedVersion == ConflictsManager.VersionType.Local)
                 {
@@ -327,7 +327,7 @@ namespace Elrolix.Data.SmartObjects
         private static void RemoveLocalOfflineProfile()
         {
             // Recursive delete of the offline profile folder. It throws if the folder is missing.
-            System.IO.Directory.Delete(Storage.GetSmartObjectPath("LocalUser"), true);
+            System.IO.Directory.Delete(Storage.GetSmartObjectPath(Constants.LOCAL_USER), true);
         }
 
         private static void OnDayChanged()
@@ -515,7 +515,7 @@ namespace Elrolix.Data.SmartObjects
                     // Loads the offline profile first, so OnUserAuthorized compares the new id
                     // against "LocalUser" and moves or drops that data.
                     if (Storage.HasOfflineProfile() && !_wasPreloaded)
-                        LoadProfileData("LocalUser", false, false);
+                        LoadProfileData(Constants.LOCAL_USER, false, false);
                     OnUserAuthorized(response.UserId, response.Status);
                     _wasPreloaded = false;
                 }
@@ -545,7 +545,7 @@ namespace Elrolix.Data.SmartObjects
             var userId = Auth.GetUserId();
             // No signed-in id falls back to the offline profile id.
             if (string.IsNullOrEmpty(userId))
-                userId = "LocalUser";
+                userId = Constants.LOCAL_USER;
 
             LoadProfileData(userId, true, _skipServerLoading || !authSuccess);
             _userData?.SaveTokens();
@@ -565,10 +565,10 @@ namespace Elrolix.Data.SmartObjects
                 var t = _baseAppConfig.Platform;
                 if (t == Constants.Platform.AndroidGooglePlay)
                 {
-                    platform = 11;
+                    platform = (int) RuntimePlatform.Android;
                 } else if (t == Constants.Platform.IosAppStore)
                 {
-                    platform = 8;
+                    platform = (int) RuntimePlatform.IPhonePlayer;
                 }
             }
             
@@ -654,7 +654,7 @@ namespace Elrolix.Data.SmartObjects
             CleanUp();
             var userId = Auth.GetUserId();
             if (string.IsNullOrEmpty(userId))
-                userId = "LocalUser";
+                userId = Constants.LOCAL_USER;
 
             LoadProfileData(userId, false, false, () =>
             {
