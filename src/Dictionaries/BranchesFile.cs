@@ -17,13 +17,13 @@ namespace Elrolix.Dictionaries
 			public string maxVersion;
 			public int environments;
 
-			[JsonIgnore] private Version _minМVersion = null;
-			[JsonIgnore] private Version _maxМVersion = null;
+			[JsonIgnore] private Version _minVersion = null;
+			[JsonIgnore] private Version _maxVersion = null;
 
 			[JsonIgnore]
-			public Version MinVersion => _minМVersion ?? (_minМVersion = new Version(minVersion));
+			public Version MinVersion => _minVersion ?? (_minVersion = new Version(minVersion));
 			[JsonIgnore]
-			public Version MaxVersion => _maxМVersion ?? (_maxМVersion = new Version(maxVersion));
+			public Version MaxVersion => _maxVersion ?? (_maxVersion = new Version(maxVersion));
 
 			/// <summary>
 			/// Bounds are inclusive; a max of 0.0.0 means no upper limit.

@@ -233,7 +233,7 @@ namespace Elrolix.Dictionaries
 			return localizationInfo?.Languages;
 		}
 
-		public async Task Load(Action<LoaderResponseData> onCompleted, Action<string, float> onProgress, int version, string parentRemoveBranch = null)
+		public async Task Load(Action<LoaderResponseData> onCompleted, Action<string, float> onProgress, int version, string parentRemoteBranch = null)
 		{
 			onProgress?.Invoke(DICTIONARY_VERSIONS, 0.0f);
 			// load versions first
@@ -258,7 +258,7 @@ namespace Elrolix.Dictionaries
 				return;
 			}
 
-			await LoadDictionaries(versions, parentRemoveBranch, onProgress, onCompleted);
+			await LoadDictionaries(versions, parentRemoteBranch, onProgress, onCompleted);
 		}
 
 		internal string GetScriptByName(string name)
@@ -302,13 +302,13 @@ namespace Elrolix.Dictionaries
 			onCompleted(data);
 		}
 
-		private async Task LoadDictionaries(VersionFile versions, string parentRemoveBranch, Action<string, float> onProgress = null, Action<LoaderResponseData> onCompleted = null)
+		private async Task LoadDictionaries(VersionFile versions, string parentRemoteBranch, Action<string, float> onProgress = null, Action<LoaderResponseData> onCompleted = null)
 		{
 			// check for new folders
 			CheckForNewFolders(versions);
 
 			// An older version file may carry no branch, so the caller's branch is used.
-			string versionBranch = versions.Branch?.Name ?? parentRemoveBranch;
+			string versionBranch = versions.Branch?.Name ?? parentRemoteBranch;
 
 			// back compatible
 			if (_localVersion == null || _localVersion.Branch?.Name != versionBranch)
@@ -928,11 +928,11 @@ namespace Elrolix.Dictionaries
 			return FileHelper.LoadFromFile(fileName);
 		}
 		
-		private async Task<bool> DownloadLocalization(LocalizationToUpdate localToUpdate, VersionFile localVersions)
+		private async Task<bool> DownloadLocalization(LocalizationToUpdate localizationToUpdate, VersionFile localVersions)
 		{
 			var baseUrl = $"localization/{_apiGameId}/{ConvertBranchName(_branchName)}/";
-			string url = $"{baseUrl}{localToUpdate.Code}_v{localToUpdate.Version}.json";
-			string fileName = _apiGameId + "_Localization/" + localToUpdate.Code;
+			string url = $"{baseUrl}{localizationToUpdate.Code}_v{localizationToUpdate.Version}.json";
+			string fileName = _apiGameId + "_Localization/" + localizationToUpdate.Code;
 
 			var data = await Loader.TryLoadFile(url, RequestType.CDN, null);
 			bool result = false;
@@ -940,7 +940,7 @@ namespace Elrolix.Dictionaries
 			{
 				result = true;
 				Save(fileName, data);
-				localVersions.SyncLocalizations(localToUpdate);
+				localVersions.SyncLocalizations(localizationToUpdate);
 			}
 			else
 			{
@@ -948,7 +948,7 @@ namespace Elrolix.Dictionaries
 			}
 			
 			// Listeners are told even when the download failed.
-			onLocalizationWasUpdated?.Invoke(localToUpdate.Code);
+			onLocalizationWasUpdated?.Invoke(localizationToUpdate.Code);
 			return result;
 		}
 
@@ -963,7 +963,7 @@ namespace Elrolix.Dictionaries
 
 			int number = 0;
 			int downloadedNumber = 0;
-			var failedLocals = new List<LocalizationToUpdate>();
+			var failedLocalizations = new List<LocalizationToUpdate>();
 
 			var tasks = new Task[SIMULTANEOUS_DOWNLOADS] ;
 			for (int i = 0; i < SIMULTANEOUS_DOWNLOADS; i++)
@@ -977,12 +977,12 @@ namespace Elrolix.Dictionaries
 			{
 				while (number < localizationsToUpdate.Count)
 				{
-					var localToUpdate = localizationsToUpdate[number++];
-					var result = await DownloadLocalization(localToUpdate, _localVersion);
+					var localizationToUpdate = localizationsToUpdate[number++];
+					var result = await DownloadLocalization(localizationToUpdate, _localVersion);
 					++downloadedNumber;
 					if (!result)
 					{
-						failedLocals.Add(localToUpdate);
+						failedLocalizations.Add(localizationToUpdate);
 					}
 				}
 			}

@@ -160,42 +160,42 @@ namespace Elrolix.Dictionaries
         /// Updates the matching locale in place. Otherwise it adds a new entry, and the loop has
         /// already ruled out a duplicate key for Add.
         /// </summary>
-        public void SyncLocalizations(LocalizationToUpdate localToUpdate)
+        public void SyncLocalizations(LocalizationToUpdate localizationToUpdate)
         {
             foreach (var keyValuePair in Localization.Languages)
             {
-                if (string.Equals(keyValuePair.Key, localToUpdate.Code))
+                if (string.Equals(keyValuePair.Key, localizationToUpdate.Code))
                 {
                     // success locale found, just update version
-                    keyValuePair.Value.UpdateVersion(localToUpdate.Version);
+                    keyValuePair.Value.UpdateVersion(localizationToUpdate.Version);
                     return;
                 }
             }
 
             // New locale. Add it into the list
-            var localization = new UNLocalizationInfo.LanguageInfo(localToUpdate.Version);
-            Localization.Languages.Add(localToUpdate.Code, localization);
+            var localization = new UNLocalizationInfo.LanguageInfo(localizationToUpdate.Version);
+            Localization.Languages.Add(localizationToUpdate.Code, localization);
         }
 
         /// <summary>
         /// Replaces the entry with the same Id in place, keeping its position, or appends it. The
         /// list is created on first use.
         /// </summary>
-        public void SynchDataObjectsVersion(DataObjectsVersion removeInfo)
+        public void SynchDataObjectsVersion(DataObjectsVersion remoteInfo)
         {
             if (DataObjectsVersion != null)
             {
                 for (var i = 0; i < DataObjectsVersion.Count; i++)
-                    if (DataObjectsVersion[i].Id == removeInfo.Id)
+                    if (DataObjectsVersion[i].Id == remoteInfo.Id)
                     {
-                        DataObjectsVersion[i] = removeInfo;
+                        DataObjectsVersion[i] = remoteInfo;
                         return;
                     }
             }
             else
                 DataObjectsVersion = new List<DataObjectsVersion>();
 
-            DataObjectsVersion.Add(removeInfo);
+            DataObjectsVersion.Add(remoteInfo);
         }
 
         public void SyncDataObjectsDefaults(SmartObjectsDefaultsVersion version)
@@ -285,7 +285,7 @@ namespace Elrolix.Dictionaries
 
         public UNEntityInfo GetEntityByName(string name)
         {
-            return _entityByName.TryGetValue(name, out var remnant) ? remnant : null;
+            return _entityByName.TryGetValue(name, out var entityInfo) ? entityInfo : null;
         }
 
         /// <summary>
@@ -302,9 +302,9 @@ namespace Elrolix.Dictionaries
 
             if (AllEntities != null)
             {
-                foreach (var remnant in AllEntities)
+                foreach (var entityInfo in AllEntities)
                 {
-                    _entityByName.Add(remnant.Name, remnant);
+                    _entityByName.Add(entityInfo.Name, entityInfo);
                 }
             }
             else
@@ -315,16 +315,16 @@ namespace Elrolix.Dictionaries
 
         private UNEntityInfo GetOrCreateEntityInfo(string name)
         {
-            if (_entityByName.TryGetValue(name, out var remnant))
+            if (_entityByName.TryGetValue(name, out var entityInfo))
             {
-                return remnant;
+                return entityInfo;
             }
 
             // The list and the index must both receive the new entity to stay in step.
-            var unRemnant = new UNEntityInfo(name);
-            AllEntities.Add(unRemnant);
-            _entityByName.Add(name, unRemnant);
-            return unRemnant;
+            var newEntityInfo = new UNEntityInfo(name);
+            AllEntities.Add(newEntityInfo);
+            _entityByName.Add(name, newEntityInfo);
+            return newEntityInfo;
         }
     }
 }
