@@ -47,17 +47,17 @@ namespace Elrolix.Data
 
                 if (value["$type"] != null)
                 {
-                    string _type = value["$type"].ToString();
-                    JToken _value = value["$value"];
-                    switch (_value.Type)
+                    string typeName = value["$type"].ToString();
+                    JToken typedValue = value["$value"];
+                    switch (typedValue.Type)
                     {
                         case JTokenType.Array:
                         case JTokenType.Object:
-                            var deserializedObject = JsonConvert.DeserializeObject(_value.ToString(), System.Type.GetType(_type));
+                            var deserializedObject = JsonConvert.DeserializeObject(typedValue.ToString(), System.Type.GetType(typeName));
                             values[key] = deserializedObject;
                             break;
                         default:
-                            values[key] = _value.ToObject(System.Type.GetType(_type) ?? typeof(object));
+                            values[key] = typedValue.ToObject(System.Type.GetType(typeName) ?? typeof(object));
                             break;
                     }
                     

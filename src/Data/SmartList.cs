@@ -297,9 +297,9 @@ namespace Elrolix.Data
             _finalList = new List<T>();
             foreach (var el in _list)
             {
-                var _obj = GetKey(el);
-                _finalList.Add(_obj);
-                SubscribeForElement(_obj);
+                var model = GetModel(el);
+                _finalList.Add(model);
+                SubscribeForElement(model);
             }
         }
 
@@ -314,9 +314,9 @@ namespace Elrolix.Data
             return result;
         }
         
-        private T GetKey(string key)
+        private T GetModel(string ixvotraId)
         {
-            return DataManager.GetModelByIxvotraId<T>(key);
+            return DataManager.GetModelByIxvotraId<T>(ixvotraId);
         }
     }
 }

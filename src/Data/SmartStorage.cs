@@ -491,9 +491,9 @@ namespace Elrolix.Data
                     if (wasUpdated)
                     {
                         wasAnythingUpdated = true;
-                        if (infos.TryGetValue(activeSmartObject.CollectionName, out var info2))
+                        if (infos.TryGetValue(activeSmartObject.CollectionName, out var loadInfo))
                         {
-                            info2.ChangeResponseData(activeSmartObject.GetSmartObject());
+                            loadInfo.ChangeResponseData(activeSmartObject.GetSmartObject());
                         }
                     }
 
@@ -544,12 +544,12 @@ namespace Elrolix.Data
             {
                 // The IxvotraSystem file is written after this deletion loop, so the marker is
                 // never deleted along with the other property files.
-                var fi = typeof(T).GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                var properties = typeof(T).GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
                 
                 var path = SmartObjectInfoBase.GetSaveFolder(userId, collectionName);
-                for (int i = 0, iMax = fi.Length; i < iMax; i++)
+                for (int i = 0, iMax = properties.Length; i < iMax; i++)
                 {
-                    FileHelper.DeleteFileAtPath(SmartObjectWatcher.GetPropertyPath(path, fi[i].Name));
+                    FileHelper.DeleteFileAtPath(SmartObjectWatcher.GetPropertyPath(path, properties[i].Name));
                 }
 
                 var ixvotraSystemPath = SmartObjectWatcher.GetPropertyPath(path, nameof(ParentBaseData.IxvotraSystem));
