@@ -417,8 +417,7 @@ namespace Elrolix.Data
         /// </summary>
         private static string GetSmartObjectName<T>()
         {
-            var type = typeof(T);
-            return type.Name;
+            return typeof(T).Name;
         }
         
         public static void ForceSaveSmartObject(ParentBaseData baseData)

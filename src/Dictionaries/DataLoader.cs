@@ -406,10 +406,8 @@ namespace Elrolix.Dictionaries
 				return;
 			}
 			
-			string content = data;
-
 			var fileName = _apiGameId + "_Cache/so_defaults";
-			Save(fileName, content);
+			Save(fileName, data);
 			_localVersion?.SyncDataObjectsDefaults(versions.SmartObjectsDefaultsInfo);
 		}
 
@@ -677,8 +675,7 @@ namespace Elrolix.Dictionaries
 		{
 			if (!string.IsNullOrEmpty(data))
 			{
-				VersionFile versions = JsonConvert.DeserializeObject<VersionFile>(data);
-				return versions;
+				return JsonConvert.DeserializeObject<VersionFile>(data);
 			}
 
 			return null;
@@ -1072,10 +1069,8 @@ namespace Elrolix.Dictionaries
 							return;
 						}
 						
-						string content = data;
-
 						var fileName = _apiGameId + "_Cache/do_versions_" + doVersion.Id;
-						Save(fileName, content);
+						Save(fileName, data);
 						_localVersion?.SynchDataObjectsVersion(doVersion);
 						
 						// if not save to res, no need to wait for this
@@ -1084,7 +1079,7 @@ namespace Elrolix.Dictionaries
 							// Waits, polling, until the status callback signals completion, so
 							// objects are processed one at a time.
 							bool waiting = true;
-							var dataObjects = JsonConvert.DeserializeObject<DataObjects>(content);
+							var dataObjects = JsonConvert.DeserializeObject<DataObjects>(data);
 							_checkDataObjectsStatus?.Invoke(dataObjects, () => waiting = false);
 							while (waiting)
 								await Tasks.Delay(0.01f);
