@@ -254,7 +254,7 @@ namespace Elrolix.Data
             // cloud.
             var userId = Auth.GetUserId();
             if (string.IsNullOrEmpty(userId))
-                userId = "LocalUser";
+                userId = Constants.LOCAL_USER;
             LoadSmartObjectPrivate(userId, callback, synchType, false);
         }
         
@@ -408,7 +408,7 @@ namespace Elrolix.Data
 
         private static bool IsLocalUser(string userId)
         {
-            return userId == "LocalUser";
+            return userId == Constants.LOCAL_USER;
         }
 
         /// <summary>
@@ -417,8 +417,7 @@ namespace Elrolix.Data
         /// </summary>
         private static string GetSmartObjectName<T>()
         {
-            var type = typeof(T);
-            return type.Name;
+            return typeof(T).Name;
         }
         
         public static void ForceSaveSmartObject(ParentBaseData baseData)
@@ -491,9 +490,9 @@ namespace Elrolix.Data
                     if (wasUpdated)
                     {
                         wasAnythingUpdated = true;
-                        if (infos.TryGetValue(activeSmartObject.CollectionName, out var info2))
+                        if (infos.TryGetValue(activeSmartObject.CollectionName, out var loadInfo))
                         {
-                            info2.ChangeResponseData(activeSmartObject.GetSmartObject());
+                            loadInfo.ChangeResponseData(activeSmartObject.GetSmartObject());
                         }
                     }
 
@@ -544,12 +543,12 @@ namespace Elrolix.Data
             {
                 // The IxvotraSystem file is written after this deletion loop, so the marker is
                 // never deleted along with the other property files.
-                var fi = typeof(T).GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
+                var properties = typeof(T).GetProperties(System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public);
                 
                 var path = SmartObjectInfoBase.GetSaveFolder(userId, collectionName);
-                for (int i = 0, iMax = fi.Length; i < iMax; i++)
+                for (int i = 0, iMax = properties.Length; i < iMax; i++)
                 {
-                    FileHelper.DeleteFileAtPath(SmartObjectWatcher.GetPropertyPath(path, fi[i].Name));
+                    FileHelper.DeleteFileAtPath(SmartObjectWatcher.GetPropertyPath(path, properties[i].Name));
                 }
 
                 var ixvotraSystemPath = SmartObjectWatcher.GetPropertyPath(path, nameof(ParentBaseData.IxvotraSystem));
