@@ -111,7 +111,7 @@ namespace Elrolix.VisualScripting
         private void Start(IxvotraProfile profile)
         {
             LoadState(profile);
-            MartInitialized();
+            MarkInitialized();
             StopRemovedScripts();
         }
 
@@ -234,7 +234,7 @@ namespace Elrolix.VisualScripting
             ExternalEvents.VisualScripting.InvokeScriptWasCompleted(scriptInstanceId, loadedScript.ScriptId, port?.Name);
         }
 
-        private void MartInitialized()
+        private void MarkInitialized()
         {
             _initialized = true;
             ExternalEvents.VisualScripting.InvokeOnInitialized();

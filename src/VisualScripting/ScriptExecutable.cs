@@ -233,7 +233,7 @@ namespace Elrolix.VisualScripting
 
         public void ResetInnerScript(string nodeId)
         {
-            ScripState().RemoveInnerScript(nodeId);
+            AsScriptState().RemoveInnerScript(nodeId);
         }
 
         
@@ -334,24 +334,24 @@ namespace Elrolix.VisualScripting
             GetUserData().RelaunchScript(_script, state, _onExit, _onExitPublic);
         }
 
-        private ScriptState ScripState()
+        private ScriptState AsScriptState()
         {
             return _state as ScriptState;
         }
 
         public string GetVariableValue(string variableId)
         {
-            return ScripState()?.GetVariableValue(variableId);
+            return AsScriptState()?.GetVariableValue(variableId);
         }
 
         public void DeleteVariable(string variableId)
         {
-            ScripState()?.DeleteVariable(variableId);
+            AsScriptState()?.DeleteVariable(variableId);
         }
 
         public bool HasAnyVariable(string variableId)
         {
-            if (ScripState()?.HasVariableValue(variableId) ?? false) return true;
+            if (AsScriptState()?.HasVariableValue(variableId) ?? false) return true;
             // Falls back to the root script's variables, so inner scripts see the variables shared
             // from the root.
             return GetRootState().variables.ContainsValue(variableId);
@@ -365,7 +365,7 @@ namespace Elrolix.VisualScripting
             {
             }
 
-            return scriptExecutable.ScripState();
+            return scriptExecutable.AsScriptState();
         }
 
         public string GetLauncherId()
@@ -380,7 +380,7 @@ namespace Elrolix.VisualScripting
         
         internal void CheckStorage()
         {
-            ScripState()?.CheckStorageState(this);
+            AsScriptState()?.CheckStorageState(this);
         }
         public string GetScriptId()
         {
@@ -405,17 +405,17 @@ namespace Elrolix.VisualScripting
 
         public void SetVariableValue(string variableId, string variableValue)
         {
-            ScripState()?.SetVariableValue(variableId, variableValue);
+            AsScriptState()?.SetVariableValue(variableId, variableValue);
         }
 
         public string GetSystemVariableValue(string variableId)
         {
-            return ScripState()?.GetSystemVariableValue(variableId);
+            return AsScriptState()?.GetSystemVariableValue(variableId);
         }
 
         public void SetSystemVariableValue(string variableId, string variableValue)
         {
-            ScripState()?.SetSystemVariableValue(variableId, variableValue);
+            AsScriptState()?.SetSystemVariableValue(variableId, variableValue);
         }
 
         private bool TryToGetValueFromState(Node node, Port port, PortValueDelegate callback)
