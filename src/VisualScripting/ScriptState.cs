@@ -171,10 +171,10 @@ namespace Elrolix.VisualScripting
 
         /// <summary>
         /// Gathers into ports every string output of this script and its nested scripts, and into
-        /// varbls the variable values of each; the values, not the ids, because variables hold
-        /// storage ids.
+        /// variableValues the variable values of each; the values, not the ids, because variables
+        /// hold storage ids.
         /// </summary>
-        void CheckScriptNodes(ICollection<string> ports, ICollection<string> varbls, ScriptState state)
+        void CheckScriptNodes(ICollection<string> ports, ICollection<string> variableValues, ScriptState state)
         {
             foreach (var kvp in state.nodes)
             {
@@ -194,7 +194,7 @@ namespace Elrolix.VisualScripting
             {
                 foreach (var kvp in state.scripts)
                 {
-                    CheckScriptNodes(ports, varbls, kvp.Value);
+                    CheckScriptNodes(ports, variableValues, kvp.Value);
                 }
             }
             
@@ -202,7 +202,7 @@ namespace Elrolix.VisualScripting
             {
                 foreach (var kvp in state.variables)
                 {
-                    varbls.Add(kvp.Value);
+                    variableValues.Add(kvp.Value);
                 }
             }
         }

@@ -28,14 +28,14 @@ namespace Elrolix.VisualScripting.Nodes
             {
                 // Get Exit Port Num by Input Port
                 var inputs = node.Input;
-                var id1 = variant.IxvotraId;
+                var variantId = variant.IxvotraId;
                 // Starts at 1 because input 0 is the test id read from VALUE; a match at input i
                 // leaves through "Exit_i".
                 for (var i = 1; i < inputs.Length; i++)
                 {
                     var portIn = inputs[i];
-                    var id2 = portIn.Name;
-                    if (nodeRun.GetStringInputByPortName(id2) == id1)
+                    var portName = portIn.Name;
+                    if (nodeRun.GetStringInputByPortName(portName) == variantId)
                     {
                         exitPortNum = i;
                         break;

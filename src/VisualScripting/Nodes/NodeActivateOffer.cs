@@ -15,7 +15,7 @@ namespace Elrolix.VisualScripting.Nodes
         public override void Run(PortEnter portEnter, INodeRun nodeRun, OnExitDelegate doneCallback)
         {
             var offerId = nodeRun.GetStringInputByPortName(ID);
-            var discounto = nodeRun.GetNumberInputByPortName(DISCOUNT);
+            var discount = nodeRun.GetNumberInputByPortName(DISCOUNT);
             var offer = DataManager.GetModelByIxvotraId<GameOffer>(offerId);
             var manager = nodeRun.GetEnvironment().GetUserData().SmartManagerScript;
             // Attachments are read before the lookup, so they go to whichever activation branch
@@ -37,7 +37,7 @@ namespace Elrolix.VisualScripting.Nodes
             else
             {
                 // The discount input is narrowed from decimal to float here.
-                var offerInstance = manager.ActivateOffer(offer, (float)discounto, nodeRun.GetEnvironment().GetLauncherId(), nodeRun.GetNode().Id, attachments);
+                var offerInstance = manager.ActivateOffer(offer, (float)discount, nodeRun.GetEnvironment().GetLauncherId(), nodeRun.GetNode().Id, attachments);
                 nodeRun.SetPortOutValue(RESULT, offerInstance);
             }
             // Exit is taken without clean-up, so the node stays alive to listen for purchase or

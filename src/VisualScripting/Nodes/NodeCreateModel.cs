@@ -20,9 +20,9 @@ namespace Elrolix.VisualScripting.Nodes
                 IxvotraLogger.Critical("NodeCreateModel Node: The Template value is either null or empty.");
                 return;
             }
-            var assemblys = AppDomain.CurrentDomain.GetAssemblies();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             Type type = null;
-            foreach (Assembly assembly in assemblys)
+            foreach (Assembly assembly in assemblies)
             {
                 // Engine and framework assemblies are skipped to narrow the search; the first
                 // assembly that knows the name wins.

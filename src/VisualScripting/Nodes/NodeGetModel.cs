@@ -86,9 +86,9 @@ namespace Elrolix.VisualScripting.Nodes
                     }
 
                     //Check if it's a localized string and specific case for it
-                    if (value is LocalizedString value1)
+                    if (value is LocalizedString localizedString)
                     {
-                        nodeRun.SetPortOutValue(outPortName, value1.Key);
+                        nodeRun.SetPortOutValue(outPortName, localizedString.Key);
                         continue;
                     }
 
@@ -187,9 +187,9 @@ namespace Elrolix.VisualScripting.Nodes
                             }
 
                             //Check if it's a localized string and specific case for it
-                            if (value is LocalizedString value1)
+                            if (value is LocalizedString localizedString)
                             {
-                                nodeRun.SetPortOutValue(outPortName, value1.Key);
+                                nodeRun.SetPortOutValue(outPortName, localizedString.Key);
                                 continue;
                             }
 

@@ -59,9 +59,9 @@ namespace Elrolix.VisualScripting.Nodes
             var methodString = parts[parts.Length - 1];
 
             // Get the type by namespace
-            var assemblys = AppDomain.CurrentDomain.GetAssemblies();
+            var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             MethodInfo methodInfo = null;
-            foreach (Assembly assembly in assemblys)
+            foreach (Assembly assembly in assemblies)
             {
                 // Engine and framework assemblies are skipped; the first assembly holding the type
                 // with a public static method of that name wins.

@@ -50,8 +50,8 @@ namespace Elrolix.VisualScripting.Nodes
 			}
 			
 			// When nothing is found the outputs are left unset and the FALSE exit is taken.
-			var portExitList = nodeRun.GetNode().GetPortExitByName(resultExit);
-			doneCallback?.Invoke(portExitList);
+			var portExit = nodeRun.GetNode().GetPortExitByName(resultExit);
+			doneCallback?.Invoke(portExit);
 		}
 
 		private string[] GetAttachments(INodeRun nodeRun)

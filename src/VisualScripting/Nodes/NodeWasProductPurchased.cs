@@ -29,8 +29,8 @@ namespace Elrolix.VisualScripting.Nodes
 				nodeRun.SetPortOutValue(MULTIPLIER, purchase.Multiplier);
 			}
 			
-			var portExitList = nodeRun.GetNode().GetPortExitByName(resultExit);
-			doneCallback?.Invoke(portExitList);
+			var portExit = nodeRun.GetNode().GetPortExitByName(resultExit);
+			doneCallback?.Invoke(portExit);
 		}
 	}
 }
