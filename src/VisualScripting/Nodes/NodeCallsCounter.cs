@@ -9,7 +9,7 @@ namespace Elrolix.VisualScripting.Nodes
 		public override void Run(PortEnter portEnter, INodeRun nodeRun, OnExitDelegate doneCallback)
 		{
 			var nodeId = nodeRun.GetNode().Id;
-			var needStop = false;
+			var countReached = false;
 			if (string.Equals(portEnter?.Name, RESET))
 				nodeRun.GetEnvironment().SetSystemVariableValue(nodeId, DEFAULT_VALUE);
 			else
@@ -26,7 +26,7 @@ namespace Elrolix.VisualScripting.Nodes
 					nodeRun.GetEnvironment().SetSystemVariableValue(nodeId, currentValue.ToString());
 					// Fires only on the exact call whose count equals the Count input, so with
 					// Count 3 the third call continues and the fourth and later calls do not.
-					needStop = nodeRun.GetIntInputByPortName(COUNT) == currentValue;
+					countReached = nodeRun.GetIntInputByPortName(COUNT) == currentValue;
 				}
 				else
 				{
@@ -35,7 +35,7 @@ namespace Elrolix.VisualScripting.Nodes
 			}
 			
 			// Reset and every non-matching call end the node without following its exit.
-			if (needStop)
+			if (countReached)
 				base.Run(portEnter, nodeRun, doneCallback);
 			else
 				doneCallback?.Invoke();

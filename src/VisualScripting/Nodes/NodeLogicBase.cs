@@ -114,20 +114,20 @@ namespace Elrolix.VisualScripting.Nodes
 
             // This flag becomes true when any enter port is connected, and the result is its
             // negation.
-            var everyEnterIsFree = false;
+            var anyEnterIsConnected = false;
             if (node.Enter != null)
             {
                 foreach (var port in node.Enter)
                 {
                     if (environment.IsPortToConnected(port))
                     {
-                        everyEnterIsFree = true;
+                        anyEnterIsConnected = true;
                         break;
                     }
                 }
             }
 
-            return !everyEnterIsFree;
+            return !anyEnterIsConnected;
         }
 
         public bool ShouldRunNodeForOutput(Node node, INodeEnvironment environment)

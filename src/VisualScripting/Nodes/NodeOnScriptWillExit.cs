@@ -7,20 +7,20 @@ namespace Elrolix.VisualScripting.Nodes
         public override void RunInnerLogic(PortEnter portEnter, INodeRun nodeRun, OnExitDelegate doneCallback)
         {
 	        base.RunInnerLogic(portEnter, nodeRun, doneCallback);
-            void Delegate(ScriptExecutable scriptExecutable)
+            void OnScriptWillExit(ScriptExecutable scriptExecutable)
             {
 	            // Only the exit of the script that owns this node triggers it; other scripts'
 	            // exits are ignored.
 	            if (scriptExecutable == nodeRun.GetEnvironment())
 		            EventTriggered(nodeRun, doneCallback);
             }
-            InternalEvents.VisualScripting.ScriptWillExitEvent += Delegate;
+            InternalEvents.VisualScripting.ScriptWillExitEvent += OnScriptWillExit;
             
             // The unsubscribe action is cached so Stop can detach the handler; otherwise it would
             // keep firing after the node stopped.
             CacheData(nodeRun, () =>
             {
-	            InternalEvents.VisualScripting.ScriptWillExitEvent -= Delegate;
+	            InternalEvents.VisualScripting.ScriptWillExitEvent -= OnScriptWillExit;
             });
         }
 
