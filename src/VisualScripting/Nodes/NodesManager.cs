@@ -60,7 +60,7 @@ namespace Elrolix.VisualScripting.Nodes
                 {NodeType.StringIsNullOrEmpty, new NodeStringIsNullOrEmpty()},
                 {NodeType.RandomInt, new NodeRandomInt()},
                 {NodeType.RandomFloat, new NodeRandomFloat()},
-                {NodeType.OnFieldСhanged, new NodeOnFieldСhanged()},
+                {NodeType.OnFieldСhanged, new NodeOnFieldChanged()},
                 {NodeType.ConditionRepeat, new NodeConditionRepeat()},
 
                 {NodeType.ListCreate, new NodeCreateList()},

@@ -9,7 +9,7 @@ namespace Elrolix.VisualScripting.Nodes
 	/// Fires when a stored field changes, either by comparing against the value kept in the Cache
 	/// output or through change subscriptions.
 	/// </summary>
-	internal class NodeOnFieldСhanged: EventNodeLogicBase
+	internal class NodeOnFieldChanged: EventNodeLogicBase
 	{
 		public override void RunInnerLogic(PortEnter portEnter, INodeRun nodeRun, OnExitDelegate doneCallback)
 		{
