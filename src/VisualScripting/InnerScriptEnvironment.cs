@@ -161,7 +161,7 @@ namespace Elrolix.VisualScripting
         {
             var input = _node.GetPortInByName(portIn.Name);
             var value = _nodeRun.GetInputByPortName(input.Name);
-            callback((value));
+            callback(value);
         }
 
         public void Reset()

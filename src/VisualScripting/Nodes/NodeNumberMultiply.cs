@@ -9,7 +9,7 @@ namespace Elrolix.VisualScripting.Nodes
         {
             // Decimal multiplication throws OverflowException when the product goes beyond the
             // decimal range.
-            return left * right;;
+            return left * right;
         }
     }
 }

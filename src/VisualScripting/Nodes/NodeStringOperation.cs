@@ -9,7 +9,7 @@ namespace Elrolix.VisualScripting.Nodes
         public override void Run(PortEnter portEnter, INodeRun nodeRun, OnExitDelegate doneCallback)
         {
             var left = nodeRun.GetStringInputByPortName(A);
-            var right = nodeRun.GetStringInputByPortName(B);;
+            var right = nodeRun.GetStringInputByPortName(B);
 
             // Result must be set before base.Run fires the exit, so that downstream nodes can read
             // it.
