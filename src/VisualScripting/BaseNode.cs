@@ -27,14 +27,10 @@ namespace Elrolix.VisualScripting
         /// </summary>
         internal void AddAllPorts(Dictionary<string, Port> allPorts)
         {
-            Port[] ports = Enter;
-            AddPorts(ports, allPorts);
-            ports = Exit;
-            AddPorts(ports, allPorts);
-            ports = Input;
-            AddPorts(ports, allPorts);
-            ports = Output;
-            AddPorts(ports, allPorts);
+            AddPorts(Enter, allPorts);
+            AddPorts(Exit, allPorts);
+            AddPorts(Input, allPorts);
+            AddPorts(Output, allPorts);
         }
 
         private void AddPorts(Port[] ports, Dictionary<string, Port> allPorts)
@@ -48,14 +44,12 @@ namespace Elrolix.VisualScripting
 
         internal bool ContainsExitPort(PortExit portExit)
         {
-            var ports = Exit;
-            return ContainsPort(ports, portExit);
+            return ContainsPort(Exit, portExit);
         }
         
         internal bool ContainsInPort(Port portIn)
         {
-            var ports = Input;
-            return ContainsPort(ports, portIn);
+            return ContainsPort(Input, portIn);
         }
         
         /// <summary>
@@ -74,26 +68,22 @@ namespace Elrolix.VisualScripting
 
         internal PortExit GetPortExitByName(string portName)
         {
-            var ports = Exit;
-            return GetPortByName(ports, portName) as PortExit;
+            return GetPortByName(Exit, portName) as PortExit;
         }
 
         internal PortEnter GetPortEnterByName(string portName)
         {
-            var ports = Enter;
-            return GetPortByName(ports, portName) as PortEnter;
+            return GetPortByName(Enter, portName) as PortEnter;
         }
 
         internal PortIn GetPortInByName(string portName)
         {
-            var ports = Input;
-            return GetPortByName(ports, portName) as PortIn;
+            return GetPortByName(Input, portName) as PortIn;
         }
 
         internal PortOut GetPortOutByName(string portName)
         {
-            var ports = Output;
-            return GetPortByName(ports, portName) as PortOut;
+            return GetPortByName(Output, portName) as PortOut;
         }
 
         /// <summary>

@@ -239,8 +239,7 @@ namespace Elrolix.VisualScripting
             if (genericType == typeof(List<>))
             {
                 // Only a List<object> is returned; another List<T> gives null.
-                var list = obj as List<object>;
-                return list;
+                return obj as List<object>;
             }
 
             if (genericType != typeof(SmartList<>))

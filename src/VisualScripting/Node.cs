@@ -17,14 +17,10 @@ namespace Elrolix.VisualScripting
         /// </summary>
         public void AddAllPortToNodeConnections(Dictionary<string, Node> portToNode)
         {
-            Port[] ports = Enter;
-            AddPortsToNodeConnections(ports, portToNode);
-            ports = Exit;
-            AddPortsToNodeConnections(ports, portToNode);
-            ports = Input;
-            AddPortsToNodeConnections(ports, portToNode);
-            ports = Output;
-            AddPortsToNodeConnections(ports, portToNode);
+            AddPortsToNodeConnections(Enter, portToNode);
+            AddPortsToNodeConnections(Exit, portToNode);
+            AddPortsToNodeConnections(Input, portToNode);
+            AddPortsToNodeConnections(Output, portToNode);
         }
 
         private void AddPortsToNodeConnections(Port[] ports, Dictionary<string, Node> portToNode)

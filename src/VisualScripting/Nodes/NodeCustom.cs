@@ -67,8 +67,7 @@ namespace Elrolix.VisualScripting.Nodes
         {
             var scriptId = nodeRun.GetStringInputByPortName(INTERNAL_SCRIPT_ID);
             var script = Controller.GetScriptById(scriptId);
-            InnerScriptEnvironment innerEnvironment = null;
-            innerEnvironment = new InnerScriptEnvironment(nodeRun, doneCallback, script);
+            var innerEnvironment = new InnerScriptEnvironment(nodeRun, doneCallback, script);
             // Dictionary.Add throws ArgumentException if this node run already has an active inner
             // script.
             _innerScripts.Add(nodeRun, innerEnvironment);

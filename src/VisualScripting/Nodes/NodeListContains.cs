@@ -28,7 +28,7 @@ namespace Elrolix.VisualScripting.Nodes
                         if (obj is BaseModel baseModel)
                         {
 	                        // Models in the list match when their id equals the ELEMENT input.
-	                        if (Equals((baseModel as BaseModel)?.IxvotraId, item))
+	                        if (Equals(baseModel.IxvotraId, item))
 	                        {
 		                        result = true;
 		                        break;
