@@ -54,10 +54,10 @@ namespace Elrolix.VisualScripting
         internal static void PreloadScripts()
         {
             var loadingScripts = _loadingScripts.Keys.ToArray();
-            foreach (var name in loadingScripts)
+            foreach (var id in loadingScripts)
             {
-                if (GetScriptById(name) != null)
-                    _loadingScripts.Remove(name);
+                if (GetScriptById(id) != null)
+                    _loadingScripts.Remove(id);
             }
         }
 

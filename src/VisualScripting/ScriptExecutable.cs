@@ -468,7 +468,7 @@ namespace Elrolix.VisualScripting
 
             // Marks the script as stopped, so a later StopExecution or player-leave call does
             // nothing.
-            _stopping = true;
+            _stopped = true;
             foreach (var runningNode in _runningNodes.ToArray())
                 runningNode.StopExecution();
             
@@ -479,15 +479,15 @@ namespace Elrolix.VisualScripting
             
         }
 
-        private bool _stopping;
+        private bool _stopped;
         /// <summary>
         /// Stops the nodes without FinishLogic, so no exit event fires and no exit port is
         /// followed.
         /// </summary>
         public void StopExecutionBecausePlayerLeft()
         {
-            if (_stopping) return;
-            _stopping = true;
+            if (_stopped) return;
+            _stopped = true;
             
             base.StopExecution();
             foreach (var runningNode in _runningNodes.ToArray())
@@ -497,7 +497,7 @@ namespace Elrolix.VisualScripting
         public override void StopExecution()
         {
             // A script that has already stopped or finished is not finished a second time.
-            if (_stopping) return;
+            if (_stopped) return;
 
             base.StopExecution();
             FinishLogic(null, true);

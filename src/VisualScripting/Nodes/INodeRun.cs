@@ -23,7 +23,7 @@ namespace Elrolix.VisualScripting.Nodes
 		/// </summary>
 		string GetObjectInputByPortName(string portName);
 		T GetObjectInputByPortName<T>(string portName);
-		T GetStorageObjectByGuid<T>(string portName);
+		T GetStorageObjectByGuid<T>(string guid);
 
 		/// <summary>
 		/// Smart object inputs may resolve later, so their value arrives only through the callback.
