@@ -85,7 +85,7 @@ namespace Elrolix.VisualScripting
                 }
                 else
                 {
-                    _nodeEnvironment.GetOutPutValueAsync(input, value => ParamLoaded(input, value));
+                    _nodeEnvironment.GetOutputValueAsync(input, value => ParamLoaded(input, value));
                 }
             }
 

@@ -29,7 +29,7 @@ namespace Elrolix.VisualScripting
 		/// The result arrives through the callback, not a return value, so code after the call must
 		/// not assume it is already set.
 		/// </summary>
-		void GetOutPutValueAsync(Port portIn, PortValueDelegate callback);
+		void GetOutputValueAsync(Port portIn, PortValueDelegate callback);
 		void Reset();
 		void Reset(ScriptExecutable scriptExecutable);
 		/// <summary>

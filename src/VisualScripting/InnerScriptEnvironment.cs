@@ -121,7 +121,7 @@ namespace Elrolix.VisualScripting
                 }
                 else
                 {
-                    _nodeEnvironment.GetOutPutValueAsync(scriptOutput, (value) =>
+                    _nodeEnvironment.GetOutputValueAsync(scriptOutput, (value) =>
                     {
                         _nodeRun.SetPortOutValue(scriptOutput.Name, value);
                         ParamLoaded();
@@ -157,7 +157,7 @@ namespace Elrolix.VisualScripting
         {
             return _node.GetPortInByName(port.Name) != null;
         }	
-        public void GetOutPutValueAsync(Port portIn, PortValueDelegate callback)
+        public void GetOutputValueAsync(Port portIn, PortValueDelegate callback)
         {
             var input = _node.GetPortInByName(portIn.Name);
             var value = _nodeRun.GetInputByPortName(input.Name);

@@ -302,7 +302,7 @@ namespace Elrolix.VisualScripting
             return _script.IsPortToConnected(port.Id);
         }
 
-        public void GetOutPutValueAsync(Port portIn, PortValueDelegate callback)
+        public void GetOutputValueAsync(Port portIn, PortValueDelegate callback)
         {
             var connectedPort = _script.GetConnectedPort(portIn);
             // Ports wired to the script's own inputs are answered from the script input.

@@ -35,7 +35,7 @@ namespace Elrolix.VisualScripting
             throw new NotSupportedException();
         }
 
-        public void GetOutPutValueAsync(Port portIn, PortValueDelegate callback)
+        public void GetOutputValueAsync(Port portIn, PortValueDelegate callback)
         {
             if (_state.input.TryGetValue(portIn.Name, out var value))
             {
@@ -180,7 +180,7 @@ namespace Elrolix.VisualScripting
                     continue;
                 }
 
-                _nodeEnvironment.GetOutPutValueAsync(scriptOutput, value => { CheckLoadedParam(scriptOutput, value); });
+                _nodeEnvironment.GetOutputValueAsync(scriptOutput, value => { CheckLoadedParam(scriptOutput, value); });
             }
         }
     }
