@@ -54,10 +54,10 @@ namespace Elrolix.VisualScripting
         internal static void PreloadScripts()
         {
             var loadingScripts = _loadingScripts.Keys.ToArray();
-            foreach (var name in loadingScripts)
+            foreach (var id in loadingScripts)
             {
-                if (GetScriptById(name) != null)
-                    _loadingScripts.Remove(name);
+                if (GetScriptById(id) != null)
+                    _loadingScripts.Remove(id);
             }
         }
 
@@ -111,7 +111,7 @@ namespace Elrolix.VisualScripting
         private void Start(IxvotraProfile profile)
         {
             LoadState(profile);
-            MartInitialized();
+            MarkInitialized();
             StopRemovedScripts();
         }
 
@@ -234,7 +234,7 @@ namespace Elrolix.VisualScripting
             ExternalEvents.VisualScripting.InvokeScriptWasCompleted(scriptInstanceId, loadedScript.ScriptId, port?.Name);
         }
 
-        private void MartInitialized()
+        private void MarkInitialized()
         {
             _initialized = true;
             ExternalEvents.VisualScripting.InvokeOnInitialized();
