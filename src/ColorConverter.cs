@@ -50,22 +50,22 @@ namespace Elrolix
 			{
 				case 3:
 					string r = colorCode.Substring(0, 1);
-					string t = colorCode.Substring(1, 1); 
-					string y = colorCode.Substring(2, 1); 
+					string g = colorCode.Substring(1, 1); 
+					string b = colorCode.Substring(2, 1); 
 					return new Color32( byte.Parse(r+r, System.Globalization.NumberStyles.HexNumber),
-					byte.Parse(t+t, System.Globalization.NumberStyles.HexNumber),
-					byte.Parse(y+y, System.Globalization.NumberStyles.HexNumber),
+					byte.Parse(g+g, System.Globalization.NumberStyles.HexNumber),
+					byte.Parse(b+b, System.Globalization.NumberStyles.HexNumber),
 					255);
 				// Four digits are read as R, G, B, A.
 				case 4:
-					string a = colorCode.Substring(0, 1);
-					string l = colorCode.Substring(1, 1);
-					string c = colorCode.Substring(2, 1);
-					string h = colorCode.Substring(3, 1);
-					return new Color32( byte.Parse(a+a, System.Globalization.NumberStyles.HexNumber),
-					byte.Parse(l+l, System.Globalization.NumberStyles.HexNumber),
-					byte.Parse(c+c, System.Globalization.NumberStyles.HexNumber),
-					byte.Parse(h+h, System.Globalization.NumberStyles.HexNumber));
+					string r4 = colorCode.Substring(0, 1);
+					string g4 = colorCode.Substring(1, 1);
+					string b4 = colorCode.Substring(2, 1);
+					string a4 = colorCode.Substring(3, 1);
+					return new Color32( byte.Parse(r4+r4, System.Globalization.NumberStyles.HexNumber),
+					byte.Parse(g4+g4, System.Globalization.NumberStyles.HexNumber),
+					byte.Parse(b4+b4, System.Globalization.NumberStyles.HexNumber),
+					byte.Parse(a4+a4, System.Globalization.NumberStyles.HexNumber));
 				default:
 					return new Color32( byte.Parse(colorCode.Substring(0,2), System.Globalization.NumberStyles.HexNumber),
 					byte.Parse(colorCode.Substring(2,2), System.Globalization.NumberStyles.HexNumber),
