@@ -29,14 +29,14 @@ namespace Elrolix.Localization
             var keys = serializer.Deserialize<string[]>(reader);
             // JSON null reads back as an empty array and not as null, so a write followed by a
             // read does not give back the original value.
-            var network = new LocalizedString[keys?.Length ?? 0];
+            var localizedStrings = new LocalizedString[keys?.Length ?? 0];
             if (keys != null)
             {
                 for (int i = 0; i < keys.Length; i++)
-                    network[i] = new LocalizedString(keys[i]);
+                    localizedStrings[i] = new LocalizedString(keys[i]);
             }
 
-            return network;
+            return localizedStrings;
         }
 
         /// <summary>

@@ -75,13 +75,13 @@ namespace Elrolix.Localization
         
         private static string GetStringLocalized(string key, string localizationCode)
         {
-            string arr = null;
+            string value = null;
             // A cached null entry counts as loaded and yields null; it is not fetched again until
             // OnLocalizationWasUpdated removes it.
             if (loadedLocalizations.TryGetValue(localizationCode, out var localization))
             {
-                if (localization?.Objects?.TryGetValue(key, out arr) == true)
-                    return arr;
+                if (localization?.Objects?.TryGetValue(key, out value) == true)
+                    return value;
             }
             else
             {
@@ -92,8 +92,8 @@ namespace Elrolix.Localization
                     // language or notifying listeners.
                     localization = JsonConvert.DeserializeObject <Localization> (localizationStr);
                     loadedLocalizations.Add(localizationCode, localization);
-                    if (localization?.Objects?.TryGetValue(key, out arr) == true)
-                        return arr;
+                    if (localization?.Objects?.TryGetValue(key, out value) == true)
+                        return value;
                 } 
             }
             
