@@ -142,7 +142,7 @@ namespace Elrolix
         /// <summary>
         /// Returns null for any method other than post, patch, delete or get.
         /// </summary>
-        static UnityWebRequest SendRequest(RequestsConfig config, string url, Dictionary<string, string> headers, Dictionary<string, object> body, 
+        static UnityWebRequest CreateRequest(RequestsConfig config, string url, Dictionary<string, string> headers, Dictionary<string, object> body, 
             string token, string method)
         {
             UnityWebRequest request = null;
@@ -210,7 +210,7 @@ namespace Elrolix
                 while (attempts > 0)
                 {
                     totalAttempts++;
-                    using (var request = SendRequest(config, url, headers, body, token, method))
+                    using (var request = CreateRequest(config, url, headers, body, token, method))
                     {
                         bool handled = false;
 

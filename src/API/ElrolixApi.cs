@@ -75,7 +75,7 @@ namespace Elrolix.API
 	{
 		private readonly string apiGameId;
 		private readonly string publicKey;
-		private readonly string getCachedHeader;
+		private readonly string cachedQueryString;
 		private readonly Constants.Platform platform;
 		private readonly Constants.Environment environment;
 
@@ -145,7 +145,7 @@ namespace Elrolix.API
 
 			// Built once because these values never change; GET requests append it as query
 			// parameters in place of a body.
-			getCachedHeader = ($"env={(int) environment}&platform={(int) platform}&game_id={apiGameId}&public_key={publicKey}");
+			cachedQueryString = ($"env={(int) environment}&platform={(int) platform}&game_id={apiGameId}&public_key={publicKey}");
 		}
 
 		public static void External(string userId, string token, string countryCode, long serverTimeMS)
@@ -673,7 +673,7 @@ namespace Elrolix.API
 			}
 			else
 			{
-				url = url + (url.Contains("?") ? "&" : "?") + instance.getCachedHeader;
+				url = url + (url.Contains("?") ? "&" : "?") + instance.cachedQueryString;
 			}
 
 			return new ElrolixApiRequest(url, body, instance._config, doneCallback, RequestType.API);
