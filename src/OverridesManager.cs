@@ -130,7 +130,7 @@ namespace Elrolix
             {
                 foreach (var pair in value.ParamValue)
                 {
-                    Utils.OverriderObjectParam(this, value.Model, pair.Key, pair.Value);
+                    Utils.OverrideObjectParam(this, value.Model, pair.Key, pair.Value);
                 }
             }
 
@@ -281,7 +281,7 @@ namespace Elrolix
                         // is still applied.
                         var currentValue = items[i].Count;
                         var amount = (int) (multiplier * currentValue);
-                        Utils.OverriderObjectParam(this, storeItem, param, amount);
+                        Utils.OverrideObjectParam(this, storeItem, param, amount);
                     }
 
                     storeItem.SetMultiplier(multiplier);
@@ -317,7 +317,7 @@ namespace Elrolix
                     {
                         var param = GetStoreItemElement(i);
                         if (HasOverride(storeItem, param, out var originalValue))
-                            Utils.OverriderObjectParam(this, storeItem, param, originalValue);
+                            Utils.OverrideObjectParam(this, storeItem, param, originalValue);
                     }
 
                     storeItem.SetMultiplier(1f);

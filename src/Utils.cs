@@ -126,13 +126,13 @@ namespace Elrolix
             return model;
         }
 
-        internal static bool OverriderObjectParam(OverridesManager overridesManager, BaseModel baseModel, string path, object newValue)
+        internal static bool OverrideObjectParam(OverridesManager overridesManager, BaseModel baseModel, string path, object newValue)
         {
             BaseModel model = baseModel;
-            string localized = ChangeObjectParam(model, path, newValue, out object oldValue);
-            if (localized != null)
+            string changedPath = ChangeObjectParam(model, path, newValue, out object oldValue);
+            if (changedPath != null)
             {
-                overridesManager.SaveInitialDocumentParamValue(model, localized, oldValue);
+                overridesManager.SaveInitialDocumentParamValue(model, changedPath, oldValue);
                 return true;
             }
             
@@ -155,20 +155,20 @@ namespace Elrolix
             for (var i = 0; i < words.Length - 1; i++)
             {
                 string param = words[i];
-                string localizedParam = "ixvotraId" + param;
+                string idParam = "ixvotraId" + param;
                 
-                var localizedParamValue = GetPropValue(model, localizedParam);
+                var idParamValue = GetPropValue(model, idParam);
 
-                if (localizedParamValue != null)
+                if (idParamValue != null)
                 {
-                    var oldModelIxvotraId = localizedParamValue as string;
+                    var oldModelIxvotraId = idParamValue as string;
                     string newModelIxvotraId = baseModel.IxvotraId + "." + param;
 
                     // The clone id is the root model's id plus the segment, e.g. root "42" and
                     // segment "Reward" give "42.Reward".
                     var newModel = DataManager.CreateClone<BaseModel>(oldModelIxvotraId, newModelIxvotraId);
                     
-                    // Rebuilds the remaining path after the localized segment: for "a.b.c.d" with
+                    // Rebuilds the remaining path after the cloned segment: for "a.b.c.d" with
                     // i = 1 this is "c.d".
                     string modelPath = words[i+1];
                     for (int nextPath = i + 2; nextPath < words.Length; nextPath++)
@@ -177,19 +177,19 @@ namespace Elrolix
                     ChangeObjectParam(newModel, modelPath, newValue, out object outCurValue);
                     // This call overwrites curValue with the old id. The next line sets it again
                     // explicitly, so the id is what gets reported.
-                    ChangeObjectParam(model, model.GetType(), localizedParam, newModelIxvotraId, ref curValue);
+                    ChangeObjectParam(model, model.GetType(), idParam, newModelIxvotraId, ref curValue);
                     
                     curValue = oldModelIxvotraId;
 
                     // For a first-segment hit, the recorded path is just the id member name, e.g.
                     // "ixvotraIdReward".
                     if (i == 0)
-                        return localizedParam;
+                        return idParam;
                     
                     string newParamPath = words[0];
                     for (int j = 1; j < i; j++)
                         newParamPath += "." + words[j];
-                    newParamPath += "." + localizedParam;
+                    newParamPath += "." + idParam;
 
                     return newParamPath;
                 }
