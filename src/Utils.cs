@@ -128,11 +128,10 @@ namespace Elrolix
 
         internal static bool OverrideObjectParam(OverridesManager overridesManager, BaseModel baseModel, string path, object newValue)
         {
-            BaseModel model = baseModel;
-            string changedPath = ChangeObjectParam(model, path, newValue, out object oldValue);
+            string changedPath = ChangeObjectParam(baseModel, path, newValue, out object oldValue);
             if (changedPath != null)
             {
-                overridesManager.SaveInitialDocumentParamValue(model, changedPath, oldValue);
+                overridesManager.SaveInitialDocumentParamValue(baseModel, changedPath, oldValue);
                 return true;
             }
             
