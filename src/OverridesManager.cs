@@ -512,8 +512,8 @@ namespace Elrolix
                     return;
                 }
 
-                string realChanged = Utils.ChangeObjectParam(Model, paramPath, oneOverride.ParamValue, out var initialValue);
-                if (string.IsNullOrEmpty(realChanged))
+                string actualParamPath = Utils.ChangeObjectParam(Model, paramPath, oneOverride.ParamValue, out var initialValue);
+                if (string.IsNullOrEmpty(actualParamPath))
                 {
                     IxvotraLogger.Debug("failed to override " + Model?.IxvotraId + " path = " + paramPath);
                     return;
@@ -525,7 +525,7 @@ namespace Elrolix
                 {
                     paramOverride.InitialValueWasSet = true;
                     paramOverride.InitialValue = initialValue;
-                    paramOverride.ActualParamPath = realChanged;
+                    paramOverride.ActualParamPath = actualParamPath;
                 }
             }
 

@@ -113,7 +113,7 @@ namespace Elrolix.Analytics
 			InternalEvents.SmartObjects.NewSoftPurchaseEvent += OnNewSoftPurchase;
 			InternalEvents.SmartObjects.SegmentUpdatedEvent += OnSegmentUpdated;
 			InternalEvents.SmartObjects.AbTestStartedEvent += OnAbTestStarted;
-			InternalEvents.SmartObjects.AbTestEndedEvent += AbTestEnded;
+			InternalEvents.SmartObjects.AbTestEndedEvent += OnAbTestEnded;
 
 			InternalEvents.VisualScripting.NodeStartEvent += OnNodeStart;
 			InternalEvents.VisualScripting.NodeFinishEvent += OnNodeFinish;
@@ -143,7 +143,7 @@ namespace Elrolix.Analytics
 			InternalEvents.SmartObjects.NewSoftPurchaseEvent -= OnNewSoftPurchase;
 			InternalEvents.SmartObjects.SegmentUpdatedEvent -= OnSegmentUpdated;
 			InternalEvents.SmartObjects.AbTestStartedEvent -= OnAbTestStarted;
-			InternalEvents.SmartObjects.AbTestEndedEvent -= AbTestEnded;
+			InternalEvents.SmartObjects.AbTestEndedEvent -= OnAbTestEnded;
 
 			InternalEvents.VisualScripting.NodeStartEvent -= OnNodeStart;
 			InternalEvents.VisualScripting.NodeFinishEvent -= OnNodeFinish;
@@ -171,7 +171,7 @@ namespace Elrolix.Analytics
 			SendABTestEvent(NAME_AB_TEST_START, abTestInfo);
 		}
 
-		private static void AbTestEnded(AbTestInfo abTestInfo)
+		private static void OnAbTestEnded(AbTestInfo abTestInfo)
 		{
 			SendABTestEvent(NAME_AB_TEST_FINISH, abTestInfo);
 		}
@@ -362,7 +362,7 @@ namespace Elrolix.Analytics
 		{
 			// A null paymentInfo marks a soft-currency purchase, which gets its own event name and
 			// no product or revenue fields.
-			var event_name = paymentInfo == null
+			var eventName = paymentInfo == null
 				? NAME_OFFER_PURCHASED_SOFT
 				: NAME_OFFER_PURCHASED;
 			var prms = new Dictionary<string, object>
@@ -397,7 +397,7 @@ namespace Elrolix.Analytics
 				prms.Add(PRM_REVENUE_USD, purchaseInfo.PriceUSD);
 			}
 
-			SendEvent(event_name, prms);
+			SendEvent(eventName, prms);
 		}
 
 		/// <summary>
