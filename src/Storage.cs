@@ -558,7 +558,7 @@ namespace Elrolix
         // Saves to the same collection and key are limited to one per 20 seconds. The time is
         // recorded here, before the request is sent, so a save that later fails still uses up the
         // slot. For example, a save at 12:00:00 blocks further saves until 12:00:20.
-        if ((time - (DateTime)data.LastSave).TotalSeconds < 20) 
+        if ((time - (DateTime)data.LastSave).TotalSeconds < Constants.STORAGE_DELAY) 
           return false;
       }
       
@@ -574,7 +574,7 @@ namespace Elrolix
       {
         // Loads follow the same 20-second rule per collection and key. They are tracked apart from
         // saves, so a load right after a save is still allowed.
-        if ((time - (DateTime)data.LastLoad).TotalSeconds < 20) 
+        if ((time - (DateTime)data.LastLoad).TotalSeconds < Constants.STORAGE_DELAY) 
           return false;
       }
       
@@ -639,7 +639,7 @@ namespace Elrolix
     
     private static T GetStorageError<T>() where T : ResponseData, new()
     {
-      return ResponseData.GetErrorResponse<T>(Errors.StorageRequestsMadeTooOften, $"You were trying to save/load from the same collection/key too often. Please do that maximum once per {20} seconds.");
+      return ResponseData.GetErrorResponse<T>(Errors.StorageRequestsMadeTooOften, $"You were trying to save/load from the same collection/key too often. Please do that maximum once per {Constants.STORAGE_DELAY} seconds.");
     }
   }
 }
