@@ -83,7 +83,7 @@ namespace Elrolix.Stubs
 
         private static Reply AuthReply(User user, int status)
         {
-            // Parsed by the SDK without an envelope (protocol.md 1.2); an empty country keeps the profile's own.
+            // Parsed by the SDK without an envelope; an empty country keeps the profile's own.
             return Json(new JsonObject
             {
                 ["accessToken"] = user.AccessToken,

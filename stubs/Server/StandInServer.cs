@@ -14,7 +14,7 @@ namespace Elrolix.Stubs
     /// <summary>
     /// One HttpListener on http://127.0.0.1:port/. API and analytics paths are answered from in-memory state
     /// (users, saves, purchases, mail, received events); every other GET is a CDN file from the content folder.
-    /// Success answers are the bare payload; errors are a 4xx/5xx with {"message": ...} (protocol.md 0.4-0.5).
+    /// Success answers are the bare payload; errors are a 4xx/5xx with {"message": ...}.
     /// </summary>
     public sealed partial class StandInServer : IDisposable
     {
@@ -280,7 +280,7 @@ namespace Elrolix.Stubs
             throw new BadRequest(name + " must be an integer");
         }
 
-        /// <summary>The client does not URL-escape its query (protocol.md 0.3), so values are split as they come.</summary>
+        /// <summary>The client does not URL-escape its query, so values are split as they come.</summary>
         private static Dictionary<string, string> ParseQuery(string query)
         {
             var result = new Dictionary<string, string>();
